@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DeleteOnStartCombat : MonoBehaviour
+{
+	void Update ()
+	{
+		if (EntityManager.EveryoneIsAngry) {
+			Destroy (this.gameObject);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+
+public class EnemyExtraObjects : ScriptableObject
+{
+    public Enemy.ExtraObject[] extraObjects;
+}

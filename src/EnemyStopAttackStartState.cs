@@ -1,0 +1,8 @@
+using UnityEngine;
+using Beebyte.Obfuscator;
+
+
+public class EnemyStopAttackStartState : StateMachineBehaviour
+{
+
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class IgnoreCollisionsForVoxelObject : MonoBehaviour
+{
+    public Transform[] ignoreColliders;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class LevelEditorMusic : MonoBehaviour
+{
+    public string[] names;
+    public AudioClip[] clips;
+}

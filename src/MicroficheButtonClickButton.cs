@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MicroficheButtonClickButton : MicroficheButton
+{
+	public override void SetButtonState (int buttonState)
+	{
+
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MicroficheButtonRotateButton : MicroficheButton
+{
+	public override void SetButtonState (int buttonState)
+	{
+		
+	}
+}

@@ -1,0 +1,7 @@
+public class PlatformManager
+{
+	public static void SetupForPlatform()
+	{
+	
+	}
+}

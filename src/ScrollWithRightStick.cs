@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class ScrollWithRightStick : MonoBehaviour
+{
+    private UnityEngine.UI.ScrollRect scrollRect;
+
+	void OnEnable ()
+	{
+		scrollRect = GetComponent<UnityEngine.UI.ScrollRect>();
+	}
+	
+	void Update ()
+	{
+		float xAxis = InputSystem.GetAxis(Action.Look_Horizontal);
+		float yAxis = InputSystem.GetAxis(Action.Look_Vertical);
+
+		if(scrollRect.horizontal && Mathf.Abs(xAxis) > 0.05f)
+		{
+			((JALVIRIOScrollbar)scrollRect.horizontalScrollbar).StickMove(xAxis);
+		}
+		if(scrollRect.vertical && Mathf.Abs(yAxis) > 0.05f)
+		{
+			((JALVIRIOScrollbar)scrollRect.verticalScrollbar).StickMove(yAxis);
+		}
+	}
+}

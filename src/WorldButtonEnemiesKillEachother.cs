@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class WorldButtonEnemiesKillEachother : WorldButtonAction {
+    public override void DoPressAction()
+    {
+        CheatsManager.EnemiesKillEachother = true;
+    }
+    public override void DoUnpressAction()
+    {
+        CheatsManager.EnemiesKillEachother = false;
+    }
+}
