@@ -50,7 +50,7 @@ public class DrawSkeleton : MonoBehaviour
 
 		for (int i = 0; i < numBlocks; i++)
 		{
-			if (voxelObject.blocks[i] == BlockTypes.Skeleton)
+			if (voxelObject.blocks[i] == VoxelObject.VoxelType_Bone)
 			{
 				tris.Add(currentTriIndex);
 				tris.Add(currentTriIndex + 1);

@@ -1,6 +1,7 @@
 using System;
 using Beebyte.Obfuscator;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 public class EnemyNonCombatAnimation : ScriptableObject
 {

@@ -292,6 +292,7 @@ public class GameManager : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
+        TimeScaleManager.Update();
         if (!InMenu)
         {
             if (!DeadOrWon && !ArenaEnd)

@@ -1,4 +1,4 @@
-using UGCLevel;
+using static UGCLevel;
 using UnityEngine;
 
 public class LevelEditorGrid : MonoBehaviour

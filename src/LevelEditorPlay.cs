@@ -507,7 +507,7 @@ public class LevelEditorPlay : MonoBehaviour
 						enemyAppearance = enemyAppearance2;
 					}
 				}
-				Enemy.AdditionalSpawnInfo additionalSpawnInfo = default(Enemy.AdditionalSpawnInfo);
+				Enemy.AdditionalSpawnInfo additionalSpawnInfo = new Enemy.AdditionalSpawnInfo();
 				if ((int)character.faction > 6)
 				{
 					additionalSpawnInfo.faction = 26;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using UGCLevel;
+using static UGCLevel;
 
 public class WallConnectionSelector : MonoBehaviour
 {
