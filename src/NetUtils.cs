@@ -41,8 +41,10 @@ public static class NetUtils
 
 	public static string Md5Sum(byte[] data, int offset, int count)
 	{
-		byte[] hash = MD5.HashData(new ReadOnlySpan<byte>(data, offset, count));
-		return Convert.ToHexStringLower(hash);
+		using (MD5 md5 = MD5.Create())
+		{
+			return Convert.ToHexStringLower(md5.ComputeHash(data, offset, count));
+		}
 	}
 
 	// The string's UTF-8 bytes.

@@ -90,7 +90,7 @@ namespace UnityEngine
 			return colors;
 		}
 
-
+		public Color32[] GetPixels32() { return (Color32[])m_Pixels.Clone(); }
 
 		public void SetPixels(Color[] colors)
 		{
