@@ -18,6 +18,7 @@ public class AdvancedLight : MonoBehaviour
     [Flags]
     public enum ShadowCubemapFace
     {
+        None = 0,
         /// <summary>
         /// Positive X face only.
         /// </summary>

@@ -327,7 +327,7 @@ public class Arena : MonoBehaviour
 
 	public void StartChallenge(Challenge challenge)
 	{
-		DifficultyManager.SetMode(arenaDifficulty: true);
+		DifficultyManager.SetMode(challenge: true);
 
 		CurrentChallenge = challenge;
 
@@ -379,7 +379,7 @@ public class Arena : MonoBehaviour
 	void SendArenaInfo(bool sendWaveStarted = false)
 	{
 		if (NetworkManager.IsMultiplayerAndHost) {
-			NetworkManager.Instance.TNObjectSendMessage(targetPlayers: NetworkManager.SendTarget.Others, tnObject: tnObject, funcNum: Arena.RFC_SyncArenaChallengeInfo, parameters: new object[] {
+			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, Arena.RFC_SyncArenaChallengeInfo, new object[] {
 				CurrentChallenge != null ? (byte)GameManager.GetChallengeIndex(CurrentChallenge) : byte.MaxValue,
 				CurrentFightIndex >= 0 ? (byte)CurrentFightIndex : byte.MaxValue,
 				Arena.WaveTime,
@@ -485,7 +485,7 @@ public class Arena : MonoBehaviour
 			
 			int numSources = smallCrowdSounds.Length;
 			for (int sI = 0; sI < numSources; sI++) {
-				smallCrowdSounds[sI].FadeIn(sound, startVolume: Random.Range(0f, 0.3f), startMix: 0f, endMix: 1f, loop: false, fadeTime: Random.Range(0.2f, 0.5f));
+				smallCrowdSounds[sI].FadeIn(sound, startVolume: Random.Range(0f, 0.3f), delay: 0f, endVolume: 1f, loop: false, fadeSpeed: Random.Range(0.2f, 0.5f));
 				smallCrowdSounds[sI].SetPlayTime(Random.Range(0f, 2f));
 			}
 			
@@ -501,7 +501,7 @@ public class Arena : MonoBehaviour
 		
 		int numSources = bigCrowdSounds.Length;
 		for (int sI = 0; sI < numSources; sI++) {
-			bigCrowdSounds[sI].FadeIn(sound, startVolume: Random.Range(0f, 0.3f), startMix: 0f, endMix: 1f, loop: false, fadeTime: Random.Range(0.2f, 0.5f));
+			bigCrowdSounds[sI].FadeIn(sound, startVolume: Random.Range(0f, 0.3f), delay: 0f, endVolume: 1f, loop: false, fadeSpeed: Random.Range(0.2f, 0.5f));
 			bigCrowdSounds[sI].SetPlayTime(Random.Range(0f, 2f));
 		}
 	}
@@ -512,7 +512,7 @@ public class Arena : MonoBehaviour
 		
 		int numSources = bigCrowdGlobalSounds.Length;
 		for (int sI = 0; sI < numSources; sI++) {
-			bigCrowdGlobalSounds[sI].FadeIn(sound, startVolume: Random.Range(0f, 0.3f), startMix: 0f, endMix: 0.8f, loop: false, fadeTime: Random.Range(0.3f, 0.5f));
+			bigCrowdGlobalSounds[sI].FadeIn(sound, startVolume: Random.Range(0f, 0.3f), delay: 0f, endVolume: 0.8f, loop: false, fadeSpeed: Random.Range(0.3f, 0.5f));
 			bigCrowdGlobalSounds[sI].SetPlayTime(Random.Range(0f, 2f));
 		}
 	}

@@ -202,12 +202,12 @@ public class BaseMenu : MonoBehaviour {
 	{
 		if(numFramesOnMenuArea > MinFramesOnMenuArea)
 		{
-			if(currentMenuArea.nextMenuWithA && InputSystem.GetButtonDown(InputSystem.Action.Jump))
+			if(currentMenuArea.nextMenuWithA && InputSystem.GetButtonDown(InputSystem.ActionUISubmit))
 			{
 				Debug.Log("NextMenuArea()");
 				NextMenuArea();
 			}
-			if(currentMenuArea.previousMenuWithB && InputSystem.GetButtonDown(InputSystem.Action.Dodge))
+			if(currentMenuArea.previousMenuWithB && InputSystem.GetButtonDown(InputSystem.ActionUICancel))
 			{
 				PreviousMenuArea();
 			}
@@ -670,7 +670,7 @@ public class BaseMenu : MonoBehaviour {
 					byte version;
 					string levelName = LevelEditor.GetLevelNameFromFile(JALVIRIOSteamUGC.InstalledLevels[i].levelFile,out version);
 					
-					if(version <= LevelEditor.CurrentLevelVersion && version != 0)
+					if(version <= LevelEditor.CurrentVersion && version != 0)
 					{
 						levelNames[count] = (playedLevels.IndexOf(JALVIRIOSteamUGC.InstalledLevels[i].publishedFileId.m_PublishedFileId) < 0 ? "~ " : string.Empty) + levelName;
 						enableButtons[count] = true;
@@ -772,10 +772,10 @@ public class BaseMenu : MonoBehaviour {
 		byte levelVersion;
 		LevelEditor.LoadingLevelName = LevelEditor.GetLevelNameFromFile(LevelEditor.LevelFileToPlay,out levelVersion);
 		
-		if(levelVersion == 0 || levelVersion > LevelEditor.CurrentLevelVersion)
+		if(levelVersion == 0 || levelVersion > LevelEditor.CurrentVersion)
 		{
 			Debug.LogError("Attempted to load level from a future version of the editor that is not supported in this version. Please update to the latest version of Paint the Town Red.\n" +
-				"Current Editor Version: " + LevelEditor.CurrentLevelVersion + ", Level Editor Version: " + levelVersion);
+				"Current Editor Version: " + LevelEditor.CurrentVersion + ", Level Editor Version: " + levelVersion);
 		}
 		else if(LevelEditor.LevelFileToPlay != null)
 		{

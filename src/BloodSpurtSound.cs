@@ -26,7 +26,7 @@ public class BloodSpurtSound : MonoBehaviour
         ParticleSystem.EmissionModule em = thisParticleSystem.emission;
         while (em.enabled)
         {
-            JALVIRIOSoundManager.PlayOneShot(sound, transform.position, volume: volume);
+            JALVIRIOSoundManager.PlayOneShot(sound, transform.position, null, volume: volume);
             if(createOnSpurtRandom.Length > 0)
                 Instantiate(createOnSpurtRandom[Random.Range(0,createOnSpurtRandom.Length)], transform.position + (transform.forward * Random.Range(0.1f,0.2f)), transform.rotation);
             yield return new WaitForSeconds(burstFrequency);

@@ -7,6 +7,7 @@ using Rewired;
 public class ControlsHelp : MonoBehaviour
 {
 	public const string ControlsHelpSetting = "ControlsHelp";
+	public enum ShowControlsHelpSetting { Off, On }
 
 	public Text controlText;
 	public Text controlText2;

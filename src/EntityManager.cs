@@ -151,7 +151,7 @@ public class EntityManager : MonoBehaviour {
         if (wasTrue == false && value == true)
         {
             Debug.Log("Combat Started");
-            Physics.IgnoreLayerCollision(LayerMask.NameToLayer(JALVIRIOPhysics.Layers.UnusedWeapon), LayerMask.NameToLayer(JALVIRIOPhysics.Layers.VoxelObject), false);
+            Physics.IgnoreLayerCollision(LayerMask.NameToLayer(LayerManager.UnusedWeapon), LayerMask.NameToLayer(LayerManager.VoxelObject), false);
             LevelMusic.SetMusicType(LevelMusic.MusicType.Combat);
         }
     }
@@ -219,7 +219,7 @@ public class EntityManager : MonoBehaviour {
 
         Instance = this;
         BuildMaterialPairMap();
-        HighlightLayer = LayerMask.NameToLayer(JALVIRIOPhysics.Layers.WeaponHighlight);
+        HighlightLayer = LayerMask.NameToLayer(LayerManager.WeaponHighlight);
         ShaderID_Intensity = Shader.PropertyToID("_Intensity");
         SkeletonFlashMaterial = new Material(skeletonFlashMat);
         if (deadText)
@@ -409,7 +409,7 @@ public class EntityManager : MonoBehaviour {
 			{
 				if (! (GameManager.IsArena && GameManager.ArenaEnd))
 				{
-                    Physics.IgnoreLayerCollision(LayerMask.NameToLayer(JALVIRIOPhysics.Layers.UnusedWeapon), LayerMask.NameToLayer(JALVIRIOPhysics.Layers.VoxelObject), false);
+                    Physics.IgnoreLayerCollision(LayerMask.NameToLayer(LayerManager.UnusedWeapon), LayerMask.NameToLayer(LayerManager.VoxelObject), false);
                     LevelMusic.SetMusicType(LevelMusic.MusicType.Combat);
 					EveryoneIsAngry = true;
 				}
@@ -419,7 +419,7 @@ public class EntityManager : MonoBehaviour {
 
     public static void StopCombat()
     {
-		Physics.IgnoreLayerCollision(LayerMask.NameToLayer(JALVIRIOPhysics.Layers.UnusedWeapon), LayerMask.NameToLayer(JALVIRIOPhysics.Layers.VoxelObject), true);
+		Physics.IgnoreLayerCollision(LayerMask.NameToLayer(LayerManager.UnusedWeapon), LayerMask.NameToLayer(LayerManager.VoxelObject), true);
 		EveryoneIsAngry = false;
     }
 
@@ -891,12 +891,12 @@ public class EntityManager : MonoBehaviour {
     {
         string path = Instance.GetWeaponResourcePath( weapon );
 
-        NetObjectManager.Instantiate(NetObjectManager.NetObjectType.Weapon, path, false, new object[] { position, rotation, playerID, enemyNetworkID, parentID, EntityManager.CreateWeaponInstanceBoolsMask(fixedJoint, kinematicBeforePickup, false, canBePickedUpByEnemies, unbreakable) });
+        NetObjectManager.Instantiate(PTTRNet.RCC_WeaponSpawn, path, false, new object[] { position, rotation, playerID, enemyNetworkID, parentID, EntityManager.CreateWeaponInstanceBoolsMask(fixedJoint, kinematicBeforePickup, false, canBePickedUpByEnemies, unbreakable) });
     }
 
     public static void CreateWeapon(string weaponpath, Vector3 position, Quaternion rotation, ulong playerID = 0, uint enemyNetworkID = 0, uint parentID = 0, bool fixedJoint = false, bool kinematicBeforePickup = false, bool canBePickedUpByEnemies = true, bool unbreakable = false)
     {
-        NetObjectManager.Instantiate(NetObjectManager.NetObjectType.Weapon, weaponpath, false, new object[] { position, rotation, playerID, enemyNetworkID, parentID, EntityManager.CreateWeaponInstanceBoolsMask(fixedJoint, kinematicBeforePickup, false, canBePickedUpByEnemies, unbreakable) });
+        NetObjectManager.Instantiate(PTTRNet.RCC_WeaponSpawn, weaponpath, false, new object[] { position, rotation, playerID, enemyNetworkID, parentID, EntityManager.CreateWeaponInstanceBoolsMask(fixedJoint, kinematicBeforePickup, false, canBePickedUpByEnemies, unbreakable) });
     }
     
 
@@ -918,7 +918,7 @@ public class EntityManager : MonoBehaviour {
             {
                 parentUid = tnParent.uid;
             }
-            NetworkManager.Instance.TNObjectSendMessage(false, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), NetMessageEvents.SPAWN_EFFECT, new object[] { parentUid, position, new Quaternion( direction.x, direction.y, direction.z, 0 ), (byte) 0 });
+            NetworkManager.Instance.TNObjectSendMessage(false, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), PTTRNet.RFC_SyncEntityEffect, new object[] { parentUid, position, new Quaternion( direction.x, direction.y, direction.z, 0 ), (byte) 0 });
         }
 
         GameObject go = (GameObject)GameObject.Instantiate(Instance.bluntHitParticles, position + (direction * 0.1f), Quaternion.LookRotation(direction));
@@ -935,7 +935,7 @@ public class EntityManager : MonoBehaviour {
             {
                 parentUid = tnParent.uid;
             }
-            NetworkManager.Instance.TNObjectSendMessage(false, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), NetMessageEvents.SPAWN_EFFECT, new object[] { parentUid, position, new Quaternion(direction.x, direction.y, direction.z, 0), (byte)1 });
+            NetworkManager.Instance.TNObjectSendMessage(false, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), PTTRNet.RFC_SyncEntityEffect, new object[] { parentUid, position, new Quaternion(direction.x, direction.y, direction.z, 0), (byte)1 });
         }
 
         GameObject go = (GameObject)GameObject.Instantiate(Instance.bluntHitMinorParticles, position + (direction * 0.1f), Quaternion.LookRotation(direction));
@@ -956,10 +956,10 @@ public class EntityManager : MonoBehaviour {
     {
         if (sync)
         {
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), NetMessageEvents.SPAWN_EFFECT, new object[] { (uint)0, position, rotation, (byte)2 });
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), PTTRNet.RFC_SyncEntityEffect, new object[] { (uint)0, position, rotation, (byte)2 });
         }
 
-        JALVIRIOSoundManager.PlayOneShot2D( JALVIRIOSoundEffect.NAME_POWER1_USED, position, JALVIRIOSoundManager.SoundType.Effect );
+        JALVIRIOSoundManager.PlayOneShot2D( "Power1Used", position, JALVIRIOSoundManager.SoundType.Effect );
 
         Instantiate( Instance.pushEffect, position, rotation);
     }
@@ -968,10 +968,10 @@ public class EntityManager : MonoBehaviour {
     {
         if (sync)
         {
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), NetMessageEvents.SPAWN_EFFECT, new object[] { enemy.GetNetworkID(), position, rotation, (byte)3 });
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, NetObjectManager.GetTNObject(), PTTRNet.RFC_SyncEntityEffect, new object[] { enemy.GetNetworkID(), position, rotation, (byte)3 });
         }
 
-        JALVIRIOSoundManager.PlayOneShot(JALVIRIOSoundEffect.NAME_SMITE_BEAM, position, null, 1.0f, 1.0f, 200.0f, 0.5f, false, JALVIRIOSoundManager.SoundType.Effect);
+        JALVIRIOSoundManager.PlayOneShot("SmiteBeam", position, null, 1.0f, 1.0f, 200.0f, 0.5f, false, JALVIRIOSoundManager.SoundType.Effect);
         GameObject go = (GameObject)Instantiate(Instance.smiteBeam, position, rotation);
         if (enemy)
         {
@@ -987,12 +987,12 @@ public class EntityManager : MonoBehaviour {
 #region Network Methods
     private static void NetEnemySpawn( string enemyType, Vector3 position, Quaternion rotation, short enemySettingsIndex, short enemyAppearanceIndex, short weaponIndex, Enemy.AdditionalSpawnInfo additionalSpawnInfo, int enemyIndex, int randomSeed = -1 )
     {
-        NetObjectManager.Instantiate(NetObjectManager.NetObjectType.Enemy, enemyType, false, new object[] { position, rotation, enemySettingsIndex, enemyAppearanceIndex, weaponIndex, additionalSpawnInfo, enemyIndex, randomSeed } );
+        NetObjectManager.Instantiate(PTTRNet.RCC_EnemySpawn, enemyType, false, new object[] { position, rotation, enemySettingsIndex, enemyAppearanceIndex, weaponIndex, additionalSpawnInfo, enemyIndex, randomSeed } );
     }
 
 
     [Beebyte.Obfuscator.Skip]
-    [TNet.RCC((int)NetObjectManager.NetObjectType.Enemy)]
+    [TNet.RCC((int)PTTRNet.RCC_EnemySpawn)]
     public static GameObject OnNetEnemySpawn(GameObject goPrefab, Vector3 pos, Quaternion rot, short enemySettingsIndex, short enemyAppearanceIndex, short weaponIndex, Enemy.AdditionalSpawnInfo additionalSpawnInfo, int enemyIndex, int randomSeed)
     {
         return OnNetEnemySpawnActual(goPrefab, pos, rot, enemySettingsIndex, enemyAppearanceIndex, weaponIndex, additionalSpawnInfo, enemyIndex, randomSeed);
@@ -1083,7 +1083,7 @@ public class EntityManager : MonoBehaviour {
         return go;
     }
 
-    [TNet.RCC((int)NetObjectManager.NetObjectType.Weapon)]
+    [TNet.RCC((int)PTTRNet.RCC_WeaponSpawn)]
     [Beebyte.Obfuscator.Skip]
     public static GameObject OnNetWeaponSpawn( GameObject goPrefab, Vector3 pos, Quaternion rot, ulong playerIDToPickUp, uint enemyIDToPickUp, uint parentID, byte instanceBools1 )
     {

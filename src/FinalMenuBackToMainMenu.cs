@@ -16,7 +16,7 @@ public class FinalMenuBackToMainMenu : MonoBehaviour
 	void Update()
 	{
 		GamepadBackButton.AllowBackButton = transition.Showing;
-		if (transition.Showing && InputSystem.GetButtonDown(InputSystem.Button.Back))
+		if (transition.Showing && InputSystem.GetButtonDown(InputSystem.ActionUICancel))
 		{
 			DoClose();
 			FinalMenu.BackSound();

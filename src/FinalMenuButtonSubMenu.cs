@@ -38,7 +38,7 @@ public class FinalMenuButtonSubMenu : MonoBehaviour
 		
 		bool semiShow = (!showSubMenu && this.parentJALVIRIOButton.IsHighlighted()) || this.parentJALVIRIOButton.IsBeingPressed();
 		
-		if (showSubMenu && InputSystem.GetButtonDown(InputSystem.Button.Back))
+		if (showSubMenu && InputSystem.GetButtonDown(InputSystem.ActionUICancel))
 		{
 			this.parentMenuButton.Selected = false;
 			InputSystem.SelectUIObject(parentMenuButton.gameObject);

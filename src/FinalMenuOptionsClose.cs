@@ -14,7 +14,7 @@ public class FinalMenuOptionsClose : MonoBehaviour
 	{
 		GamepadBackButton.AllowBackButton = transition.Showing;
 
-		if(transition.Showing && InputSystem.GetButtonDown(InputSystem.Action.Back))
+		if(transition.Showing && InputSystem.GetButtonDown(InputSystem.ActionUICancel))
 		{
 			DoClose();
 			FinalMenu.BackSound();

@@ -155,7 +155,7 @@ public class FinalMenuScrollerGraphicsOption : FinalMenuElement, IPointerExitHan
 
 		if (highlighted) 
 		{
-			float newHorizontalInput = InputSystem.GetAxis (InputAxis.Horizontal);
+			float newHorizontalInput = InputSystem.GetAxis (InputSystem.ActionUIHorizontal);
 			if (((Time.time - lastButtonChangeTime) > MinTimeBetweenButtonSelectChanges)
 			    || ((Mathf.Abs (newHorizontalInput) > 0.25f) && (Mathf.Abs (previousHorizontalInput) <= 0.25f))) {
 				if (newHorizontalInput < -0.25f) {

@@ -45,7 +45,7 @@ public class FinalMenuTooltip : MonoBehaviour
 
 			rectTransform.sizeDelta = new Vector2(preferredWidth, 30.0f);
 
-			if(InputSystem.ControllerFocused || InputSystem.GetButtonDown(InputSystem.Action.Back))
+			if(InputSystem.ControllerFocused || InputSystem.GetButtonDown(InputSystem.ActionUICancel))
 			{
 				FinalMenuTooltip.HoveredObject = null;
 			}

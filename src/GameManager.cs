@@ -313,7 +313,7 @@ public class GameManager : MonoBehaviour
                     }
                 }
 
-                if (!ChatUI.WasTyping && InputSystem.GetButtonDown(InputActionId.Pause) && !Paused)
+                if (!ChatUI.WasTyping && InputSystem.GetButtonDown(InputSystem.ActionPause) && !Paused)
                 {
                     Pause();
                 }
@@ -740,7 +740,7 @@ public class GameManager : MonoBehaviour
         }
         if (Instance && Instance.scionPostEffects)
         {
-            Instance.scionPostEffects.grain = GraphicsManager.GetGraphicsOptionQuality(JALVIRIOSettingsManager.Setting.Grain) != (int)GraphicsManager.QualityLevels.Off;
+            Instance.scionPostEffects.grain = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Noise) != (int)GraphicsManager.QualityLevels.Off;
         }
         EntityManager.HideDeadText();
 

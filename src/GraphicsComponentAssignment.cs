@@ -27,8 +27,8 @@ public class GraphicsComponentAssignment : MonoBehaviour {
 	private AntiAliasing smaaAntialiasing;
 
 	void OnEnable() {
-		GraphicsManager.AddQualityChangeHandler(GraphicsManager.Option.Antialiasing, AntialiasingSettingChanged);
-		GraphicsManager.AddQualityChangeHandler(GraphicsManager.Option.ScreenSpaceReflections, ScreenSpaceReflectionsSettingChanged);
+		GraphicsManager.AddQualityChangeHandler(GraphicsManager.AntiAliasing, AntialiasingSettingChanged);
+		GraphicsManager.AddQualityChangeHandler(GraphicsManager.DynamicReflections, ScreenSpaceReflectionsSettingChanged);
 		postController = GetComponent<PostProcessingController>();
 		if (postController) {
 			postController.controlAntialiasing = true;
@@ -51,12 +51,12 @@ public class GraphicsComponentAssignment : MonoBehaviour {
 			postController.enableChromaticAberration = false;
 		}
 		if (allowBloom) {
-			GraphicsManager.AddQualityChangeHandler(GraphicsManager.Option.Bloom, BloomSettingChanged);
+			GraphicsManager.AddQualityChangeHandler(GraphicsManager.Bloom, BloomSettingChanged);
 			if (postController) {
-				postController.enableBloom = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Option.Bloom) != 0;
+				postController.enableBloom = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Bloom) != 0;
 			}
 			else if (scionPostProcess) {
-				scionPostProcess.bloom = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Option.Bloom) != 0;
+				scionPostProcess.bloom = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Bloom) != 0;
 			}
 		}
 		else if (postController) {
@@ -66,12 +66,12 @@ public class GraphicsComponentAssignment : MonoBehaviour {
 			scionPostProcess.bloom = false;
 		}
 		if (allowNoise) {
-			GraphicsManager.AddQualityChangeHandler(GraphicsManager.Option.Noise, NoiseSettingChanged);
+			GraphicsManager.AddQualityChangeHandler(GraphicsManager.Noise, NoiseSettingChanged);
 			if (postController) {
-				postController.enableGrain = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Option.Noise) != 0;
+				postController.enableGrain = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Noise) != 0;
 			}
 			else if (scionPostProcess) {
-				scionPostProcess.grain = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Option.Noise) != 0;
+				scionPostProcess.grain = GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Noise) != 0;
 			}
 		}
 		else if (postController) {
@@ -85,18 +85,18 @@ public class GraphicsComponentAssignment : MonoBehaviour {
 	IEnumerator Start() {
 		yield return null;
 
-		AntialiasingSettingChanged(null, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Option.Antialiasing));//For whatever reason, this needs to be called on start to fix a problem we were seeing with SMAA
-		ScreenSpaceReflectionsSettingChanged(null, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Option.ScreenSpaceReflections));
+		AntialiasingSettingChanged(null, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.AntiAliasing));//For whatever reason, this needs to be called on start to fix a problem we were seeing with SMAA
+		ScreenSpaceReflectionsSettingChanged(null, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.DynamicReflections));
 	}
 
 	void OnDisable() {
-		GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.Option.Antialiasing, AntialiasingSettingChanged);
-		GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.Option.ScreenSpaceReflections, ScreenSpaceReflectionsSettingChanged);
+		GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.AntiAliasing, AntialiasingSettingChanged);
+		GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.DynamicReflections, ScreenSpaceReflectionsSettingChanged);
 		if (allowBloom) {
-			GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.Option.Bloom, BloomSettingChanged);
+			GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.Bloom, BloomSettingChanged);
 		}
 		if (allowNoise) {
-			GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.Option.Noise, NoiseSettingChanged);
+			GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.Noise, NoiseSettingChanged);
 		}
 	}
 

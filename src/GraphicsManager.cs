@@ -28,6 +28,7 @@ public class GraphicsManager : MonoBehaviour
 	public const short Vignette = 57;
 	public const short TextureResolution = 58;
 	public const short SSAO = 59;
+	public enum QualityLevels { Off }
 	
 	public static GraphicsManager Instance;
 

@@ -50,7 +50,7 @@ public class IsoCamera : MonoBehaviour
 			Vector2 mousePos = InputSystem.GetMousePosition();
 
 			//Handle Moving stuff
-			if (camMode == LevelEditor.CamMode.CAM_TOPDOWN)
+			if (camMode == LevelEditor.CamMode.Iso)
 			{
 				// Get the new mouse delta, to scale for zoom for panning
 				mousePositionDelta = mousePos - previousMousePosition;

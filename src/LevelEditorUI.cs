@@ -397,7 +397,7 @@ public class LevelEditorUI : MonoBehaviour
         if (!MenuOverlayActive)
         {
             // Pause on a focused controller opens the quit menu.
-            if (InputSystem.ControllerFocused && InputSystem.GetButtonDown(InputSystem.Button.Pause))
+            if (InputSystem.ControllerFocused && InputSystem.GetButtonDown(InputSystem.ActionPause))
             {
                 ButtonQuit();
             }

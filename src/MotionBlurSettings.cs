@@ -13,11 +13,11 @@ public class MotionBlurSettings : MonoBehaviour {
 	void OnEnable(){
 		this.postController = GetComponent<PostProcessingController>();
 		this.motionBlurEffect = GetComponent<MotionBlur>();
-		GraphicsManager.AddQualityChangeHandler(GraphicsManager.GraphicsOption.GO_MotionBlur, MotionBlurSettingChanged);
+		GraphicsManager.AddQualityChangeHandler(GraphicsManager.MotionBlur, MotionBlurSettingChanged);
 	}
 
 	void OnDestroy(){
-		GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.GraphicsOption.GO_MotionBlur, MotionBlurSettingChanged);
+		GraphicsManager.RemoveQualityChangeHandler(GraphicsManager.MotionBlur, MotionBlurSettingChanged);
 	}
 
 	 System.Collections.IEnumerator Start () {
@@ -25,7 +25,7 @@ public class MotionBlurSettings : MonoBehaviour {
 		if(postController){
 			postController.controlMotionBlur = true;
 		}
-		MotionBlurSettingChanged(null, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.GraphicsOption.GO_MotionBlur));
+		MotionBlurSettingChanged(null, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.MotionBlur));
 	}
 	
 	[Beebyte.Obfuscator.SkipRenameAttribute]

@@ -23,28 +23,28 @@ public class NetPlayerManager : MonoBehaviour
 		NetworkManager.Instance.TNObjectSendMessage(reliable, 
 			NetworkManager.SendTarget.Others, 
 			false,
-			null, tnObject, (byte)NetworkManager.ServerRFCs.DoPlayerSetTransform, 
+			null, tnObject, (byte)PTTRNet.RFC_PlayerSetTransform, 
 			NetworkManager.PlayerID, position, rotationY, lookUpAmount, standAmount, moveX, moveZ, teleport);
 	}
 
 	public void SendPlayerAction(byte action, bool onlyToHost = false)
 	{
-		NetworkManager.Instance.TNObjectSendMessage(true, (onlyToHost) ? NetworkManager.SendTarget.Host : NetworkManager.SendTarget.AllPlayers, false, 
-			null, tnObject, (byte)NetworkManager.ServerRFCs.DoPlayerAction,
+		NetworkManager.Instance.TNObjectSendMessage(true, (onlyToHost) ? NetworkManager.SendTarget.Host : NetworkManager.SendTarget.Others, false, 
+			null, tnObject, (byte)PTTRNet.RFC_PlayerAction,
 			NetworkManager.PlayerID, action);
 	}
 
 	public void SendPlayerActionWithData(byte action, uint data, bool onlyToHost = false)
 	{
-		NetworkManager.Instance.TNObjectSendMessage(true, (onlyToHost) ? NetworkManager.SendTarget.Host : NetworkManager.SendTarget.AllPlayers, false, 
-			null, tnObject, (byte)NetworkManager.ServerRFCs.DoPlayerActionWithData,
+		NetworkManager.Instance.TNObjectSendMessage(true, (onlyToHost) ? NetworkManager.SendTarget.Host : NetworkManager.SendTarget.Others, false, 
+			null, tnObject, (byte)PTTRNet.RFC_PlayerActionWithData,
 			NetworkManager.PlayerID, action, data);
 	}
 	
 	public void SendPlayerThrowAction(Vector3 position, Quaternion rotation,  Vector3 velocity, Vector3 angularVelocity)
 	{
 		NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, 
-		                                            null, tnObject, (byte)NetworkManager.ServerRFCs.DoThrowWeaponAction,
+		                                            null, tnObject, (byte)PTTRNet.RFC_PlayerThrowAction,
 		                                            NetworkManager.PlayerID, position, rotation, velocity, angularVelocity);
 
 	}
@@ -54,7 +54,7 @@ public class NetPlayerManager : MonoBehaviour
 	{
 		if (NetworkManager.IsMultiplayerAndHost)
 			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, 
-		                                            null, tnObject, (byte)NetworkManager.ServerRFCs.DoForceWeaponToPlayer,
+		                                            null, tnObject, (byte)PTTRNet.RFC_ForceWeaponToPlayer,
 		                                            weaponID, playerID);
 		else // Debug
 		{
@@ -62,7 +62,7 @@ public class NetPlayerManager : MonoBehaviour
 		}
 	}
 
-	[TNet.RFC((int)NetworkManager.ServerRFCs.DoPlayerSetTransform )]
+	[TNet.RFC((int)PTTRNet.RFC_PlayerSetTransform )]
 	[Beebyte.Obfuscator.Skip]
 	private void DoPlayerSetTransform(ulong playerID, Vector3 position, float rotationY, float lookUpAmount, float standAmount, float moveX, float moveZ, bool teleport)
 	{
@@ -91,7 +91,7 @@ public class NetPlayerManager : MonoBehaviour
 		}
 	}
 
-	[TNet.RFC((int)NetworkManager.ServerRFCs.DoPlayerAction )]
+	[TNet.RFC((int)PTTRNet.RFC_PlayerAction )]
 	[Beebyte.Obfuscator.Skip]
 	private void DoPlayerAction(ulong playerID, byte action)
 	{
@@ -109,7 +109,7 @@ public class NetPlayerManager : MonoBehaviour
 		}
 	}
 
-	[TNet.RFC((int)NetworkManager.ServerRFCs.DoPlayerActionWithData )]
+	[TNet.RFC((int)PTTRNet.RFC_PlayerActionWithData )]
 	[Beebyte.Obfuscator.Skip]
 	private void DoPlayerActionWithData(ulong playerID, byte action, uint data)
 	{
@@ -127,7 +127,7 @@ public class NetPlayerManager : MonoBehaviour
 		}
 	}
 
-	[TNet.RFC((int)NetworkManager.ServerRFCs.DoThrowWeaponAction )]
+	[TNet.RFC((int)PTTRNet.RFC_PlayerThrowAction )]
 	[Beebyte.Obfuscator.Skip]
 	private void DoPlayerThrowAction(ulong playerID, Vector3 position, Quaternion rotation,Vector3 velocity, Vector3 angularVelocity)
 	{
@@ -146,7 +146,7 @@ public class NetPlayerManager : MonoBehaviour
 	}
 
 	[Beebyte.Obfuscator.Skip]
-	[TNet.RFC((int)NetworkManager.ServerRFCs.DoForceWeaponToPlayer )]
+	[TNet.RFC((int)PTTRNet.RFC_ForceWeaponToPlayer )]
 	void DoForceWeaponToPlayer(uint weaponID, ulong playerID)
 	{
 		GameObject weaponObject = EntityManager.GetGameObjectFromTNetID(weaponID);

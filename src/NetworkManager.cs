@@ -399,7 +399,7 @@ public class NetworkManager : MonoBehaviour
 			CurrentServerLevelInfo = ServerListManager.thisServer.levelInfo;
 			CurrentServerUGCLevelInfo = ServerListManager.thisServer.ugcLevelInfo;
 
-			Instance.TNObjectSendMessage(true, SendTarget.Others, false, null, Instance.tnObject, (byte)NetFunctionCall.SyncSessionInfo, SessionRandomSeed, NetworkManager.ValidServerPlayerIDs, ServerListManager.thisServer.levelName, ServerListManager.thisServer.levelInfo, ServerListManager.thisServer.ugcLevelInfo);
+			Instance.TNObjectSendMessage(true, SendTarget.Others, false, null, Instance.tnObject, (byte)PTTRNet.RFC_SyncSessionInfo, SessionRandomSeed, NetworkManager.ValidServerPlayerIDs, ServerListManager.thisServer.levelName, ServerListManager.thisServer.levelInfo, ServerListManager.thisServer.ugcLevelInfo);
 
 			Instance.SetServerData();
 		}
@@ -951,15 +951,15 @@ public class NetworkManager : MonoBehaviour
 
 	public static void SendChatMessage(string message)
 	{
-		Instance.TNObjectSendMessage(true, SendTarget.Others, false, null, Instance.tnObject, (byte)NetFunctionCall.ChatReceived, message);
+		Instance.TNObjectSendMessage(true, SendTarget.Others, false, null, Instance.tnObject, (byte)PTTRNet.RFC_Chat, message);
 	}
 
 	public static void SendChatNotification(string message, Color32 colour)
 	{
-		Instance.TNObjectSendMessage(true, SendTarget.Others, false, null, Instance.tnObject, (byte)NetFunctionCall.ChatNotificationReceived, message, colour.r, colour.g, colour.b);
+		Instance.TNObjectSendMessage(true, SendTarget.Others, false, null, Instance.tnObject, (byte)PTTRNet.RFC_ChatNotification, message, colour.r, colour.g, colour.b);
 	}
 
-	[RFC((byte)NetFunctionCall.ChatReceived)]
+	[RFC((byte)PTTRNet.RFC_Chat)]
 	protected void ChatReceived(string message)
 	{
 		if( CurrentPacketSender != null )
@@ -968,7 +968,7 @@ public class NetworkManager : MonoBehaviour
 		}
 	}
 
-	[RFC((byte)NetFunctionCall.ChatNotificationReceived)]
+	[RFC((byte)PTTRNet.RFC_ChatNotification)]
 	protected void ChatReceived(string message, byte R, byte G, byte B)
 	{
 		if( CurrentPacketSender != null )
@@ -983,10 +983,10 @@ public class NetworkManager : MonoBehaviour
 
 		LastPingMS = CurrentMS;
 
-		Instance.TNObjectSendMessage(false, SendTarget.Others, false, null, Instance.tnObject, (byte)NetFunctionCall.PingRequest, (byte)0);
+		Instance.TNObjectSendMessage(false, SendTarget.Others, false, null, Instance.tnObject, (byte)PTTRNet.RFC_Ping, (byte)0);
 	}
 	
-	[RFC((byte)NetFunctionCall.PingRequest)]
+	[RFC((byte)PTTRNet.RFC_Ping)]
 	[Skip]
 	protected void PingRequest(byte request)
 	{
@@ -996,7 +996,7 @@ public class NetworkManager : MonoBehaviour
 			{
 				if(CurrentPacketSender.implementationObject != null)
 				{
-					Instance.TNObjectSendMessage(false, SendTarget.Specific, false, CurrentPacketSender.implementationObject, Instance.tnObject, (byte)NetFunctionCall.PingRequest, (byte)1);
+					Instance.TNObjectSendMessage(false, SendTarget.Specific, false, CurrentPacketSender.implementationObject, Instance.tnObject, (byte)PTTRNet.RFC_Ping, (byte)1);
 				}
 			}
 			else
@@ -1015,10 +1015,10 @@ public class NetworkManager : MonoBehaviour
 
 	public static void Handshake()
 	{
-		Instance.TNObjectSendMessage(false, SendTarget.Others, false, null, Instance.tnObject, (byte)NetFunctionCall.HandshakeRequest, (byte)0);
+		Instance.TNObjectSendMessage(false, SendTarget.Others, false, null, Instance.tnObject, (byte)PTTRNet.RFC_Handshake, (byte)0);
 	}
 
-	[Skip][RFC((byte)NetFunctionCall.HandshakeRequest)]
+	[Skip][RFC((byte)PTTRNet.RFC_Handshake)]
 	protected void HandshakeRequest(byte request)
 	{
 		if( CurrentPacketSender != null )
@@ -1104,7 +1104,7 @@ public class NetworkManager : MonoBehaviour
 		}
 	}
 
-	[Skip][RFC((byte)NetFunctionCall.SyncSessionInfo)]
+	[Skip][RFC((byte)PTTRNet.RFC_SyncSessionInfo)]
 	protected void SyncSessionInfo(int seed, ulong[] validPlayers, string serverLevel, int serverLevelInfo, ulong serverUGCLevelInfo)
 	{
 		SessionRandomSeed = seed;

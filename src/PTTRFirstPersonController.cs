@@ -219,9 +219,9 @@ public class PTTRFirstPersonController : MonoBehaviour
 
         RotateView();
 
-        if(PTTRPlayer.CanControl && InputSystem.GetButtonDown(InputInfo.Jump) && groundAngle <= m_CharacterController.slopeLimit)
+        if(PTTRPlayer.CanControl && InputSystem.GetButtonDown(InputSystem.ActionJump) && groundAngle <= m_CharacterController.slopeLimit)
             jumpButtonPressedTime = Time.time + (m_CharacterController.isGrounded ? 2f : 0.1f);
-        m_Crouching = PTTRPlayer.CanControl && InputSystem.GetButton(InputInfo.Crouch);
+        m_Crouching = PTTRPlayer.CanControl && InputSystem.GetButton(InputSystem.ActionCrouch);
         if(m_Crouching) {
             if (timeSinceCrouch > 0) {
                 startedCrouchTime = Time.time;
@@ -405,7 +405,7 @@ public class PTTRFirstPersonController : MonoBehaviour
                     // networked action updates
                     if (NetworkManager.IsMultiplayer)
                     {
-                        NetPlayerManager.Instance.SendPlayerAction(PlayerActionType.JUMP, false);
+                        NetPlayerManager.Instance.SendPlayerAction(NetPlayerModel.Action_Jump, false);
                     }
                 }
             }
@@ -580,8 +580,8 @@ public class PTTRFirstPersonController : MonoBehaviour
     private void GetInput(out float speed)
     {
         // Read input
-        float horizontal = InputSystem.GetAxis(InputInfo.Horizontal);
-        float vertical = InputSystem.GetAxis(InputInfo.Vertical);
+        float horizontal = InputSystem.GetAxis(InputSystem.ActionStrafe);
+        float vertical = InputSystem.GetAxis(InputSystem.ActionMoveForward);
 
         // no input controls if the player can't control
         if (!PTTRPlayer.CanControl)
@@ -595,7 +595,7 @@ public class PTTRFirstPersonController : MonoBehaviour
 #if !MOBILE_INPUT
         // On standalone builds, walk/run speed is modified by a key press.
         // keep track of whether or not the character is walking or running
-        m_IsWalking = !InputSystem.GetButton(InputInfo.Sprint);
+        m_IsWalking = !InputSystem.GetButton(InputSystem.ActionRun);
 #endif
         // set the desired speed to be walking or running
 

@@ -391,7 +391,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 			{
 				if (power >= SniperRequiredPower && !sniping)
 				{
-					if (CanControl && InputSystem.GetButtonDown(InputSystem.Button.Button_Power_3))
+					if (CanControl && InputSystem.GetButtonDown(InputSystem.ActionPower3))
 					{
 						Power3();
 					}
@@ -418,7 +418,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 			{
 				if (power >= RageRequiredPower && !raging)
 				{
-					if (CanControl && InputSystem.GetButtonDown(InputSystem.Button.Button_Power_2))
+					if (CanControl && InputSystem.GetButtonDown(InputSystem.ActionPower2))
 					{
 						Power2();
 					}
@@ -444,7 +444,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 
 			if (!sniping && !raging && power >= ForcePushRequiredPower)
 			{
-				if (CanControl && InputSystem.GetButtonDown(InputSystem.Button.Button_Power_1))
+				if (CanControl && InputSystem.GetButtonDown(InputSystem.ActionPower1))
 				{
 					Power1();
 				}
@@ -487,7 +487,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 		float t = 0.5f;
 		while(true)
 		{
-			bool pickupButton = CanControl && InputSystem.GetButton(InputSystem.Button.Button_Pickup);
+			bool pickupButton = CanControl && InputSystem.GetButton(InputSystem.ActionPickUp);
 
 			while(t > 0f)
 			{

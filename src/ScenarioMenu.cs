@@ -108,7 +108,7 @@ public class ScenarioMenu : MonoBehaviour
 		if (!toggleCoop.isOn && NetworkManager.IsMultiplayer)
 			forceCoop = true;
 
-		if(forceCoop || InputSystem.GetButtonDown(Action.Make_Some_A_Noise))
+		if(forceCoop || InputSystem.GetButtonDown(InputSystem.ActionUIToggleMultiplayer))
 		{
 			bool isCoop = toggleCoop.isOn;
 			toggleSingle.isOn = isCoop;
@@ -116,7 +116,7 @@ public class ScenarioMenu : MonoBehaviour
 
 			SetMultiplayer(isCoop ? 0 : 1);
 		}
-        if (InputSystem.GetButtonDown(Action.Specialized))
+        if (InputSystem.GetButtonDown(InputSystem.ActionUITogglePlayMode))
         {
 			if(baseMenu.IsCurrentMenuArea(levelSetupMenuArea)) {
 				if(toggleStandard.isOn)
@@ -154,7 +154,7 @@ public class ScenarioMenu : MonoBehaviour
 
 		if(isControllerFocused && inLevelSelect)
 		{
-			float axis = InputSystem.GetAxis(Action.Move_Horizontal);
+			float axis = InputSystem.GetAxis(InputSystem.ActionUIHorizontal);
 			if(Time.time - lastLevelChangeTime > MinTimeBetweenLevelSelectChanges ||
 			   (Mathf.Abs(axis) > 0.25f && Mathf.Abs(previousHorizontalInput) <= 0.25f))
 			{
@@ -300,13 +300,13 @@ public class ScenarioMenu : MonoBehaviour
 		else
 		{
 			toggleChallenge.gameObject.SetActive(false);
-			ForceSetPlayMode((int)PlayMode.Standard);
+			ForceSetPlayMode(PaintTheTownRed.PlayMode_Standard);
 		}
 	}
 
 	public void ForceSetPlayMode(int playMode)
 	{
-		if(playMode == (int)PlayMode.Standard)
+		if(playMode == PaintTheTownRed.PlayMode_Standard)
 		{
 			toggleStandard.isOn = true;
 			toggleChallenge.isOn = false;
@@ -325,7 +325,7 @@ public class ScenarioMenu : MonoBehaviour
     {
 		bool inLevelSetup = baseMenu.IsCurrentMenuArea(levelSetupMenuArea);
 		selectedPlayMode = playMode;
-		if(playMode == (int)PlayMode.Standard && toggleStandard.isOn)
+		if(playMode == PaintTheTownRed.PlayMode_Standard && toggleStandard.isOn)
 		{
 			ObjectUtils.DeactivateGameobjects(challengeObjects);
 			ObjectUtils.DeactivateGameobjects(challengeObjectsInLevelSetup);
@@ -339,7 +339,7 @@ public class ScenarioMenu : MonoBehaviour
 			playButtonNav.selectOnLeft = playButtonStandardLeftSelect;
 			playButton.navigation = playButtonNav;
 		}
-		else if(playMode == (int)PlayMode.Challenge && toggleChallenge.isOn)
+		else if(playMode == PaintTheTownRed.PlayMode_Challenge && toggleChallenge.isOn)
 		{
 			ObjectUtils.DeactivateGameobjects(standardObjects);
 			ObjectUtils.DeactivateGameobjects(standardObjectsInLevelSetup);
@@ -409,7 +409,7 @@ public class ScenarioMenu : MonoBehaviour
 		if(!NetworkManager.IsMultiplayer)
 		{
 
-			if(selectedPlayMode == (int)PlayMode.Challenge)
+			if(selectedPlayMode == PaintTheTownRed.PlayMode_Challenge)
 			{
 				DifficultyManager.SetMode(true);
 			}
@@ -437,7 +437,7 @@ public class ScenarioMenu : MonoBehaviour
 	
 	public string SelectedPlayModeSuffix()
 	{
-		if(selectedPlayMode == (int)PlayMode.Standard)
+		if(selectedPlayMode == PaintTheTownRed.PlayMode_Standard)
 		{
 			return "-Standard";
 		}

@@ -11,8 +11,8 @@ public class ScrollWithRightStick : MonoBehaviour
 	
 	void Update ()
 	{
-		float xAxis = InputSystem.GetAxis(Action.Look_Horizontal);
-		float yAxis = InputSystem.GetAxis(Action.Look_Vertical);
+		float xAxis = InputSystem.GetAxis(InputSystem.ActionUIRightScrollLeftRight);
+		float yAxis = InputSystem.GetAxis(InputSystem.ActionUIRightScrollUpDown);
 
 		if(scrollRect.horizontal && Mathf.Abs(xAxis) > 0.05f)
 		{

@@ -36,7 +36,7 @@ public static bool DoorsOpen=false;
 	}//End Update()
 	
 	
-	[TNet.RFC( (byte)RFCCommand.FUNCTION_CALL )]
+	[TNet.RFC( (byte)PTTRNet.RFC_SyncDoorOpen )]
 	public void OpenDoors (byte action=0){
 
 		// send RPC to host
@@ -45,7 +45,7 @@ public static bool DoorsOpen=false;
 			if(action==0){ //if from button
 				if( ! DoorsOpen ){  ///opening one at a time
 				// call sever function
-				NetworkManager.Instance.TNObjectSendMessage( true, NetworkManager.SendTarget.Host, false ,null, tnObject, (byte)(RFCCommand.FUNCTION_CALL), action=1 );			
+				NetworkManager.Instance.TNObjectSendMessage( true, NetworkManager.SendTarget.Host, false ,null, tnObject, (byte)(PTTRNet.RFC_SyncDoorOpen), action=1 );			
 				}
 			}
 			else if(action==2){ // from server
@@ -64,7 +64,7 @@ public static bool DoorsOpen=false;
 	private IEnumerator OpenDoorsRoutine(){
 //tell other players door is open
 		if(NetworkManager.IsMultiplayer){
- 			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, (byte)RFCCommand.FUNCTION_CALL, (byte)2);
+ 			NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Host, false, null, tnObject, (byte)PTTRNet.RFC_SyncDoorOpen, (byte)2);
 		}
 		
 		float t=0.75f;

@@ -75,7 +75,6 @@ public class WeaponAttack : MonoBehaviour
 	[NonSerialized] public WeaponBase currentWeapon;
 	[NonSerialized] public bool isSwinging;
 	[NonSerialized] public bool isStabbing;
-	[NonSerialized] public bool isKicking;
 	[NonSerialized] public float throwCharge;
 
 	PTTRPlayer playerComponent;
@@ -91,6 +90,7 @@ public class WeaponAttack : MonoBehaviour
 	AttackType pendingAttack = AttackType.None;
 	bool pendingCharged;
 
+	bool isKicking;
 	bool chargingAttack;
 	float attackChargeStartTime;
 	bool chargingThrow;
@@ -212,7 +212,7 @@ public class WeaponAttack : MonoBehaviour
 			return;
 		}
 
-		UpdateHighlight(currentWeapon == null && !player.raging);
+		UpdateHighlight(!player.raging);
 
 		// Block while the button is held and nothing else is going on.
 		bool block = InputSystem.GetButton(InputSystem.ActionBlock) && attackPhase == AttackPhase.None && !chargingAttack && !chargingThrow;
@@ -469,9 +469,9 @@ public class WeaponAttack : MonoBehaviour
 		if (weapon == attackWeapon && attackPhase == AttackPhase.Hitting)
 		{
 			SetTrigger(isKicking ? legsAnimator : armsAnimator, AnimHitSomething);
-			StopHitting();
 			float windUp, hitting, recover;
 			GetTimings(attackType, out windUp, out hitting, out recover);
+			StopHitting();
 			phaseEndTime = AttackClock() + recover;
 		}
 	}
@@ -782,7 +782,7 @@ public class WeaponAttack : MonoBehaviour
 			else if (EntityManager.HighlightedWeapon != null || EntityManager.HighlightedButton != null)
 				EntityManager.UnHighlightWeaponorButton();
 
-			bool showHelp = weapon != null || button != null;
+			bool showHelp = (weapon != null || button != null) && currentWeapon == null;
 			if (showHelp != showingPickupHelp)
 			{
 				showingPickupHelp = showHelp;

@@ -92,7 +92,7 @@ public class WorldButton : MonoBehaviour {
         if(NetworkManager.IsMultiplayer && syncButtonPresses)
 		{
 		// send other computers a message that an event occured
-            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, (byte)RFCCommand.BUTTON_PRESS_SYNC, pressed ?(byte)1:(byte)0);
+            NetworkManager.Instance.TNObjectSendMessage(true, NetworkManager.SendTarget.Others, false, null, tnObject, (byte)PTTRNet.RFC_SyncButtonPress, pressed ?(byte)1:(byte)0);
         }
     }
 
@@ -169,7 +169,7 @@ public class WorldButton : MonoBehaviour {
 
     }
     
-    [RFC((byte)RFCCommand.BUTTON_PRESS_SYNC)]
+    [RFC((byte)PTTRNet.RFC_SyncButtonPress)]
 	public void ButtonPressOnOther( byte wasPressed )
 	{// sync for single player functions
 		dontSync = true;

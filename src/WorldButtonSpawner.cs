@@ -25,7 +25,7 @@ public class WorldButtonSpawner : WorldButtonAction {
             for (int i = 0; i < numWeaponsToSpawn; i++)
             {
             	if( SpawnedWeaponCount < MaxWeaponSpawns ){
-                spawnArea.SpawnWeapon(weapons[Random.Range(0, weapons.Length)]);
+                spawnArea.SpawnWeapon(weapons[Random.Range(0, weapons.Length)], 1);
 				SpawnedWeaponCount++;
 				}
             }

@@ -16,7 +16,7 @@ namespace UnityEngine
 
 		public static void ExecuteCommandBuffer(CommandBuffer buffer) { }
 
-
+		public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
 
 		public static void SetRenderTarget(RenderTexture rt, int mipLevel, CubemapFace face) { RenderTexture.active = rt; }
 	}

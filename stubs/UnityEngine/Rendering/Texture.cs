@@ -1,12 +1,11 @@
 // Stand-in for UnityEngine's textures (Unity is not here): Texture, Texture2D, Cubemap, RenderTexture and Sprite.
-// Texture2D keeps its pixels (rows bottom-up as in Unity) and really encodes JPG/PNG and decodes images through ImageSharp;
+// Texture2D keeps its pixels (rows bottom-up as in Unity) and really encodes JPG and decodes PNG/JPG through ImageSharp;
 // Cubemap keeps its face pixels; RenderTexture keeps its settings. Nothing is rendered on a GPU, ReadPixels reads nothing.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Formats.Jpeg;
-using SixLabors.ImageSharp.Formats.Png;
 using SixLabors.ImageSharp.PixelFormats;
 using UnityEngine.Rendering;
 
@@ -149,12 +148,8 @@ namespace UnityEngine
 
 		public void Apply() { }
 
-		public void Apply(bool updateMipmaps) { }
-
 		// There is no screen or render target to read from: the pixels stay as they are.
 		public void ReadPixels(Rect source, int destX, int destY) { }
-
-		public byte[] EncodeToPNG() { return Encode(new PngEncoder()); }
 
 		public byte[] EncodeToJPG() { return EncodeToJPG(75); }
 
