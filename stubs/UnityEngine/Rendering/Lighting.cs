@@ -42,7 +42,7 @@ namespace UnityEngine
 		public float shadowStrength = 1f;
 		public int cullingMask = -1;
 		public Texture cookie;
-		public LightRenderMode renderMode = LightRenderMode.Auto;
+
 	}
 
 	public class ReflectionProbe : Behaviour
