@@ -14,8 +14,18 @@ namespace UnityEngine
 		public float length { get { return m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f; } }
 	}
 
+	public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
+
+	// No sound is mixed here, so the spectrum is silence.
+	public class AudioListener : Behaviour
+	{
+		public static void GetSpectrumData(float[] samples, int channel, FFTWindow window) { Array.Clear(samples, 0, samples.Length); }
+	}
+
 	public class AudioSource : Behaviour
 	{
+		public void GetSpectrumData(float[] samples, int channel, FFTWindow window) { Array.Clear(samples, 0, samples.Length); }
+
 		public AudioClip clip;
 		public float volume = 1f;
 		public float pitch = 1f;

@@ -87,6 +87,7 @@ namespace UnityEngine
 				if (GetComponent(require.m_Type0) == null)
 					AddComponent(require.m_Type0);
 			Component c = (Component)NewInstance(componentType);
+			FillSerializedDefaults(c);
 			Attach(c);
 			if (c is MonoBehaviour)
 				((MonoBehaviour)c).Refresh();

@@ -341,6 +341,31 @@ namespace UnityEngine
 			return IsEngineType(t) || t.IsSerializable;
 		}
 
+		// Unity's serializer never leaves a script's serialized field null: a new component gets "" for strings, empty
+		// arrays and lists, and a new instance of each [Serializable] class.
+		internal static void FillSerializedDefaults(object obj, int depth = 0)
+		{
+			for (Type t = obj.GetType(); t != null && !IsCoreType(t) && !IsEngineType(t); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!IsSerialized(f) || f.GetValue(obj) != null)
+						continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string))
+						f.SetValue(obj, "");
+					else if (ft.IsArray)
+						f.SetValue(obj, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+						f.SetValue(obj, Activator.CreateInstance(ft));
+					else if (depth < 4 && ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						object value = Activator.CreateInstance(ft);
+						FillSerializedDefaults(value, depth + 1);
+						f.SetValue(obj, value);
+					}
+				}
+		}
+
 		// Copies the fields declared below the engine's base classes; script fields follow Unity's serializer,
 		// engine-side fields (UnityEngine.*) are all copied except delegates (listeners added at run time).
 		static void CopyFields(object src, object dst, Type type, Dictionary<Object, Object> map, int depth)

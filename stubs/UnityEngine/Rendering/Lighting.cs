@@ -42,7 +42,7 @@ namespace UnityEngine
 		public float shadowStrength = 1f;
 		public int cullingMask = -1;
 		public Texture cookie;
-
+		public LightRenderMode renderMode = LightRenderMode.Auto;
 	}
 
 	public class ReflectionProbe : Behaviour
@@ -94,7 +94,7 @@ namespace UnityEngine
 	{
 		public static float shadowDistance = 150f;
 		public static int vSyncCount = 1;
-		public static int masterTextureLimit;
+
 	}
 
 	public static class RenderSettings
