@@ -157,6 +157,7 @@ public class GameManager : MonoBehaviour
         IsArena = levelToLoad == "Arena";
         IsUGC = levelToLoad == "LevelEditorPlay";
         InMenu = PaintTheTownRed.IsMenu(levelToLoad);
+        if (!InMenu) LastGameLevel = levelToLoad;
         ArenaEnd = false;
         PausedFromOverlay = false;
         LevelTime = 0;

@@ -1,8 +1,30 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
-public class LevelTests : GameTest
+public class LevelTests : PlayTest
 {
+	[Fact]
+	public void ScenarioIsPlayedInTheChosenModeAndRestartsTheSameLevel()
+	{
+		GameScenes.CreateManagers();
+		GameScenes.CreateEntityManager();
+		GameScenes.CreateLoadingScreen();
+		GameScenes.CreateScenarioMenu(PaintTheTownRed.LevelIndex_Prison, PaintTheTownRed.PlayMode_Challenge).Play();
+		Host.Step();
+		Assert.Equal("Prison-Challenge", SceneManager.GetActiveScene().name);
+		GameScenes.CreateLevel();
+		Host.Step();
+		Assert.False(GameManager.InMenu);
+		Assert.True(DifficultyManager.ChallengeMode);
+
+		GameScenes.CreateLoadingScreen();
+		GameManager.RestartLevel();
+		Host.Step();
+		Assert.Equal("Prison-Challenge", SceneManager.GetActiveScene().name);
+		Assert.True(errors.Count == 0, string.Join("\n", errors));
+	}
+
 	[Fact]
 	public void LevelNamesJoinAndSplitTheirPlayMode()
 	{

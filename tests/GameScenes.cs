@@ -1,0 +1,159 @@
+// The objects the game's scenes would hold for the main menu, a played level and the arena, built in code with the
+// plainest values (scenes hold no content here), and the game's static state a new run starts with.
+using System.Collections.Generic;
+using TNet;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+
+public abstract class PlayTest : GameTest
+{
+	protected readonly List<string> errors = new List<string>();
+
+	protected PlayTest()
+	{
+		GameManager.InMenu = true;
+		GameManager.Paused = false;
+		GameManager.IsDead = false;
+		GameManager.HasWon = false;
+		GameManager.IsArena = false;
+		GameManager.IsUGC = false;
+		GameManager.ArenaEnd = false;
+		GameManager.LastGameLevel = string.Empty;
+		GameManager.LoadedNewLevel = false;
+		DifficultyManager.SetMode(false);
+		LevelModifiers.ActiveModifiers.Clear();
+		LevelModifiers.ModifiersBitmask = 0ul;
+		TimeScaleManager.SetTimeScale(1f);
+		Application.logMessageReceived += (message, stack, type) =>
+		{
+			// Steam is not running here: its refusal is the one error every run logs.
+			if ((type == LogType.Error || type == LogType.Exception) && !message.StartsWith("[Steamworks.NET] SteamAPI_Init() failed"))
+			{
+				errors.Add(message + "\n" + stack);
+			}
+		};
+	}
+}
+
+static class GameScenes
+{
+	// The first scene's root kept across loads, with the managers the game uses from its first frame.
+	public static GameObject CreateManagers()
+	{
+		GameObject managers = new GameObject("Managers");
+		managers.SetActive(false);
+		managers.AddComponent<SteamManager>();
+		managers.AddComponent<GameManager>();
+		managers.AddComponent<InputSystem>();
+		managers.AddComponent<GraphicsManager>();
+		managers.AddComponent<LocalisationManager>();
+		JALVIRIOSoundManager soundManager = managers.AddComponent<JALVIRIOSoundManager>();
+		AudioMixer mixer = new AudioMixer();
+		soundManager.defaultAudioMixerGroup = new AudioMixerGroup(mixer);
+		soundManager.soundTypeMixers = new AudioMixerGroup[3];
+		for (int i = 0; i < soundManager.soundTypeMixers.Length; i++)
+		{
+			soundManager.soundTypeMixers[i] = new AudioMixerGroup(mixer);
+		}
+		managers.AddComponent<ControlMapperHelper>();
+		managers.AddComponent<TNObject>().uid = 1;
+		managers.AddComponent<SteamNetworkManager>();
+		managers.AddComponent<NetSceneManager>();
+		managers.AddComponent<NetObjectManager>();
+		GameObject netPlayers = Child(managers, "NetPlayerManager");
+		netPlayers.AddComponent<TNObject>().uid = 2;
+		netPlayers.AddComponent<NetPlayerManager>();
+		managers.SetActive(true);
+		return managers;
+	}
+
+	public static GameObject Child(GameObject parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.SetParent(parent.transform, false);
+		return child;
+	}
+
+	// A UI panel: a CanvasGroup with the FinalMenuTransition the menus fade it with.
+	public static CanvasGroup Panel(string name)
+	{
+		GameObject panel = new GameObject(name);
+		panel.AddComponent<RectTransform>();
+		panel.AddComponent<FinalMenuTransition>();
+		return panel.AddComponent<CanvasGroup>();
+	}
+
+	// The main menu scene: FinalMenu and the hub with its panels.
+	public static FinalMenuMainMenu CreateMainMenu()
+	{
+		CreateEntityManager();
+		new GameObject("FinalMenu").AddComponent<FinalMenu>();
+		GameObject hub = new GameObject("MainMenu");
+		hub.SetActive(false);
+		hub.AddComponent<FinalMenuTransition>();
+		FinalMenuMainMenu menu = hub.AddComponent<FinalMenuMainMenu>();
+		menu.childGroups = new[] { Panel("Buttons") };
+		menu.scenariosSoloGroup = Panel("ScenariosSolo");
+		menu.arenaSoloGroup = Panel("ArenaSolo");
+		menu.coopGroup = Panel("Coop");
+		menu.optionsGroup = Panel("Options");
+		menu.userLevelsGroup = Panel("UserLevels");
+		menu.creditsGroup = Panel("Credits");
+		menu.beneathGroup = Panel("Beneath");
+		menu.sectionGroups = new[] { menu.scenariosSoloGroup, menu.arenaSoloGroup, menu.coopGroup, menu.optionsGroup, menu.userLevelsGroup, menu.creditsGroup, menu.beneathGroup };
+		hub.SetActive(true);
+		return menu;
+	}
+
+	// The managers object of the menu and of every level.
+	public static EntityManager CreateEntityManager()
+	{
+		GameObject holder = new GameObject("EntityManager");
+		holder.SetActive(false);
+		EntityManager entityManager = holder.AddComponent<EntityManager>();
+		entityManager.skeletonFlashMat = new Material(Shader.Find("Standard"));
+		holder.SetActive(true);
+		return entityManager;
+	}
+
+	// GameManager.LoadLevel shows a loading screen, a prefab loaded from Resources; there are no prefabs here, so the
+	// test puts the instance the prefab would give in the scene being left.
+	public static LoadingScreen CreateLoadingScreen()
+	{
+		GameObject screen = new GameObject("LoadingScreen");
+		screen.SetActive(false);
+		LoadingScreen loadingScreen = screen.AddComponent<LoadingScreen>();
+		loadingScreen.timeouts = Child(screen, "Timeouts");
+		screen.SetActive(true);
+		return loadingScreen;
+	}
+
+	// The scenario panel of the main menu with its level and mode scrollers at the given entries (only Play is used).
+	public static FinalMenuScenarios CreateScenarioMenu(int levelIndex, int modeIndex)
+	{
+		GameObject panel = new GameObject("ScenariosSolo");
+		panel.SetActive(false);
+		FinalMenuScenarios scenarios = panel.AddComponent<FinalMenuScenarios>();
+		scenarios.levelScroller = Child(panel, "Level").AddComponent<FinalMenuScrollerButton>();
+		scenarios.levelScroller.index = levelIndex;
+		scenarios.modeScroller = Child(panel, "Mode").AddComponent<FinalMenuScrollerButton>();
+		scenarios.modeScroller.index = modeIndex;
+		return scenarios;
+	}
+
+	// What every played level holds: the managers reset, the managers object, the level's settings and progression.
+	public static LevelProgression CreateLevel(params LevelProgression.ProgressStage[] stages)
+	{
+		new GameObject("AddMissingManagers").AddComponent<AddMissingManagers>();
+		CreateEntityManager();
+		new GameObject("Level").AddComponent<Level>();
+		GameObject progressionObject = new GameObject("LevelProgression");
+		progressionObject.SetActive(false);
+		LevelProgression progression = progressionObject.AddComponent<LevelProgression>();
+		progression.stages = stages;
+		progression.levelCompleteCameraPositions = new[] { Child(progressionObject, "EndCamera").transform };
+		progressionObject.SetActive(true);
+		return progression;
+	}
+}

@@ -1,0 +1,33 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class MenuTests : PlayTest
+{
+	[Fact]
+	public void MainMenuOpensItsSectionsAndTheLevelEditor()
+	{
+		GameScenes.CreateManagers();
+		SceneManager.LoadScene("FinalMenu");
+		Host.Step();
+		FinalMenuMainMenu menu = GameScenes.CreateMainMenu();
+		Host.Run(3);
+		System.Console.WriteLine(string.Join("\n", errors));
+
+		menu.ArenaSolo();
+		Host.Run(60);
+		Assert.Equal(1f, menu.arenaSoloGroup.alpha);
+		Assert.True(menu.arenaSoloGroup.interactable);
+		Assert.Equal(0f, menu.childGroups[0].alpha);
+
+		menu.Show();
+		Assert.False(menu.arenaSoloGroup.interactable);
+		Assert.Equal(1f, menu.childGroups[0].alpha);
+
+		GameScenes.CreateLoadingScreen();
+		menu.LevelEditor();
+		Host.Step();
+		Assert.Equal("LevelEditor", SceneManager.GetActiveScene().name);
+		Assert.True(errors.Count == 0, string.Join("\n----\n", errors));
+	}
+}
