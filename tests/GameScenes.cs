@@ -75,6 +75,15 @@ static class GameScenes
 		return child;
 	}
 
+	// A menu button: the button and the element that labels it.
+	public static FinalMenuStandardButton Button(GameObject parent, string name)
+	{
+		GameObject button = Child(parent, name);
+		button.AddComponent<RectTransform>();
+		button.AddComponent<JALVIRIOButton>();
+		return button.AddComponent<FinalMenuStandardButton>();
+	}
+
 	// A UI panel: a CanvasGroup with the FinalMenuTransition the menus fade it with.
 	public static CanvasGroup Panel(string name)
 	{
@@ -155,5 +164,86 @@ static class GameScenes
 		progression.levelCompleteCameraPositions = new[] { Child(progressionObject, "EndCamera").transform };
 		progressionObject.SetActive(true);
 		return progression;
+	}
+
+	// The player: character controller, first-person controller, arms and the camera rig.
+	public static PTTRPlayer CreatePlayer()
+	{
+		GameObject playerObject = new GameObject("PTTRPlayer");
+		playerObject.SetActive(false);
+		playerObject.AddComponent<CharacterController>();
+		playerObject.AddComponent<PTTRFirstPersonController>();
+		playerObject.AddComponent<WeaponAttack>();
+		PTTRPlayer player = playerObject.AddComponent<PTTRPlayer>();
+		GameObject camera = Child(Child(playerObject, "CameraParent"), "MainCamera");
+		camera.tag = "MainCamera";
+		player.mainCamera = camera.AddComponent<Camera>();
+		player.bodyMaterials = new[] { new Material(Shader.Find("Standard")) };
+		playerObject.SetActive(true);
+		return player;
+	}
+
+	// The level's exit: shown once every enemy is down, a trigger the player walks into.
+	public static LevelExitZone CreateExitZone()
+	{
+		GameObject zone = new GameObject("LevelExitZone");
+		zone.SetActive(false);
+		zone.AddComponent<TNObject>().uid = 10;
+		zone.AddComponent<MeshRenderer>();
+		zone.AddComponent<BoxCollider>().isTrigger = true;
+		LevelExitZone exit = zone.AddComponent<LevelExitZone>();
+		zone.SetActive(true);
+		return exit;
+	}
+
+	// The win/lose panel with its stats and buttons.
+	public static WinLoseUI CreateWinLoseUI()
+	{
+		GameObject panel = new GameObject("WinLoseUI");
+		panel.SetActive(false);
+		panel.AddComponent<RectTransform>();
+		panel.AddComponent<CanvasGroup>().alpha = 0f;
+		WinLoseUI ui = panel.AddComponent<WinLoseUI>();
+		ui.winText = Child(panel, "Win").AddComponent<Text>();
+		ui.loseText = Child(panel, "Lose").AddComponent<Text>();
+		ui.restartButton = Child(panel, "Restart");
+		ui.nextLevelButton = Child(panel, "Next");
+		ui.firstOption = ui.restartButton;
+		ui.returnToMenuText = Button(panel, "ReturnToMenu");
+		EndOfLevelStats stats = panel.AddComponent<EndOfLevelStats>();
+		stats.leftSideText = Child(panel, "LeftLabels").AddComponent<Text>();
+		stats.leftSideValuesText = Child(panel, "LeftValues").AddComponent<Text>();
+		stats.rightSideText = Child(panel, "RightLabels").AddComponent<Text>();
+		stats.rightSideValuesText = Child(panel, "RightValues").AddComponent<Text>();
+		panel.SetActive(true);
+		return ui;
+	}
+
+	// The pause menu every played level holds, with the GIF maker panel it shows beside it.
+	public static PauseMenu CreatePauseMenu()
+	{
+		GameObject panel = new GameObject("PauseMenu");
+		panel.SetActive(false);
+		panel.AddComponent<RectTransform>();
+		panel.AddComponent<CanvasGroup>().alpha = 0f;
+		PauseMenu pauseMenu = panel.AddComponent<PauseMenu>();
+		pauseMenu.resumeButtonText = new[] { Button(panel, "Resume") };
+		pauseMenu.restartLevelButtonText = new[] { Button(panel, "Restart") };
+		pauseMenu.returnToMenuText = new[] { Button(panel, "ReturnToMenu") };
+		pauseMenu.restartButton = pauseMenu.restartLevelButtonText[0].gameObject;
+		pauseMenu.gifMakerGroup = Panel("GifMaker");
+		pauseMenu.gifMakerGroup.alpha = 0f;
+		panel.SetActive(true);
+		return pauseMenu;
+	}
+
+	// Presses a Rewired action for one frame and lets it go.
+	public static void Press(int action)
+	{
+		Rewired.Player player = Rewired.ReInput.players.GetPlayer(0);
+		player.SetButton(action, true);
+		Host.Step();
+		player.SetButton(action, false);
+		Host.Step();
 	}
 }

@@ -1,0 +1,54 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class LevelEndTests : PlayTest
+{
+	// Plays the given level from the menu until its scene is up (the level's objects are built by the caller).
+	static void LoadFromMenu(string level)
+	{
+		GameScenes.CreateManagers();
+		GameScenes.CreateEntityManager();
+		GameScenes.CreateLoadingScreen();
+		GameManager.LoadLevel(level);
+		Host.Step();
+	}
+
+	[Fact]
+	public void ClearedLevelIsWonThroughItsExitAndShowsItsStats()
+	{
+		DifficultyManager.SetMode(true);
+		LoadFromMenu("Disco-Challenge");
+		LevelProgression progression = GameScenes.CreateLevel();
+		PTTRPlayer player = GameScenes.CreatePlayer();
+		LevelExitZone exit = GameScenes.CreateExitZone();
+		WinLoseUI winLose = GameScenes.CreateWinLoseUI();
+		Host.Step();
+		progression.SetNumEnemies(3);
+		EntityManager.StartCombat();
+		Host.Run(60);
+		Assert.False(exit.GetComponent<Collider>().enabled);
+
+		CharacterManager.EnemiesKilled = 3;
+		Host.Run(40);
+		Assert.True(exit.GetComponent<Collider>().enabled);
+		exit.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Host.Step();
+
+		Assert.True(GameManager.HasWon);
+		Assert.Equal(1f, winLose.GetComponent<CanvasGroup>().alpha);
+		Assert.True(winLose.winText.enabled);
+		Assert.False(winLose.loseText.enabled);
+		Assert.True(winLose.restartButton.activeSelf);
+		EndOfLevelStats stats = winLose.GetComponent<EndOfLevelStats>();
+		Assert.Equal("TIME:\nKILLS:", stats.leftSideText.text);
+		Assert.Matches(@"^00:01\.\d\d\n3 / 3$", stats.leftSideValuesText.text);
+
+		GameScenes.CreateLoadingScreen();
+		winLose.RestartLevel();
+		Host.Step();
+		Assert.Equal("Disco-Challenge", SceneManager.GetActiveScene().name);
+		Assert.True(errors.Count == 0, string.Join("\n", errors));
+	}
+}
