@@ -143,7 +143,7 @@ public class FinalMenuScenarios : MonoBehaviour
 	[Beebyte.Obfuscator.SkipRename]
 	public void Play()
 	{
-		DifficultyManager.SetMode(modeScroller.index == 1);
+		DifficultyManager.SetMode(PaintTheTownRed.DoesLevelHaveChallengeMode(levelScroller.index) && modeScroller.index == 1);
 		GameManager.LoadLevel(PaintTheTownRed.GetLevelName(levelScroller.index, modeScroller.index));
 	}
 }

@@ -246,4 +246,40 @@ static class GameScenes
 		player.SetButton(action, false);
 		Host.Step();
 	}
+
+	// A button in the world with the action it does when pressed; toggles stay down until pressed again.
+	public static WorldButton CreateWorldButton<T>(string name, bool toggle) where T : WorldButtonAction
+	{
+		GameObject buttonObject = new GameObject(name);
+		buttonObject.SetActive(false);
+		buttonObject.AddComponent<BoxCollider>();
+		buttonObject.AddComponent<T>();
+		WorldButton button = buttonObject.AddComponent<WorldButton>();
+		button.stayPressed = toggle;
+		buttonObject.SetActive(true);
+		return button;
+	}
+
+	// The Sandbox's own objects: the counters board and a button that drops weapons over a spawn area.
+	public static SandboxLevel CreateSandbox(int weaponsPerPress)
+	{
+		GameObject boardObject = new GameObject("SandboxLevel");
+		boardObject.SetActive(false);
+		SandboxLevel sandbox = boardObject.AddComponent<SandboxLevel>();
+		sandbox.enemiesSpawnedText = Child(boardObject, "Enemies").AddComponent<SimpleTextMesh>();
+		sandbox.weaponsSpawnedText = Child(boardObject, "Weapons").AddComponent<SimpleTextMesh>();
+		boardObject.SetActive(true);
+
+		GameObject area = new GameObject("SpawnArea");
+		area.AddComponent<MeshRenderer>();
+		GameObject weapon = new GameObject("Bat");
+		weapon.AddComponent<Rigidbody>();
+		weapon.AddComponent<BoxCollider>();
+		WorldButton spawner = CreateWorldButton<WorldButtonSpawner>("SpawnWeapons", false);
+		WorldButtonSpawner action = spawner.GetComponent<WorldButtonSpawner>();
+		action.spawnArea = area.AddComponent<SpawnArea>();
+		action.weapons = new[] { weapon.AddComponent<Weapon>() };
+		action.numWeaponsToSpawn = weaponsPerPress;
+		return sandbox;
+	}
 }
