@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 
 public class ServerListManager : MonoBehaviour
 {
-    public const string BaseURL = "http://www.gameservers.example/lobby/servers/";
+    public static string BaseURL = "http://www.gameservers.example/lobby/servers/";
     public const string AddServerPage = "addserver.php";
     public const string UpdateServerPage = "updateserver.php";
     public const string RemoveServerPage = "removeserver.php";
@@ -197,7 +197,7 @@ public class ServerListManager : MonoBehaviour
 
     public IEnumerator DownloadServerList(ServerListCallback callback)
     {
-        var listDownload = new WWW("http://www.gameservers.example/lobby/servers/getserverlist.php");
+        var listDownload = new WWW(BaseURL + GetServerListPage);
 
         yield return listDownload;
 
