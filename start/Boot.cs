@@ -1,0 +1,73 @@
+// The first scene ("Splash") as Unity's player would load it: the objects the game's code uses from the first frame,
+// with the plain values their inspector fields would hold. Scenes are not written here, so this builds them in code;
+// it holds no game logic (the game's own Awake/OnEnable/Start do the rest once the objects are active).
+using TNet;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+
+public static class Boot
+{
+	public const string MainMenuScene = "FinalMenu";
+
+	// Builds the Splash scene's objects and activates them (Awake and OnEnable run now, Start on the first frame).
+	// Returns the root kept across loads.
+	public static GameObject CreateFirstScene()
+	{
+		// One root kept across loads with the managers (GameManager, InputSystem, GraphicsManager and SteamManager
+		// mark it DontDestroyOnLoad themselves). Built inactive so every field is set before Awake, as in a scene.
+		GameObject managers = new GameObject("Managers");
+		managers.SetActive(false);
+
+		managers.AddComponent<SteamManager>();
+
+		managers.AddComponent<GameManager>();
+
+		managers.AddComponent<InputSystem>();
+		managers.AddComponent<GraphicsManager>();
+		managers.AddComponent<LocalisationManager>();
+
+		JALVIRIOSoundManager soundManager = managers.AddComponent<JALVIRIOSoundManager>();
+		AudioMixer mixer = new AudioMixer();
+		soundManager.defaultAudioMixerGroup = new AudioMixerGroup(mixer);
+		soundManager.soundTypeMixers = new AudioMixerGroup[3];
+		for (int i = 0; i < soundManager.soundTypeMixers.Length; i++)
+			soundManager.soundTypeMixers[i] = new AudioMixerGroup(mixer);
+
+		managers.AddComponent<ControlMapperHelper>();
+
+		// The network managers share the root's network object; the player manager has its own.
+		TNObject networkObject = managers.AddComponent<TNObject>();
+		networkObject.uid = 1;
+		managers.AddComponent<SteamNetworkManager>();
+		managers.AddComponent<NetSceneManager>();
+		managers.AddComponent<NetObjectManager>();
+
+		GameObject netPlayers = new GameObject("NetPlayerManager");
+		netPlayers.transform.SetParent(managers.transform, false);
+		TNObject netPlayersObject = netPlayers.AddComponent<TNObject>();
+		netPlayersObject.uid = 2;
+		netPlayers.AddComponent<NetPlayerManager>();
+
+		// The splash screen: a canvas with the fade image and the two texts SplashLoad fills.
+		GameObject splash = new GameObject("Splash");
+		splash.SetActive(false);
+		splash.AddComponent<Canvas>();
+		SplashLoad splashLoad = splash.AddComponent<SplashLoad>();
+		splashLoad.fadeImage = AddChild(splash, "Fade").AddComponent<Image>();
+		splashLoad.fadeImage.color = Color.black;
+		splashLoad.earlyAccessVersionText = AddChild(splash, "EarlyAccessVersion").AddComponent<Text>();
+		splashLoad.buildInfoText = AddChild(splash, "BuildInfo").AddComponent<Text>();
+
+		managers.SetActive(true);
+		splash.SetActive(true);
+		return managers;
+	}
+
+	static GameObject AddChild(GameObject parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.SetParent(parent.transform, false);
+		return child;
+	}
+}
