@@ -1,0 +1,232 @@
+// What the co-op, chat, leaderboard and older menu tests share: the game booted to its main menu as the start does, the
+// menu objects those scenes would hold (plainest values), and the way in behind the Steam gate: Steam's callbacks and the
+// packets its P2P thread would read are handed to the game's own private handlers, as Steam would hand them.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public abstract class CoopTest : GameTest, IDisposable
+{
+	protected readonly List<string> errors = new List<string>();
+
+	protected CoopTest()
+	{
+		NetChat.ClearMessages();
+		NetChat.ChatUpdated = false;
+		ServerListManager.thisServer = null;
+		NetworkManager.ServerListCompleteCallback = null;
+		NetworkManager.CurrentServerLevelName = string.Empty;
+		NetworkManager.CurrentServerLevelInfo = -1;
+		NetworkManager.CurrentServerUGCLevelInfo = 0;
+		NetworkManager.AllPlayersConnected = false;
+		FinalMenuMultiplayer.JoinServerID = null;
+		Application.logMessageReceived += (message, stack, type) =>
+		{
+			if (type == LogType.Error || type == LogType.Exception)
+			{
+				errors.Add(message);
+			}
+		};
+	}
+
+	// Leaving the game: the managers are destroyed (the network manager disconnects), and the lobby Steam would have
+	// closed on leaving is forgotten, since Steam is not here to answer LeaveLobby.
+	public new void Dispose()
+	{
+		base.Dispose();
+		typeof(SteamNetworkManager).GetField("CurrentLobbyID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, CSteamID.Nil);
+	}
+
+	// Steam is not running: its start-up fails and the lobby it would hold keeps no data; anything else logged is a fault.
+	protected void AssertOnlySteamAbsenceLogged()
+	{
+		errors.RemoveAll(e => e.Contains("SteamAPI_Init() failed") || e.StartsWith("SetLobbyData: Failed to set data."));
+		Assert.Empty(errors);
+	}
+
+	protected static SteamNetworkManager Net
+	{
+		get { return (SteamNetworkManager)NetworkManager.Instance; }
+	}
+
+	// Boots the game as the start does and runs frames until the main menu is up.
+	protected static void StartGame()
+	{
+		Boot.CreateFirstScene();
+		for (int frames = 0; SceneManager.GetActiveScene().name != Boot.MainMenuScene && frames < 3600; frames++)
+		{
+			Host.Step();
+		}
+	}
+
+	// Steam hands a callback or a call result to the handler the game registered for it.
+	protected static void SteamCallback(object handlerOwner, string handler, params object[] data)
+	{
+		Type[] types = Array.ConvertAll(data, d => d.GetType());
+		MethodInfo method = handlerOwner.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, types, null);
+		method.Invoke(handlerOwner, data);
+	}
+
+	// The host, alone in a lobby Steam has just created for the hosted game.
+	protected static void EnterLobbyAsHost(ulong lobby)
+	{
+		SteamCallback(Net, "OnLobbyEnter", new LobbyEnter_t { m_ulSteamIDLobby = lobby });
+	}
+
+	// Another player in the lobby, as the game adds one when Steam reports a new lobby member; Steam names the player.
+	protected static NetworkManager.NetPlayer PlayerJoins(ulong steamID, string name)
+	{
+		NetworkManager.NetPlayer player = Net.CreatePlayerFromSteamPlayer(new CSteamID(steamID));
+		player.playerName = name;
+		player.state = NetworkManager.NetPlayer.State.Connecting;
+		Net.NewPlayerJoined(player);
+		return player;
+	}
+
+	// A packet another player's game sent with TNObjectSendMessage, as the P2P receive thread reads it off the wire:
+	// encoded by the game's own packet writer, queued for the next frame's Update.
+	protected static void PacketArrives(NetworkManager.NetPlayer from, uint objectID, byte rfc, params object[] parameters)
+	{
+		SteamNetworkManager net = Net;
+		TNet.TNObject target = TNet.TNObject.Find(1, objectID);
+		Invoke(net, "PrepareTNObjectPacket", target, rfc, parameters, false);
+		System.IO.MemoryStream stream = (System.IO.MemoryStream)Field(net, "memoryStream");
+		byte[] packet = new byte[(int)stream.Position];
+		Array.Copy(stream.GetBuffer(), packet, packet.Length);
+		Invoke(net, "AddPacketForProcessing", (byte)0, packet, (CSteamID)from.implementationObject);
+	}
+
+	static object Invoke(object owner, string method, params object[] args)
+	{
+		return owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, args);
+	}
+
+	protected static object Field(object owner, string field)
+	{
+		for (Type t = owner.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+			if (f != null)
+			{
+				return f.GetValue(owner);
+			}
+		}
+		throw new MissingFieldException(owner.GetType().Name, field);
+	}
+}
+
+static class CoopScenes
+{
+	// A component on an inactive object of its own with a RectTransform; every empty public field of an engine type
+	// gets a fresh object, and every empty field of one of the game's UI types a built one. The caller activates it.
+	public static T Build<T>(string name, Transform parent = null, int depth = 0) where T : Component
+	{
+		return (T)Build(typeof(T), name, parent, depth);
+	}
+
+	static Component Build(Type type, string name, Transform parent, int depth)
+	{
+		GameObject holder = new GameObject(name);
+		holder.SetActive(false);
+		if (parent != null)
+		{
+			holder.transform.SetParent(parent, false);
+		}
+		holder.AddComponent<RectTransform>();
+		if (typeof(Selectable).IsAssignableFrom(type))
+		{
+			holder.AddComponent<Image>();
+		}
+		if (type == typeof(FinalMenuScrollerButton) || type == typeof(FinalMenuStandardButton))
+		{
+			holder.AddComponent<JALVIRIOButton>();
+		}
+		Component component = holder.AddComponent(type);
+		Fill(component, depth);
+		if (component is FinalMenuScrollerButton)
+		{
+			((FinalMenuScrollerButton)component).labels = new[] { "0", "1", "2", "3", "4" };
+		}
+		else if (component is TabMenu)
+		{
+			((TabMenu)component).tabNames = new[] { "HOST", "JOIN" };
+			((TabMenu)component).tabObjects = new[] { new GameObject("HostTab"), new GameObject("JoinTab") };
+		}
+		else if (component is FinalMenuAnyLevelSelect)
+		{
+			((FinalMenuAnyLevelSelect)component).subscribedUGCPanel.AddComponent<CanvasGroup>();
+		}
+		return component;
+	}
+
+	static void Fill(Component target, int depth)
+	{
+		foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+		{
+			Type type = field.FieldType;
+			object value = field.GetValue(target);
+			if (type.IsArray && value == null)
+			{
+				field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+			}
+			else if (type == typeof(GameObject) && (GameObject)value == null)
+			{
+				GameObject child = new GameObject(field.Name);
+				child.AddComponent<RectTransform>();
+				child.transform.SetParent(target.transform, false);
+				field.SetValue(target, child);
+			}
+			else if (typeof(Component).IsAssignableFrom(type) && (Component)value == null && depth < 3
+				&& !type.IsAbstract && (type.Namespace == null || type.Namespace.StartsWith("UnityEngine")))
+			{
+				if (typeof(Transform).IsAssignableFrom(type))
+				{
+					GameObject child = new GameObject(field.Name);
+					child.transform.SetParent(target.transform, false);
+					field.SetValue(target, child.AddComponent<RectTransform>());
+					continue;
+				}
+				Component built = Build(type == typeof(Renderer) ? typeof(MeshRenderer) : type, field.Name, target.transform, depth + 1);
+				built.gameObject.SetActive(true);
+				field.SetValue(target, built);
+			}
+		}
+	}
+
+	// The co-op panel of the main menu: level choice, server type and player count, server and player lists.
+	public static FinalMenuMultiplayer CreateMultiplayerMenu()
+	{
+		FinalMenuMultiplayer menu = Build<FinalMenuMultiplayer>("Coop");
+		menu.connectedObjectsHost = new[] { new GameObject("HostPanel") };
+		menu.connectedObjectsClient = new[] { new GameObject("ClientPanel") };
+		menu.serverEntryTemplate = Build<FinalMenuServerEntryUI>("ServerEntry", menu.serverListScrollContent).gameObject;
+		menu.playerListEntryTemplate = Build<ConnectedPlayerEntryUI>("PlayerEntry", menu.transform).gameObject;
+		menu.gameObject.SetActive(true);
+		return menu;
+	}
+
+	// The managers object a menu or level scene holds (GameManager.UnPause hides its "dead" text on every level load).
+	public static EntityManager CreateEntityManager()
+	{
+		GameObject holder = new GameObject("EntityManager");
+		holder.SetActive(false);
+		EntityManager entityManager = holder.AddComponent<EntityManager>();
+		entityManager.skeletonFlashMat = new Material(Shader.Find("Standard"));
+		holder.SetActive(true);
+		return entityManager;
+	}
+
+	// The loading screen GameManager.LoadLevel shows is a prefab from Resources (there are none here): the instance it
+	// would give, in the scene being left.
+	public static LoadingScreen CreateLoadingScreen()
+	{
+		LoadingScreen screen = Build<LoadingScreen>("LoadingScreen");
+		screen.gameObject.SetActive(true);
+		return screen;
+	}
+}
