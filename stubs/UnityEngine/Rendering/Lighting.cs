@@ -94,6 +94,7 @@ namespace UnityEngine
 	{
 		public static float shadowDistance = 150f;
 		public static int vSyncCount = 1;
+		public static int masterTextureLimit;
 
 	}
 

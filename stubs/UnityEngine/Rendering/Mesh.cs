@@ -131,7 +131,7 @@ namespace UnityEngine
 			bounds = b;
 		}
 
-		public void Clear()
+		public void Clear(bool keepVertexLayout = true)
 		{
 			m_Vertices = new Vector3[0];
 			m_Normals = new Vector3[0];

@@ -60,7 +60,7 @@ namespace UnityEngine.UI
 		public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
 		public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; OnSetProperty(); } }
 		public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; OnSetProperty(); } }
-		public Graphic targetGraphic { get { return m_TargetGraphic; } }
+		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; OnSetProperty(); } }
 
 		public bool interactable
 		{

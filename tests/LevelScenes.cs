@@ -1,0 +1,173 @@
+// The objects the level editor and user-level scenes would hold, built with the plainest values (scenes hold no content here).
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+// Tests of the level editor and of user levels: the editor's and the Workshop's static state starts empty, and the
+// errors and exceptions the game logs are collected.
+public abstract class UserLevelTest : GameTest
+{
+	protected readonly List<string> errors = new List<string>();
+
+	protected UserLevelTest()
+	{
+		LevelEditor.Instance = null;
+		LevelEditorPlay.Instance = null;
+		LevelEditor.AutoLoadFile = null;
+		LevelEditor.AutoSetLevelSimpleName = null;
+		LevelEditor.LevelFileToPlay = string.Empty;
+		LevelEditor.CurrentLevelFile = string.Empty;
+		LevelEditor.CurrentLevelSimpleName = "NewLevel";
+		LevelEditor.TestingLevel = false;
+		LevelEditor.TestingWithCheats = false;
+		LevelEditor.CurrentMainMode = LevelEditor.EditMode.Rooms;
+		LevelEditor.CurrentSubMode = LevelEditor.SubMode.EditRooms;
+		LevelEditor.CurrentNameUniqueness = LevelEditor.NameCheckResult.Checking;
+		LevelEditor.CurrentUploadStatus = LevelEditor.UploadStatus.NotUploading;
+		LevelEditor.SuccessfulLevelPlays.Clear();
+		LevelEditor.UploadedLevels.Clear();
+		JALVIRIOSteamUGC.InstalledLevels.Clear();
+		JALVIRIOSteamUGC.FavouritedLevels.Clear();
+		JALVIRIOSteamUGC.CreatedLevels.Clear();
+		JALVIRIOSteamUGC.CreatedLevelNames.Clear();
+		JALVIRIOSteamUGC.SubscribedLevelsChangedCallback = null;
+		Application.logMessageReceived += (message, stack, type) =>
+		{
+			if (type == LogType.Error || type == LogType.Exception)
+			{
+				errors.Add(message);
+			}
+		};
+	}
+}
+
+static class LevelScenes
+{
+	// Gives every empty public field of an engine type (UI controls, CanvasGroups, GameObjects) a fresh object of its own,
+	// also inside the [Serializable] structs the component holds (property panels).
+	public static void FillEngineFields(object target, int depth = 0)
+	{
+		foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+		{
+			Type type = field.FieldType;
+			object value = field.GetValue(target);
+			if (type.IsArray && value == null)
+			{
+				field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+			}
+			else if (type == typeof(GameObject) && (GameObject)value == null)
+			{
+				field.SetValue(target, new GameObject(field.Name));
+			}
+			else if (typeof(Component).IsAssignableFrom(type) && type.Namespace != null && type.Namespace.StartsWith("UnityEngine") && (Component)value == null)
+			{
+				GameObject holder = new GameObject(field.Name);
+				holder.AddComponent<RectTransform>();
+				if (typeof(Selectable).IsAssignableFrom(type))
+				{
+					holder.AddComponent<Image>();
+					GameObject label = new GameObject("Label");
+					label.transform.SetParent(holder.transform);
+					label.AddComponent<Text>();
+				}
+				field.SetValue(target, holder.AddComponent(type == typeof(Renderer) ? typeof(MeshRenderer) : type));
+			}
+			else if (type.IsValueType && !type.IsPrimitive && !type.IsEnum && type.IsDefined(typeof(SerializableAttribute)) && type.Namespace == null && depth < 2)
+			{
+				object boxed = value;
+				FillEngineFields(boxed, depth + 1);
+				field.SetValue(target, boxed);
+			}
+		}
+	}
+
+	static T Add<T>(string name) where T : Component
+	{
+		GameObject holder = new GameObject(name);
+		holder.SetActive(false);
+		T component = holder.AddComponent<T>();
+		FillEngineFields(component);
+		return component;
+	}
+
+	// An object standing for a prefab: instantiated by the game, never used itself.
+	static GameObject Prefab<T>(string name) where T : Component
+	{
+		T component = Add<T>(name);
+		component.gameObject.SetActive(true);
+		return component.gameObject;
+	}
+
+	// The level editor: LevelEditor and LevelEditorUI on one object, with the catalogues, cameras and gizmos it uses.
+	public static LevelEditor CreateLevelEditor()
+	{
+		RTEditor.EditorObjectSelection selection = new GameObject("EditorObjectSelection").AddComponent<RTEditor.EditorObjectSelection>();
+		new GameObject("EditorGizmoSystem").AddComponent<RTEditor.EditorGizmoSystem>();
+
+		// The camera rig looks straight down on the floor plan from above.
+		IsoCamera iso = Add<IsoCamera>("IsoCamera");
+		iso.transform.position = new Vector3(0f, 30f, 0f);
+		iso.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+		GameObject camera = new GameObject("Camera");
+		camera.transform.SetParent(iso.transform, false);
+		iso.isoCamera = camera.AddComponent<Camera>();
+		camera.AddComponent<DrawLines>();
+		iso.gameObject.SetActive(true);
+
+		LevelEditorMusic music = Add<LevelEditorMusic>("Music");
+		music.names = new[] { "None", "Track" };
+		music.clips = new AudioClip[2];
+		LevelEditorProps props = Add<LevelEditorProps>("Props");
+		LevelEditorWeapons weapons = Add<LevelEditorWeapons>("Weapons");
+		LevelEditorCharacters characters = Add<LevelEditorCharacters>("Characters");
+		LevelEditorDoors doors = Add<LevelEditorDoors>("Doors");
+		doors.all = new[] { new GameObject("SingleDoor"), new GameObject("DoubleDoor") };
+		doors.proxies = new[] { new GameObject("SingleDoorProxy"), new GameObject("DoubleDoorProxy") };
+		doors.icons = new[] { new Texture2D(2, 2), new Texture2D(2, 2) };
+		doors.indicesSingleDoors = new[] { 0 };
+		doors.indicesDoubleDoors = new[] { 1 };
+		EntityManager entityManager = Add<EntityManager>("EntityManager");
+		entityManager.skeletonFlashMat = new Material(Shader.Find("Standard"));
+		entityManager.gameObject.SetActive(true);
+		LevelEditorPaintMaterials paint = Add<LevelEditorPaintMaterials>("PaintMaterials");
+		paint.all = new[] { new Material(Shader.Find("Standard")) };
+
+		GameObject editorObject = new GameObject("LevelEditor");
+		editorObject.SetActive(false);
+		LevelEditor editor = editorObject.AddComponent<LevelEditor>();
+		LevelEditorUI ui = editorObject.AddComponent<LevelEditorUI>();
+		FillEngineFields(editor);
+		FillEngineFields(ui);
+		editor.isoCamera = iso;
+		editor.editorObjectSelection = selection;
+		editor.gizmosEditorCamera = new GameObject("GizmosCamera").AddComponent<RTEditor.EditorCamera>();
+		editor.rotationGizmo = new GameObject("RotationGizmo").AddComponent<RTEditor.RotationGizmo>();
+		editor.translationGizmo = new GameObject("TranslationGizmo").AddComponent<RTEditor.TranslationGizmo>();
+		editor.music = music;
+		editor.props = props;
+		editor.weapons = weapons;
+		editor.characters = characters;
+		editor.paintMaterials = paint;
+		editor.doors = doors;
+		editor.entityManager = entityManager;
+		editor.roomPlacer = Add<LevelEditorRoomPlacer>("RoomPlacer");
+		editor.roomPlacer.gameObject.SetActive(true);
+		editor.wallCornerSelectorPrefab = Prefab<WallCornerSelector>("WallCornerSelector");
+		editor.wallCenterSelectorPrefab = Prefab<WallCenterSelector>("WallCenterSelector");
+		ui.roomProperties.doorTypes.AddOptions(new List<string> { "Open", "Single Door", "Double Door", "Wall" });
+		ui.selectorWindow = Add<LevelEditorSelector>("Selector");
+		GameObject item = new GameObject("PanelItem");
+		item.AddComponent<RectTransform>();
+		item.transform.SetParent(ui.selectorWindow.scrollContent);
+		ui.selectorWindow.panelItemTemplate.gameObject = item;
+		ui.selectorWindow.panelItemTemplate.image = item.AddComponent<RawImage>();
+		ui.selectorWindow.panelItemTemplate.toggle = item.AddComponent<Toggle>();
+		ui.selectorWindow.panelItemTemplate.toggle.targetGraphic = ui.selectorWindow.panelItemTemplate.image;
+		ui.selectorWindow.gameObject.SetActive(true);
+		ui.loadUI = Add<LevelEditorLoadUI>("LoadUI");
+		editorObject.SetActive(true);
+		return editor;
+	}
+}
