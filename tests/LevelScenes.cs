@@ -83,12 +83,25 @@ static class LevelScenes
 		}
 	}
 
+	// A component on an inactive object of its own, its engine fields filled; the caller sets the rest and activates it.
 	static T Add<T>(string name) where T : Component
 	{
 		GameObject holder = new GameObject(name);
 		holder.SetActive(false);
+		holder.AddComponent<RectTransform>();
+		if (typeof(Selectable).IsAssignableFrom(typeof(T)))
+		{
+			holder.AddComponent<Image>();
+		}
 		T component = holder.AddComponent<T>();
 		FillEngineFields(component);
+		return component;
+	}
+
+	static T Active<T>(string name) where T : Component
+	{
+		T component = Add<T>(name);
+		component.gameObject.SetActive(true);
 		return component;
 	}
 
@@ -151,7 +164,18 @@ static class LevelScenes
 		editor.characters = characters;
 		editor.paintMaterials = paint;
 		editor.doors = doors;
+		editor.factionObjects = new GameObject[6];
+		for (int i = 0; i < editor.factionObjects.Length; ++i)
+		{
+			editor.factionObjects[i] = new GameObject("Faction" + (i + 1));
+		}
 		editor.entityManager = entityManager;
+		characters.enemyTypes = new[] { new LevelEditorCharacters.EnemyType { name = "Thug" } };
+		characters.humanProxy = Prefab<LevelEditorCharacter>("HumanProxy");
+		characters.humanProxy.AddComponent<LevelEditorProxy>();
+		LevelEditorCharacter proxyCharacter = characters.humanProxy.GetComponent<LevelEditorCharacter>();
+		proxyCharacter.scaleTransform = proxyCharacter.transform;
+		proxyCharacter.spineMeshFilter = proxyCharacter.gameObject.AddComponent<MeshFilter>();
 		editor.roomPlacer = Add<LevelEditorRoomPlacer>("RoomPlacer");
 		editor.roomPlacer.gameObject.SetActive(true);
 		editor.wallCornerSelectorPrefab = Prefab<WallCornerSelector>("WallCornerSelector");
@@ -169,5 +193,16 @@ static class LevelScenes
 		ui.loadUI = Add<LevelEditorLoadUI>("LoadUI");
 		editorObject.SetActive(true);
 		return editor;
+	}
+
+	// The editor's save menu.
+	public static LevelEditorSaveUI CreateSaveMenu()
+	{
+		LevelEditorSaveUI save = Add<LevelEditorSaveUI>("SaveMenu");
+		save.overwriteButton = Active<JALVIRIOButton>("Overwrite");
+		save.saveButton = Active<JALVIRIOButton>("Save");
+		save.saveButtonFM = save.saveButton.gameObject.AddComponent<FinalMenuStandardButton>();
+		save.gameObject.SetActive(true);
+		return save;
 	}
 }
