@@ -45,6 +45,19 @@ public abstract class UserLevelTest : GameTest
 
 static class LevelScenes
 {
+	// Boots the game as the start does and runs frames until the main menu is up; answers the frames it took.
+	public static int StartGame()
+	{
+		Boot.CreateFirstScene();
+		int frames = 0;
+		while (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != Boot.MainMenuScene && frames < 3600)
+		{
+			Host.Step();
+			++frames;
+		}
+		return frames;
+	}
+
 	// Gives every empty public field of an engine type (UI controls, CanvasGroups, GameObjects) a fresh object of its own,
 	// also inside the [Serializable] structs the component holds (property panels).
 	public static void FillEngineFields(object target, int depth = 0)
@@ -105,6 +118,22 @@ static class LevelScenes
 		return component;
 	}
 
+	// The loading screen GameManager.LoadLevel shows is a prefab loaded from Resources, and there are no prefabs here: the
+	// test puts the instance the prefab would give in the scene being left (the load replaces it).
+	public static void PrepareLoadingScreen()
+	{
+		Active<LoadingScreen>("LoadingScreen");
+	}
+
+	// The managers object of a menu or level scene.
+	public static EntityManager CreateEntityManager()
+	{
+		EntityManager entityManager = Add<EntityManager>("EntityManager");
+		entityManager.skeletonFlashMat = new Material(Shader.Find("Standard"));
+		entityManager.gameObject.SetActive(true);
+		return entityManager;
+	}
+
 	// An object standing for a prefab: instantiated by the game, never used itself.
 	static GameObject Prefab<T>(string name) where T : Component
 	{
@@ -141,9 +170,7 @@ static class LevelScenes
 		doors.icons = new[] { new Texture2D(2, 2), new Texture2D(2, 2) };
 		doors.indicesSingleDoors = new[] { 0 };
 		doors.indicesDoubleDoors = new[] { 1 };
-		EntityManager entityManager = Add<EntityManager>("EntityManager");
-		entityManager.skeletonFlashMat = new Material(Shader.Find("Standard"));
-		entityManager.gameObject.SetActive(true);
+		EntityManager entityManager = CreateEntityManager();
 		LevelEditorPaintMaterials paint = Add<LevelEditorPaintMaterials>("PaintMaterials");
 		paint.all = new[] { new Material(Shader.Find("Standard")) };
 
@@ -204,5 +231,26 @@ static class LevelScenes
 		save.saveButtonFM = save.saveButton.gameObject.AddComponent<FinalMenuStandardButton>();
 		save.gameObject.SetActive(true);
 		return save;
+	}
+
+	// From the main menu into the level editor, as its LevelEditor button does; builds the editor scene.
+	public static LevelEditor OpenLevelEditorFromMenu()
+	{
+		CreateEntityManager();
+		PrepareLoadingScreen();
+		GameManager.LoadLevel("LevelEditor", false, -1, 0ul);
+		Host.Step();
+		LevelEditor editor = CreateLevelEditor();
+		Host.Step();
+		return editor;
+	}
+
+	// The pause menu every played level holds.
+	public static PauseMenu CreatePauseMenu()
+	{
+		PauseMenu pauseMenu = Add<PauseMenu>("PauseMenu");
+		pauseMenu.gameObject.AddComponent<CanvasGroup>();
+		pauseMenu.gameObject.SetActive(true);
+		return pauseMenu;
 	}
 }

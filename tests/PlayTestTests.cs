@@ -1,0 +1,125 @@
+using System.IO;
+using Rewired;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class PlayTestTests : UserLevelTest
+{
+	static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Host.Step();
+		Input.SetKey(key, false);
+		Host.Step();
+	}
+
+	[Fact]
+	public void APlayTestRunsTheSavedTempLevelAndItsScreenshotBecomesThePreview()
+	{
+		LevelScenes.StartGame();
+		errors.Clear(); // Steam is not running
+		string screenshot = null;
+		Application.logMessageReceived += (message, stack, type) =>
+		{
+			if (message.StartsWith("Application.CaptureScreenshot"))
+			{
+				screenshot = message.Substring(message.IndexOf(": ") + 2);
+			}
+		};
+		LevelEditor editor = LevelScenes.OpenLevelEditorFromMenu();
+		editor.ChangeLevelName("Test Run");
+		string simpleName = LevelEditor.CurrentLevelSimpleName;
+
+		LevelScenes.PrepareLoadingScreen();
+		LevelEditorUI.Instance.ButtonDoPlay();
+		Host.Step();
+		Assert.Equal("LevelEditorPlay", SceneManager.GetActiveScene().name);
+		string tempFile = Path.Combine(dataPath, "TempFiles", "_TempLevel.tmp.lev");
+		Assert.Equal(tempFile, LevelEditor.LevelFileToPlay);
+		byte version;
+		Assert.Equal("Test Run", LevelEditor.GetLevelNameFromFile(tempFile, out version));
+		Assert.True(LevelEditor.TestingLevel);
+		Assert.False(LevelEditor.TestingWithCheats);
+
+		// In the played level F8 takes the preview shot; the capture (no screen here) is stood in for by a screen-sized PNG.
+		new GameObject("AddMissingManagers").AddComponent<AddMissingManagers>();
+		PauseMenu pauseMenu = LevelScenes.CreatePauseMenu();
+		Host.Step();
+		Press(KeyCode.F8);
+		Assert.Equal(Path.Combine(dataPath, "CreatedLevelPreviews", simpleName + ".png.tmp"), screenshot);
+		using (var screen = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(Screen.width, Screen.height))
+		{
+			SixLabors.ImageSharp.ImageExtensions.SaveAsPng(screen, screenshot);
+		}
+
+		ReInput.players.GetPlayer(0).SetButton(InputSystem.ActionPause, true);
+		Host.Step();
+		ReInput.players.GetPlayer(0).SetButton(InputSystem.ActionPause, false);
+		Assert.True(GameManager.Paused);
+		pauseMenu.QuitToMenu();
+		Host.Step();
+		Assert.Equal("LevelEditor", SceneManager.GetActiveScene().name);
+		editor = LevelScenes.CreateLevelEditor();
+		Host.Step();
+
+		Assert.Equal("Test Run", editor.ugcLevel.levelName);
+		Assert.Equal(simpleName, LevelEditor.CurrentLevelSimpleName);
+		string preview = Path.Combine(dataPath, "CreatedLevelPreviews", simpleName + ".jpg");
+		Assert.False(File.Exists(screenshot));
+		byte[] jpg = File.ReadAllBytes(preview);
+		Assert.Equal(new byte[] { 0xFF, 0xD8 }, new[] { jpg[0], jpg[1] });
+		Texture2D image = new Texture2D(2, 2);
+		image.LoadImage(jpg);
+		Assert.Equal(new[] { 640, 360 }, new[] { image.width, image.height });
+		Assert.Equal(640, editor.ugcLevel.previewImage.width);
+		Assert.True(editor.DoesCurrentPreviewImageExist());
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void AnEasyPlayTestIsPlayedWithCheatsAndAPlainOneWithout()
+	{
+		LevelScenes.StartGame();
+		LevelScenes.OpenLevelEditorFromMenu();
+		LevelScenes.PrepareLoadingScreen();
+		LevelEditorUI.Instance.ButtonDoPlayEasy();
+		Host.Step();
+		new GameObject("AddMissingManagers").AddComponent<AddMissingManagers>();
+		Host.Step();
+		Assert.True(LevelEditor.TestingWithCheats);
+		Assert.True(CheatsManager.Invincibility);
+		Assert.True(CheatsManager.WeakEnemies);
+		Assert.True(CheatsManager.UnlimitedPower);
+
+		GameManager.LoadLevelEditor();
+		Host.Step();
+		LevelScenes.CreateLevelEditor();
+		Host.Step();
+		LevelScenes.PrepareLoadingScreen();
+		LevelEditorUI.Instance.ButtonDoPlay();
+		Host.Step();
+		new GameObject("AddMissingManagers").AddComponent<AddMissingManagers>();
+		Host.Step();
+		Assert.False(LevelEditor.TestingWithCheats);
+		Assert.False(CheatsManager.Invincibility);
+		Assert.False(CheatsManager.WeakEnemies);
+		Assert.False(CheatsManager.UnlimitedPower);
+	}
+
+	[Fact]
+	public void SavingUnderANameCarriesThePreviewAlong()
+	{
+		LevelEditor editor = LevelScenes.CreateLevelEditor();
+		Host.Step();
+		Assert.False(editor.DoesCurrentPreviewImageExist());
+		Texture2D shot = new Texture2D(LevelEditor.PreviewImageWidth, LevelEditor.PreviewImageHeight);
+		File.WriteAllBytes(editor.GetCurrentPreviewImagePath(), shot.EncodeToJPG(78));
+
+		editor.SaveLevel("Named");
+		Assert.Equal(Path.Combine(dataPath, "CreatedLevelPreviews", "Named.jpg"), editor.GetCurrentPreviewImagePath());
+		Assert.True(editor.DoesCurrentPreviewImageExist());
+		Assert.Equal(LevelEditor.PreviewImageHeight, editor.ugcLevel.previewImage.height);
+		Assert.Empty(errors);
+	}
+}
