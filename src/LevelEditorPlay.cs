@@ -29,13 +29,13 @@ public class LevelEditorPlay : MonoBehaviour
 			LevelEditor.AutoSetLevelSimpleName = null;
 		}
 		LevelMusic levelMusic = UnityEngine.Object.FindObjectOfType<LevelMusic>();
-		LevelMusic.Music item = default(LevelMusic.Music);
+		LevelMusic.Music item = new LevelMusic.Music();
 		item.clip = this.music.clips[(int)this.ugcLevel.preCombatMusic];
 		levelMusic.preCombatMusic = new LevelMusic.Music[]
 		{
 			item
 		};
-		LevelMusic.Music item2 = default(LevelMusic.Music);
+		LevelMusic.Music item2 = new LevelMusic.Music();
 		item2.clip = this.music.clips[(int)this.ugcLevel.combatMusic];
 		levelMusic.combatMusic = new LevelMusic.Music[]
 		{

@@ -33,6 +33,7 @@ public abstract class UserLevelTest : GameTest
 		JALVIRIOSteamUGC.CreatedLevels.Clear();
 		JALVIRIOSteamUGC.CreatedLevelNames.Clear();
 		JALVIRIOSteamUGC.SubscribedLevelsChangedCallback = null;
+		GameManager.PlayedUGCLevels.Clear();
 		Application.logMessageReceived += (message, stack, type) =>
 		{
 			if (type == LogType.Error || type == LogType.Exception)
@@ -252,5 +253,77 @@ static class LevelScenes
 		pauseMenu.gameObject.AddComponent<CanvasGroup>();
 		pauseMenu.gameObject.SetActive(true);
 		return pauseMenu;
+	}
+
+	// The player: camera rig, character controller, controller and arms.
+	public static PTTRPlayer CreatePlayer()
+	{
+		GameObject playerObject = new GameObject("PTTRPlayer");
+		playerObject.SetActive(false);
+		playerObject.AddComponent<CharacterController>();
+		playerObject.AddComponent<PTTRFirstPersonController>();
+		playerObject.AddComponent<WeaponAttack>();
+		PTTRPlayer player = playerObject.AddComponent<PTTRPlayer>();
+		GameObject rig = new GameObject("CameraParent");
+		rig.transform.SetParent(playerObject.transform, false);
+		GameObject camera = new GameObject("MainCamera");
+		camera.tag = "MainCamera";
+		camera.transform.SetParent(rig.transform, false);
+		player.mainCamera = camera.AddComponent<Camera>();
+		player.bodyMaterials = new[] { new Material(Shader.Find("Standard")) { name = "BikerBar" } };
+		playerObject.SetActive(true);
+		return player;
+	}
+
+	// The scene a user level is played in: LevelEditorPlay with the catalogues it rebuilds from, and what every played
+	// level holds (managers reset, level progression, music, pathfinding, the player).
+	public static LevelEditorPlay CreateLevelEditorPlay()
+	{
+		new GameObject("AddMissingManagers").AddComponent<AddMissingManagers>();
+		CreateEntityManager();
+		Active<LevelProgression>("LevelProgression");
+		LevelMusic levelMusic = Add<LevelMusic>("LevelMusic");
+		GameObject musicSource = new GameObject("MusicSource");
+		musicSource.AddComponent<AudioSource>();
+		levelMusic.musicSources = new[] { musicSource.AddComponent<JALVIRIOSoundSource>() };
+		levelMusic.gameObject.SetActive(true);
+		Active<Level>("Level");
+		Active<ScenePathfindingSettings>("PathfindingSettings");
+		AstarPath astar = Add<AstarPath>("AstarPath");
+		astar.graphs = new Pathfinding.NavGraph[] { new Pathfinding.RecastGraph() };
+		Pathfinding.TileHandlerHelper tiles = astar.gameObject.AddComponent<Pathfinding.TileHandlerHelper>();
+		tiles.enabled = false;
+		astar.gameObject.SetActive(true);
+		CreatePlayer();
+
+		LevelEditorPlay play = Add<LevelEditorPlay>("LevelEditorPlay");
+		play.playerPositions = new Transform[4];
+		for (int i = 0; i < play.playerPositions.Length; ++i)
+		{
+			play.playerPositions[i] = new GameObject("PlayerPosition" + i).transform;
+		}
+		play.paintMaterials = Add<LevelEditorPaintMaterials>("PaintMaterials");
+		play.paintMaterials.all = new[] { new Material(Shader.Find("Standard")) };
+		play.weapons = Add<LevelEditorWeapons>("Weapons");
+		play.props = Add<LevelEditorProps>("Props");
+		play.characters = Add<LevelEditorCharacters>("Characters");
+		play.characters.enemyTypes = new[] { new LevelEditorCharacters.EnemyType { name = "Thug" } };
+		play.doors = Add<LevelEditorDoors>("Doors");
+		play.music = Add<LevelEditorMusic>("Music");
+		play.music.names = new[] { "None", "Track" };
+		play.music.clips = new[] { new AudioClip(), new AudioClip() };
+		play.endZoneMaterial = new Material(Shader.Find("Standard"));
+		play.gameObject.SetActive(true);
+		return play;
+	}
+
+	// A level's thumbnail in the user levels menu (the prefab FinalMenuUGCLevels lists levels with).
+	public static MenuElementUGCLevel CreateLevelThumbnail()
+	{
+		MenuElementUGCLevel thumbnail = Add<MenuElementUGCLevel>("LevelThumbnail");
+		thumbnail.gameObject.AddComponent<CanvasGroup>();
+		thumbnail.playButton = Active<JALVIRIOButton>("Play");
+		thumbnail.gameObject.SetActive(true);
+		return thumbnail;
 	}
 }
