@@ -7,6 +7,7 @@ public class LevelEditorUploadingUI : MonoBehaviour {
 
 	public void Setup(){
 		closeButton.SetActive(false);
+		StartCoroutine(UploadWait());
 	}
 	
 	private IEnumerator UploadWait(){

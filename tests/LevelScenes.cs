@@ -1,6 +1,7 @@
 // The objects the level editor and user-level scenes would hold, built with the plainest values (scenes hold no content here).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,6 +11,38 @@ using UnityEngine.UI;
 public abstract class UserLevelTest : GameTest
 {
 	protected readonly List<string> errors = new List<string>();
+	readonly string openedUrls;
+
+	// Without Steam, GameManager.OpenURL hands the address to the desktop's opener (xdg-open); a stand-in opener early on
+	// the PATH writes the addresses to a file instead of starting a browser.
+	static UserLevelTest()
+	{
+		if (OperatingSystem.IsWindows())
+		{
+			return;
+		}
+		string folder = Path.Combine(Path.GetTempPath(), "pttr-tests", "opener");
+		Directory.CreateDirectory(folder);
+		string opener = Path.Combine(folder, "xdg-open");
+		File.WriteAllText(opener, "#!/bin/sh\necho \"$1\" >> \"$PTTR_OPENED_URLS\"\n");
+		File.SetUnixFileMode(opener, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+		Environment.SetEnvironmentVariable("PATH", folder + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+	}
+
+	// The addresses opened so far (the opener runs on its own, so this waits a little for the expected count).
+	protected string[] OpenedUrls(int expected)
+	{
+		for (int tries = 0; tries < 100; ++tries)
+		{
+			string[] urls = File.Exists(openedUrls) ? File.ReadAllLines(openedUrls) : new string[0];
+			if (urls.Length >= expected)
+			{
+				return urls;
+			}
+			System.Threading.Thread.Sleep(20);
+		}
+		return File.Exists(openedUrls) ? File.ReadAllLines(openedUrls) : new string[0];
+	}
 
 	protected UserLevelTest()
 	{
@@ -34,6 +67,8 @@ public abstract class UserLevelTest : GameTest
 		JALVIRIOSteamUGC.CreatedLevelNames.Clear();
 		JALVIRIOSteamUGC.SubscribedLevelsChangedCallback = null;
 		GameManager.PlayedUGCLevels.Clear();
+		openedUrls = Path.Combine(dataPath, "opened-urls.txt");
+		Environment.SetEnvironmentVariable("PTTR_OPENED_URLS", openedUrls);
 		Application.logMessageReceived += (message, stack, type) =>
 		{
 			if (type == LogType.Error || type == LogType.Exception)
@@ -209,6 +244,7 @@ static class LevelScenes
 		editor.wallCornerSelectorPrefab = Prefab<WallCornerSelector>("WallCornerSelector");
 		editor.wallCenterSelectorPrefab = Prefab<WallCenterSelector>("WallCenterSelector");
 		ui.roomProperties.doorTypes.AddOptions(new List<string> { "Open", "Single Door", "Double Door", "Wall" });
+		ui.uploadingOverlayPanel = Add<LevelEditorUploadingUI>("UploadingPanel").gameObject;
 		ui.selectorWindow = Add<LevelEditorSelector>("Selector");
 		GameObject item = new GameObject("PanelItem");
 		item.AddComponent<RectTransform>();
@@ -325,5 +361,28 @@ static class LevelScenes
 		thumbnail.playButton = Active<JALVIRIOButton>("Play");
 		thumbnail.gameObject.SetActive(true);
 		return thumbnail;
+	}
+
+	// A menu scroller (a button with a list of labels and arrows).
+	public static FinalMenuScrollerButton CreateScroller(string name, params string[] labels)
+	{
+		FinalMenuScrollerButton scroller = Add<FinalMenuScrollerButton>(name);
+		scroller.gameObject.AddComponent<JALVIRIOButton>();
+		scroller.labels = labels;
+		scroller.gameObject.SetActive(true);
+		return scroller;
+	}
+
+	// The editor's upload panel.
+	public static LevelEditorUploadUI CreateUploadMenu()
+	{
+		LevelEditorUploadUI upload = Add<LevelEditorUploadUI>("UploadMenu");
+		upload.uploadButton = Active<JALVIRIOButton>("Upload");
+		upload.updateButton = Active<JALVIRIOButton>("Update");
+		upload.scrollerLevel = CreateScroller("Levels", "-");
+		upload.scrollerPreview = CreateScroller("Preview", "New preview", "Keep preview");
+		upload.noScreenshotTexture = new Texture2D(2, 2);
+		upload.gameObject.SetActive(true);
+		return upload;
 	}
 }

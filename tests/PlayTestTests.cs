@@ -122,4 +122,53 @@ public class PlayTestTests : UserLevelTest
 		Assert.Equal(LevelEditor.PreviewImageHeight, editor.ugcLevel.previewImage.height);
 		Assert.Empty(errors);
 	}
+
+	static void PlayFor(float seconds)
+	{
+		float start = Time.time;
+		while (Time.time - start < seconds)
+		{
+			Host.Step();
+		}
+	}
+
+	[Fact]
+	public void APlayTestWithoutAnEndZoneIsWonOnceNoEnemyIsLeftAndMarksTheLevelCompleted()
+	{
+		LevelScenes.StartGame();
+		errors.Clear(); // Steam is not running
+		LevelEditor editor = LevelScenes.OpenLevelEditorFromMenu();
+
+		// With its end zone the level is won only by reaching it.
+		LevelScenes.PrepareLoadingScreen();
+		LevelEditorUI.Instance.ButtonDoPlay();
+		Host.Step();
+		LevelScenes.CreateLevelEditorPlay();
+		PlayFor(6f);
+		Assert.True(LevelEditorPlay.StartedPlaying);
+		Assert.False(GameManager.HasWon);
+
+		GameManager.LoadLevelEditor();
+		Host.Step();
+		editor = LevelScenes.CreateLevelEditor();
+		Host.Step();
+		Assert.False(LevelEditor.HasLevelBeenCompleted(editor.ugcLevel));
+		editor.DeleteZone(editor.zones[0]);
+		LevelScenes.PrepareLoadingScreen();
+		LevelEditorUI.Instance.ButtonDoPlay();
+		Host.Step();
+		LevelScenes.CreateLevelEditorPlay();
+		PlayFor(4f);
+		Assert.False(GameManager.HasWon);
+		PlayFor(2f);
+		Assert.True(GameManager.HasWon);
+
+		GameManager.LoadLevelEditor();
+		Host.Step();
+		editor = LevelScenes.CreateLevelEditor();
+		Host.Step();
+		Assert.Empty(editor.ugcLevel.zoneStates);
+		Assert.True(LevelEditor.HasLevelBeenCompleted(editor.ugcLevel));
+		Assert.Empty(errors);
+	}
 }
