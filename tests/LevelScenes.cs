@@ -96,8 +96,12 @@ static class LevelScenes
 
 	// Gives every empty public field of an engine type (UI controls, CanvasGroups, GameObjects) a fresh object of its own,
 	// also inside the [Serializable] structs the component holds (property panels).
-	public static void FillEngineFields(object target, int depth = 0)
+	public static void FillEngineFields(object target, Transform parent = null, int depth = 0)
 	{
+		if (parent == null && target is Component)
+		{
+			parent = ((Component)target).transform;
+		}
 		foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 		{
 			Type type = field.FieldType;
@@ -108,12 +112,15 @@ static class LevelScenes
 			}
 			else if (type == typeof(GameObject) && (GameObject)value == null)
 			{
-				field.SetValue(target, new GameObject(field.Name));
+				GameObject child = new GameObject(field.Name);
+				child.transform.SetParent(parent, false);
+				field.SetValue(target, child);
 			}
 			else if (typeof(Component).IsAssignableFrom(type) && type.Namespace != null && type.Namespace.StartsWith("UnityEngine") && (Component)value == null)
 			{
 				GameObject holder = new GameObject(field.Name);
 				holder.AddComponent<RectTransform>();
+				holder.transform.SetParent(parent, false);
 				if (typeof(Selectable).IsAssignableFrom(type))
 				{
 					holder.AddComponent<Image>();
@@ -126,7 +133,7 @@ static class LevelScenes
 			else if (type.IsValueType && !type.IsPrimitive && !type.IsEnum && type.IsDefined(typeof(SerializableAttribute)) && type.Namespace == null && depth < 2)
 			{
 				object boxed = value;
-				FillEngineFields(boxed, depth + 1);
+				FillEngineFields(boxed, parent, depth + 1);
 				field.SetValue(target, boxed);
 			}
 		}
@@ -359,6 +366,12 @@ static class LevelScenes
 		MenuElementUGCLevel thumbnail = Add<MenuElementUGCLevel>("LevelThumbnail");
 		thumbnail.gameObject.AddComponent<CanvasGroup>();
 		thumbnail.playButton = Active<JALVIRIOButton>("Play");
+		foreach (GameObject button in new[] { thumbnail.favourite, thumbnail.thumbsUp, thumbnail.thumbsDown })
+		{
+			button.AddComponent<Image>();
+			button.AddComponent<SetColourIfHovered>().graphic = button.GetComponent<Image>();
+		}
+		thumbnail.playButton.transform.SetParent(thumbnail.transform, false);
 		thumbnail.gameObject.SetActive(true);
 		return thumbnail;
 	}
@@ -384,5 +397,18 @@ static class LevelScenes
 		upload.noScreenshotTexture = new Texture2D(2, 2);
 		upload.gameObject.SetActive(true);
 		return upload;
+	}
+
+	// The user levels menu: the subscribed and favourite panels and the sort scroller.
+	public static FinalMenuUGCLevels CreateUserLevelsMenu()
+	{
+		FinalMenuUGCLevels menu = Add<FinalMenuUGCLevels>("UserLevels");
+		menu.panelSubscribed = new GameObject("Subscribed").AddComponent<RectTransform>();
+		menu.panelFavourites = new GameObject("Favourites").AddComponent<RectTransform>();
+		menu.panelFavourites.gameObject.AddComponent<FinalMenuSelectElement>();
+		menu.scrollerSort = CreateScroller("Sort", "Newest", "Rating", "Unplayed", "Created");
+		menu.levelThumbPrefab = CreateLevelThumbnail().gameObject;
+		menu.gameObject.SetActive(true);
+		return menu;
 	}
 }

@@ -1,10 +1,11 @@
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Steamworks;
 using UnityEngine;
 using Xunit;
 
-// Workshop jobs. Steam never starts here, so the handlers its callbacks would run are called with the data the callbacks
+// The Workshop. Steam never starts here, so the handlers its callbacks would run are called with the data the callbacks
 // carry, and the state the gated calls would leave is set as they set it.
 public class WorkshopTests : UserLevelTest
 {
@@ -125,5 +126,134 @@ public class WorkshopTests : UserLevelTest
 			Host.Step();
 		}
 		Assert.True(uploading.closeButton.activeSelf);
+	}
+
+	// A subscribed, public Workshop level installed in a folder of its own, its file found as GetSubscribedLevels finds it.
+	JALVIRIOSteamUGC.UGCInstalled Subscribed(ulong id, string title, byte version = 3)
+	{
+		string folder = Path.Combine(dataPath, "Workshop", id.ToString());
+		Directory.CreateDirectory(folder);
+		UGCLevel level = new UGCLevel();
+		level.levelName = title;
+		LevelEditor.SaveUGCLevelToFile(level, Path.Combine(folder, "level.lev"));
+		if (version != LevelEditor.CurrentVersion)
+		{
+			byte[] data = new byte[0];
+			LZ4.decompressBuffer(File.ReadAllBytes(Path.Combine(folder, "level.lev")), ref data, true);
+			data[0] = version;
+			byte[] compressed = new byte[0];
+			LZ4.compressBuffer(data, ref compressed, 9, true);
+			File.WriteAllBytes(Path.Combine(folder, "level.lev"), compressed);
+		}
+		JALVIRIOSteamUGC.UGCInstalled installed = new JALVIRIOSteamUGC.UGCInstalled();
+		installed.publishedFileId = new PublishedFileId_t(id);
+		installed.title = title;
+		installed.isSubscribed = true;
+		installed.visibility = ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic;
+		installed.state = JALVIRIOSteamUGC.UGCInstalled.State.UpToDate;
+		installed.levelFile = JALVIRIOSteamUGC.GetLevelFileInFolder(folder);
+		JALVIRIOSteamUGC.InstalledLevels.Add(installed);
+		return installed;
+	}
+
+	static string[] Listed(RectTransform panel)
+	{
+		Host.Step(); // replaced thumbnails go at the end of the frame
+		System.Collections.Generic.List<string> titles = new System.Collections.Generic.List<string>();
+		foreach (Transform thumbnail in panel)
+		{
+			titles.Add(thumbnail.GetComponent<MenuElementUGCLevel>().levelTitle.text);
+		}
+		return titles.ToArray();
+	}
+
+	[Fact]
+	public void TheUserLevelsMenuListsPlayableSubscribedLevelsInTheChosenOrder()
+	{
+		FinalMenuUGCLevels menu = LevelScenes.CreateUserLevelsMenu();
+		Host.Step();
+		Assert.Equal(16, menu.panelSubscribed.childCount); // Steam is not running: empty places
+
+		JALVIRIOSteamUGC.UGCInstalled alpha = Subscribed(1, "Alpha");
+		alpha.score = 0.2f;
+		alpha.timeCreated = 100;
+		alpha.hasPlayed = true;
+		JALVIRIOSteamUGC.UGCInstalled beta = Subscribed(2, "Beta");
+		beta.score = 0.9f;
+		beta.timeCreated = 300;
+		beta.state = JALVIRIOSteamUGC.UGCInstalled.State.OutOfDate;
+		JALVIRIOSteamUGC.UGCInstalled gamma = Subscribed(3, "Gamma");
+		gamma.score = 0.5f;
+		gamma.timeCreated = 200;
+		gamma.isFavourited = true;
+		Subscribed(4, "Private").visibility = ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPrivate;
+		Subscribed(5, "Banned").banned = true;
+		Subscribed(6, "Downloading").state = JALVIRIOSteamUGC.UGCInstalled.State.Downloading;
+		Subscribed(7, "Unsubscribed").isSubscribed = false;
+		Subscribed(8, "From a newer game", 4);
+		JALVIRIOSteamUGC.UGCInstalled missing = Subscribed(9, "Missing");
+		File.Delete(missing.levelFile);
+		missing.levelFile = JALVIRIOSteamUGC.GetLevelFileInFolder(Path.GetDirectoryName(missing.levelFile));
+		Assert.Null(missing.levelFile);
+		Assert.Null(JALVIRIOSteamUGC.GetLevelFileInFolder(Path.Combine(dataPath, "Workshop", "none")));
+		missing.state = JALVIRIOSteamUGC.UGCInstalled.State.MissingFiles;
+
+		// What the subscribed-levels change does with Steam running.
+		typeof(FinalMenuUGCLevels).GetMethod("SetupSubscribedList", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, null);
+		typeof(FinalMenuUGCLevels).GetMethod("SetupFavouritesList", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, null);
+		Assert.Equal(new[] { "Gamma", "Beta", "Alpha" }, Listed(menu.panelSubscribed)); // newest subscription first
+		Assert.Equal(new[] { "Gamma" }, Listed(menu.panelFavourites));
+
+		menu.scrollerSort.Index = 1;
+		Assert.Equal(new[] { "Beta", "Gamma", "Alpha" }, Listed(menu.panelSubscribed)); // best rated first
+		menu.scrollerSort.Index = 2;
+		Assert.Equal("Alpha", Listed(menu.panelSubscribed).Last()); // unplayed first
+		menu.scrollerSort.Index = 3;
+		Assert.Equal(new[] { "Beta", "Gamma", "Alpha" }, Listed(menu.panelSubscribed)); // newest made first
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void VotesAndFavouritesFollowTheThumbnailButtonsAndTheWorkshopsAnswers()
+	{
+		JALVIRIOSteamUGC.UGCInstalled level = Subscribed(5, "Voted");
+		int changes = 0;
+		JALVIRIOSteamUGC.RegisterSubscribedLevelChange(() => ++changes);
+		MenuElementUGCLevel thumbnail = LevelScenes.CreateLevelThumbnail();
+		thumbnail.Setup(level);
+		Assert.True(thumbnail.unplayed.activeSelf);
+		Assert.False(thumbnail.thumbsUp.activeSelf); // a level is rated once played
+
+		level.hasPlayed = true;
+		thumbnail.Setup(level);
+		Assert.False(thumbnail.unplayed.activeSelf);
+		Assert.True(thumbnail.thumbsUp.activeSelf);
+		thumbnail.ButtonRateUp();
+		Assert.Equal(JALVIRIOSteamUGC.UGCInstalled.VoteInfo.VoteUp, level.voteInfo);
+		JALVIRIOSteamUGC.Update();
+		Assert.Equal(1, changes);
+
+		PublishedFileId_t id = level.publishedFileId;
+		Callback("OnGetUserItemVoteResult", new GetUserItemVoteResult_t { m_nPublishedFileId = id, m_eResult = EResult.k_EResultOK, m_bVotedDown = true }, false);
+		Assert.Equal(JALVIRIOSteamUGC.UGCInstalled.VoteInfo.VoteDown, level.voteInfo);
+		Callback("OnGetUserItemVoteResult", new GetUserItemVoteResult_t { m_nPublishedFileId = id, m_eResult = EResult.k_EResultOK }, false);
+		Assert.Equal(JALVIRIOSteamUGC.UGCInstalled.VoteInfo.NoVote, level.voteInfo);
+		Assert.Equal(3, changes);
+
+		Callback("OnUserFavoriteItemsListChanged", new UserFavoriteItemsListChanged_t { m_nPublishedFileId = id, m_eResult = EResult.k_EResultOK, m_bWasAddRequest = true }, false);
+		Assert.True(level.isFavourited);
+		Assert.Contains(id, JALVIRIOSteamUGC.FavouritedLevels);
+		thumbnail.Setup(level);
+		Assert.Equal(MenuElementUGCLevel.HighlightedColour, thumbnail.favouriteImage.color);
+		Callback("OnUserFavoriteItemsListChanged", new UserFavoriteItemsListChanged_t { m_nPublishedFileId = id, m_eResult = EResult.k_EResultInvalidParam, m_bWasAddRequest = false }, false);
+		Assert.True(level.isFavourited); // a refused request changes nothing
+		Callback("OnUserFavoriteItemsListChanged", new UserFavoriteItemsListChanged_t { m_nPublishedFileId = id, m_eResult = EResult.k_EResultOK, m_bWasAddRequest = false }, false);
+		Assert.False(level.isFavourited);
+		Assert.DoesNotContain(id, JALVIRIOSteamUGC.FavouritedLevels);
+		Assert.Equal(5, changes);
+
+		thumbnail.ButtonWorkshop();
+		Assert.Equal(new[] { "steam://url/CommunityFilePage/5" }, OpenedUrls(1));
+		Assert.Empty(errors);
 	}
 }
