@@ -39,8 +39,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int length { get { return m_Keys.Length; } }
-
 		public float Evaluate(float time)
 		{
 			if (m_Keys.Length == 0)

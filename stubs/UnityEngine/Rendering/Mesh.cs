@@ -131,7 +131,8 @@ namespace UnityEngine
 			bounds = b;
 		}
 
-		public void Clear()
+		// Removes all vertex data and indices (the vertex layout is not modelled, so the flag changes nothing).
+		public void Clear(bool keepVertexLayout = true)
 		{
 			m_Vertices = new Vector3[0];
 			m_Normals = new Vector3[0];

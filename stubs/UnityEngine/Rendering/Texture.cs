@@ -64,8 +64,6 @@ namespace UnityEngine
 	{
 		Color32[] m_Pixels;
 
-		public TextureFormat format { get; private set; }
-
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
 		{
 		}
@@ -74,7 +72,6 @@ namespace UnityEngine
 		{
 			m_Width = Math.Max(width, 0);
 			m_Height = Math.Max(height, 0);
-			this.format = format;
 			m_Pixels = new Color32[m_Width * m_Height];
 			name = string.Empty;
 		}
@@ -171,7 +168,6 @@ namespace UnityEngine
 					Rgba32[] pixels = new Rgba32[image.Width * image.Height];
 					image.CopyPixelDataTo(pixels);
 					Resize(image.Width, image.Height);
-					format = TextureFormat.RGBA32;
 					for (int row = 0; row < m_Height; row++)
 					{
 						// Images run top-down, Unity's rows bottom-up.
