@@ -44,6 +44,13 @@ public abstract class UserLevelTest : GameTest
 		return File.Exists(openedUrls) ? File.ReadAllLines(openedUrls) : new string[0];
 	}
 
+	// Boots to the main menu; Steam not running is the one error the boot logs.
+	protected void StartGame()
+	{
+		LevelScenes.StartGame();
+		errors.RemoveAll(e => e.StartsWith("[Steamworks.NET] SteamAPI_Init() failed."));
+	}
+
 	protected UserLevelTest()
 	{
 		LevelEditor.Instance = null;
@@ -81,17 +88,14 @@ public abstract class UserLevelTest : GameTest
 
 static class LevelScenes
 {
-	// Boots the game as the start does and runs frames until the main menu is up; answers the frames it took.
-	public static int StartGame()
+	// Boots the game as the start does and runs frames until the main menu is up.
+	public static void StartGame()
 	{
 		Boot.CreateFirstScene();
-		int frames = 0;
-		while (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != Boot.MainMenuScene && frames < 3600)
+		for (int frames = 0; UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != Boot.MainMenuScene && frames < 3600; ++frames)
 		{
 			Host.Step();
-			++frames;
 		}
-		return frames;
 	}
 
 	// Gives every empty public field of an engine type (UI controls, CanvasGroups, GameObjects) a fresh object of its own,

@@ -37,8 +37,7 @@ public class UserLevelTests : UserLevelTest
 	[Fact]
 	public void PlayingAWorkshopLevelFromItsThumbnailRebuildsItInThePlayScene()
 	{
-		LevelScenes.StartGame();
-		errors.Clear(); // Steam is not running
+		StartGame();
 		string file = MakeLevelFile("Shared Level");
 		MenuElementUGCLevel thumbnail = LevelScenes.CreateLevelThumbnail();
 		thumbnail.Setup(Installed(5, file, "Shared Level"));
@@ -86,7 +85,7 @@ public class UserLevelTests : UserLevelTest
 
 		Application.Quit(); // Unity writes the preferences when the game quits
 		Host.Reset();
-		LevelScenes.StartGame();
+		StartGame();
 		Assert.True(GameManager.HasPlayedUGCLevel(5));
 		Assert.True(GameManager.HasPlayedUGCLevel(7));
 		Assert.False(GameManager.HasPlayedUGCLevel(6));
@@ -95,8 +94,7 @@ public class UserLevelTests : UserLevelTest
 	[Fact]
 	public void ALevelFromANewerGameOrAnUnreadableFileIsNotPlayed()
 	{
-		LevelScenes.StartGame();
-		errors.Clear(); // Steam is not running
+		StartGame();
 		string file = MakeLevelFile("Good Level");
 
 		// A newer editor's file (version 4) and a missing file are refused in the menu.
