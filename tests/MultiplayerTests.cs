@@ -105,4 +105,65 @@ public class MultiplayerTests : CoopTest
 		Assert.NotEqual(packetID, NetworkManager.CurrentLevelPacketID);
 		Assert.False(NetSceneManager.Instance.IsLoading());
 	}
+
+	// A joining player counts as connected once its handshake comes in; packets from someone not in the game are not
+	// run; a level packet sent before the host moved to the next level is dropped, the same packet for the current
+	// level is run.
+	[Fact]
+	public void PacketsRunOnlyFromPlayersInTheGameAndForTheCurrentLevel()
+	{
+		StartGame();
+		Net.StartServer(0, "Ann's Game", 1, "Disco", 2, null, -1, 0);
+		EnterLobbyAsHost(1000);
+		NetworkManager.NetPlayer bob = PlayerJoins(76561198000000002, "Bob");
+		Assert.False(NetworkManager.AllPlayersConnected);
+		PacketArrives(bob, 1, PTTRNet.RFC_Handshake, (byte)0);
+		Host.Step();
+		Assert.Equal(NetworkManager.NetPlayer.State.Connected, bob.state);
+		Assert.True(NetworkManager.AllPlayersConnected);
+
+		NetworkManager.NetPlayer stranger = new NetworkManager.NetPlayer { playerID = 76561198000000009, implementationObject = new CSteamID(76561198000000009) };
+		PacketArrives(stranger, 1, PTTRNet.RFC_Chat, "let me in");
+		Host.Step();
+		Assert.Empty(NetChat.Messages);
+
+		byte[] broken = { 1, 2, 3 };
+		PacketArrives(bob, 1, PTTRNet.RFC_HostReceiveVoxelObjectChange, 5u, broken);
+		NetworkManager.SwapCurrentLevelPacketID();
+		Host.Step();
+		AssertOnlySteamAbsenceLogged();
+		PacketArrives(bob, 1, PTTRNet.RFC_HostReceiveVoxelObjectChange, 5u, broken);
+		Host.Step();
+		Assert.Equal(new[] { "ClientSyncBlocks: Failed to decompress newBlocks data" }, errors);
+	}
+
+	// Quick join searches until Steam's lobby search comes back empty; a list refresh that Steam answers with no lobbies
+	// clears the servers shown before.
+	[Fact]
+	public void QuickJoinAndRefreshEndWhenSteamFindsNoLobby()
+	{
+		StartGame();
+		FinalMenuMultiplayer menu = CoopScenes.CreateMultiplayerMenu();
+		menu.ButtonQuickJoin();
+		Host.Step();
+		Assert.True(NetworkManager.Instance.IsTryingToConnect);
+		Assert.StartsWith("SEARCHING", menu.findGameButton.Label);
+		SteamCallback(Net, "OnLobbyMatchList", new LobbyMatchList_t { m_nLobbiesMatching = 0 }, false);
+		Host.Step();
+		Assert.True(NetworkManager.FailedToFindMatchOnLastAttempt);
+		Assert.False(NetworkManager.Instance.IsTryingToConnect);
+		Assert.Equal("QUICK JOIN", menu.findGameButton.Label);
+
+		ServerInfo ann = new ServerInfo("Ann's Game", 0, 1, "Disco", 4, 1, PaintTheTownRed.RuntimeVersion);
+		ann.data = new CSteamID(2000);
+		NetworkManager.ServerListCompleteCallback(true, new[] { ann });
+		Host.Step();
+		Assert.Single(Object.FindObjectsOfType<FinalMenuServerEntryUI>());
+		menu.ButtonRefresh();
+		SteamCallback(Net, "OnLobbyMatchList", new LobbyMatchList_t { m_nLobbiesMatching = 0 }, false);
+		Host.Run(2);
+		Assert.Empty(Object.FindObjectsOfType<FinalMenuServerEntryUI>());
+		Assert.Empty(menu.serverList);
+		AssertOnlySteamAbsenceLogged();
+	}
 }
