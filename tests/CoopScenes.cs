@@ -34,11 +34,13 @@ public abstract class CoopTest : GameTest, IDisposable
 		};
 	}
 
-	// Leaving the game: the managers are destroyed (the network manager disconnects), and the lobby Steam would have
-	// closed on leaving is forgotten, since Steam is not here to answer LeaveLobby.
+	// Leaving the game: the managers are destroyed (the network manager disconnects), the lobby Steam would have closed
+	// on leaving is forgotten, since Steam is not here to answer LeaveLobby, and the next run starts in standard mode
+	// (a co-op level start switches to challenge mode).
 	public new void Dispose()
 	{
 		base.Dispose();
+		DifficultyManager.SetMode(false);
 		typeof(SteamNetworkManager).GetField("CurrentLobbyID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, CSteamID.Nil);
 	}
 
