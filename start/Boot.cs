@@ -10,6 +10,21 @@ public static class Boot
 {
 	public const string MainMenuScene = "FinalMenu";
 
+	// The sound library's entries that the game's code plays by name; their clips are art, which is not here.
+	static readonly string[] SoundNames =
+	{
+		"ArenaWaveCleared", "BloodSpurt", "CrowdBigReaction", "CrowdGlobalBigReaction", "CrowdSmallReaction", "EnemySplash",
+		"FinalMenu_Back", "FinalMenu_Rollover", "FinalMenu_Select", "FootstepCarpet", "FootstepCarpetBlood",
+		"FootstepDefault", "FootstepDefaultBlood", "FootstepGrate", "FootstepGrateBlood", "FootstepMetal",
+		"FootstepMetalBlood", "FootstepSand", "FootstepSandBlood", "FootstepWood", "FootstepWoodBlood", "HighlightPower",
+		"JumpCarpet", "JumpCarpetBlood", "JumpDefault", "JumpDefaultBlood", "JumpGrate", "JumpGrateBlood", "JumpMetal",
+		"JumpMetalBlood", "JumpSand", "JumpSandBlood", "JumpWood", "JumpWoodBlood", "LandCarpet", "LandCarpetBlood",
+		"LandDefault", "LandDefaultBlood", "LandGrate", "LandGrateBlood", "LandMetal", "LandMetalBlood", "LandSand",
+		"LandSandBlood", "LandWood", "LandWoodBlood", "MenuBigButton", "MenuError", "MenuSmallButton", "Power1Ready",
+		"Power1Used", "Power2Ready", "Power2Used", "Power3Ready", "Power3Used", "RemoveKnife", "RopeJump", "SharkBite",
+		"SmiteBeam"
+	};
+
 	// Builds the Splash scene's objects and activates them (Awake and OnEnable run now, Start on the first frame).
 	// Returns the root kept across loads.
 	public static GameObject CreateFirstScene()
@@ -33,6 +48,11 @@ public static class Boot
 		soundManager.soundTypeMixers = new AudioMixerGroup[3];
 		for (int i = 0; i < soundManager.soundTypeMixers.Length; i++)
 			soundManager.soundTypeMixers[i] = new AudioMixerGroup(mixer);
+
+		soundManager.soundLibrary = managers.AddComponent<SoundLibrary>();
+		soundManager.soundLibrary.sounds = new SoundLibrary.Sound[SoundNames.Length];
+		for (int i = 0; i < SoundNames.Length; i++)
+			soundManager.soundLibrary.sounds[i] = new SoundLibrary.Sound { soundName = SoundNames[i], clips = new AudioClip[0] };
 
 		managers.AddComponent<ControlMapperHelper>();
 
