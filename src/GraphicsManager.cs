@@ -473,7 +473,7 @@ public class GraphicsManager : MonoBehaviour
             // Load and Set
             SettingsManager.SetDefaultSetting(GraphicsSettingPrefix + graphicsOptionID, quality);
             SettingsManager.WriteChanges();
-            graphicsOption.quality = quality;
+            graphicsOption.quality = SettingsManager.GetInt(GraphicsSettingPrefix + graphicsOptionID);
             graphicsOption.ApplyQuality();
         }
     }

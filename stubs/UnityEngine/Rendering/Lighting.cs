@@ -94,7 +94,7 @@ namespace UnityEngine
 	{
 		public static float shadowDistance = 150f;
 		public static int vSyncCount = 1;
-
+		public static int masterTextureLimit;
 	}
 
 	public static class RenderSettings

@@ -1,0 +1,287 @@
+// The options menus: graphics, audio and input settings, applied at once and kept in the settings file.
+using System;
+using Rewired.UI.ControlMapper;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+using Xunit;
+
+public abstract class OptionsTest : GameTest, IDisposable
+{
+	protected OptionsTest()
+	{
+		ForgetGameStatics();
+	}
+
+	void IDisposable.Dispose()
+	{
+		Dispose();
+		ForgetGameStatics();
+	}
+
+	// A new start of the program: the player quits (the settings file is written), then nothing of the last run is left.
+	protected static void QuitAndStartAgain()
+	{
+		Application.Quit();
+		Host.Reset();
+		ForgetGameStatics();
+	}
+
+	// The game's static tables that a new process starts without.
+	static void ForgetGameStatics()
+	{
+		SettingsManager.settingChangeHandlers.Clear();
+		GraphicsManager.GraphicsOptions.Clear();
+		GraphicsManager.VerticalFOV = 65f;
+		InputSystem.AllowVibration = true;
+		InputSystem.ConfineCursor = true;
+		InputSystem.PermanentCrosshair = false;
+		InputSystem.ControlsInverted = false;
+		InputSystem.MouseSensitivity = 1f;
+	}
+
+	// An object as a scene holds it: its fields are set before it wakes.
+	protected static T Make<T>(Action<T> wire = null) where T : Component
+	{
+		GameObject go = new GameObject(typeof(T).Name);
+		go.SetActive(false);
+		T component = go.AddComponent<T>();
+		if (wire != null)
+		{
+			wire(component);
+		}
+		go.SetActive(true);
+		return component;
+	}
+
+	protected static T Control<T>() where T : Component
+	{
+		return new GameObject(typeof(T).Name).AddComponent<T>();
+	}
+
+	protected static AudioMixer MakeSoundManager()
+	{
+		AudioMixer mixer = new AudioMixer();
+		Make<JALVIRIOSoundManager>(s =>
+		{
+			s.defaultAudioMixerGroup = new AudioMixerGroup(mixer);
+			s.soundTypeMixers = new AudioMixerGroup[Enum.GetValues(typeof(JALVIRIOSoundManager.SoundType)).Length];
+			for (int i = 0; i < s.soundTypeMixers.Length; i++)
+			{
+				s.soundTypeMixers[i] = new AudioMixerGroup(mixer);
+			}
+		});
+		return mixer;
+	}
+
+	protected static float Db(AudioMixer mixer, string name)
+	{
+		float value;
+		Assert.True(mixer.GetFloat(name, out value), name + " was never set on the mixer");
+		return value;
+	}
+
+	protected static SettingSlider MakeSlider(string settingName, float maxValue = 1f)
+	{
+		return Make<SettingSlider>(s =>
+		{
+			s.settingName = settingName;
+			s.slider = Control<Slider>();
+			s.slider.maxValue = maxValue;
+		});
+	}
+}
+
+public class GraphicsOptionsTests : OptionsTest
+{
+	[Fact]
+	public void SavedQualitiesAreAppliedAtStartAndAMenuChoiceIsSaved()
+	{
+		PlayerPrefs.SetInt("GFX-54", 2); // VSync, chosen in an earlier run
+		PlayerPrefs.SetInt("GFX-58", 1); // half texture resolution
+		QualitySettings.vSyncCount = 1;
+		QualitySettings.masterTextureLimit = 0;
+		AdvancedLightRenderer.NoShadows = false;
+
+		Make<GraphicsManager>();
+		Assert.Equal(2, QualitySettings.vSyncCount);
+		Assert.Equal(1, QualitySettings.masterTextureLimit);
+		Assert.Equal(1, PlayerPrefs.GetInt("GFX-52")); // bloom gets its default
+
+		ShadowDropdown shadows = Make<ShadowDropdown>(d => d.shadowDropdown = Control<Dropdown>());
+		Assert.Equal(3, shadows.shadowDropdown.options.Count);
+		shadows.shadowDropdown.value = 2; // "NO SHADOWS"
+		shadows.SetShadowQuality();
+		Assert.True(AdvancedLightRenderer.NoShadows);
+
+		Host.Reset(); // written at once: even a run that ends without quitting keeps it
+		Assert.Equal(2, PlayerPrefs.GetInt("GFX-55"));
+	}
+
+	[Fact]
+	public void StartRulesForSavedQualities()
+	{
+		// A camera asks for an option before the manager wakes: the saved quality still wins over the default.
+		int seen = -1;
+		GraphicsManager.AddQualityChangeHandler(GraphicsManager.Shadows, (option, quality) => seen = quality);
+		PlayerPrefs.SetInt("GFX-55", 2);
+		PlayerPrefs.SetInt("GFX-56", 3); // HBAO is not offered at start: clamped to FXAA and saved
+		PlayerPrefs.SetInt("GFX-54", 5); // out of range vsync
+		AdvancedLightRenderer.NoShadows = false;
+
+		Make<GraphicsManager>();
+		Assert.Equal(2, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Shadows));
+		Assert.Equal(2, seen);
+		Assert.True(AdvancedLightRenderer.NoShadows);
+		Assert.Equal(2, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.AntiAliasing));
+		Assert.Equal(2, PlayerPrefs.GetInt("GFX-56"));
+		Assert.Equal(2, QualitySettings.vSyncCount);
+
+		// Soft shadows at half size
+		GraphicsManager.SetGraphicsOptionQuality(GraphicsManager.Shadows, 1);
+		Assert.False(AdvancedLightRenderer.NoShadows);
+		Assert.Equal(2, AdvancedLightRenderer.DownscaleShadows);
+	}
+
+	[Fact]
+	public void OlderGraphicsMenuTogglesAndSavesEachOption()
+	{
+		Make<GraphicsManager>();
+		GraphicsMenu menu = Make<GraphicsMenu>(m =>
+		{
+			m.motionBlurButtonText = Control<Text>();
+			m.reflectionsButtonText = Control<Text>();
+			m.bloomButtonText = Control<Text>();
+			m.noiseButtonText = Control<Text>();
+			m.vsyncToggle = Control<Toggle>();
+			m.antiAliasingToggle = Control<Toggle>();
+		});
+		Host.Step();
+		Assert.Equal("DISABLE BLOOM", menu.bloomButtonText.text);
+		Assert.False(menu.vsyncToggle.isOn);
+
+		menu.ToggleBloom();
+		Assert.Equal("ENABLE BLOOM", menu.bloomButtonText.text);
+		Assert.Equal(0, PlayerPrefs.GetInt("GFX-52"));
+		menu.ToggleBloom();
+		Assert.Equal(1, PlayerPrefs.GetInt("GFX-52"));
+
+		menu.vsyncToggle.isOn = true;
+		menu.SetVSync();
+		Assert.Equal(1, QualitySettings.vSyncCount);
+		Assert.Equal(1, PlayerPrefs.GetInt("GFX-54"));
+	}
+
+	[Fact]
+	public void FieldOfViewSliderIsKeptWithinItsRange()
+	{
+		Make<GraphicsManager>();
+		Assert.Equal(65f, GraphicsManager.VerticalFOV);
+		SettingSlider fov = MakeSlider(GraphicsManager.FOVSetting, 100f);
+		Assert.Equal(65f, fov.slider.value);
+
+		fov.slider.value = 90f;
+		fov.SliderChanged();
+		Assert.Equal(80f, GraphicsManager.VerticalFOV);
+		fov.slider.value = 70f;
+		fov.SliderChanged();
+		Assert.Equal(70f, GraphicsManager.VerticalFOV);
+	}
+}
+
+public class AudioOptionsTests : OptionsTest
+{
+	[Fact]
+	public void VolumeSliderSetsTheMixerInDecibels()
+	{
+		AudioMixer mixer = MakeSoundManager();
+		Assert.Equal(-20f * (float)Math.Log10(1 / 0.75), Db(mixer, "VolumeMusic"), 3);
+
+		SettingSlider music = MakeSlider("VolumeMusic");
+		Assert.Equal(1f, music.slider.value);
+		music.slider.value = 0.5f;
+		music.SliderChanged();
+		Assert.Equal(-8.519f, Db(mixer, "VolumeMusic"), 3); // music is mixed at three quarters
+		Assert.Equal(0.5f, PlayerPrefs.GetFloat("VolumeMusic"));
+	}
+
+	[Fact]
+	public void SavedVolumesReachTheMixerOfTheNextRunAndSilenceIsMinus80()
+	{
+		AudioMixer mixer = MakeSoundManager();
+		SettingSlider master = MakeSlider("VolumeMaster");
+		master.slider.value = 0.5f;
+		master.SliderChanged();
+		Assert.Equal(-6.021f, Db(mixer, "VolumeMaster"), 3);
+		SettingSlider effects = MakeSlider("VolumeEffects");
+		effects.slider.value = 0.005f;
+		effects.SliderChanged();
+		Assert.Equal(-80f, Db(mixer, "VolumeEffects"));
+
+		QuitAndStartAgain();
+		mixer = MakeSoundManager();
+		Assert.Equal(-6.021f, Db(mixer, "VolumeMaster"), 3);
+		Assert.Equal(-80f, Db(mixer, "VolumeEffects"));
+		Assert.Equal(0f, Db(mixer, "VolumeNotifications"));
+	}
+}
+
+public class InputOptionsTests : OptionsTest
+{
+	[Fact]
+	public void InvertYLookIsSavedAndReadBackByTheNextRun()
+	{
+		Make<InputSystem>();
+		Assert.False(InputSystem.ControlsInverted);
+		InputMenuButtonInvertYLook button = Make<InputMenuButtonInvertYLook>(b => b.tickImage = Control<Image>());
+		Assert.False(button.tickImage.enabled);
+
+		button.ButtonPressed();
+		Assert.True(button.tickImage.enabled);
+		Assert.True(InputSystem.ControlsInverted);
+
+		QuitAndStartAgain();
+		Make<InputSystem>();
+		Assert.True(InputSystem.ControlsInverted);
+	}
+
+	[Fact]
+	public void EachToggleChangesOnlyItsOwnSettingFromTheDefaults()
+	{
+		Make<InputSystem>();
+		Assert.True(InputSystem.AllowVibration);
+		Assert.True(InputSystem.ConfineCursor);
+		Assert.False(InputSystem.PermanentCrosshair);
+		Assert.Equal(1f, InputSystem.MouseSensitivity);
+
+		Make<InputMenuButtonGamepadVibration>(b => b.tickImage = Control<Image>()).ButtonPressed();
+		Make<InputMenuButtonLockCursor>(b => b.tickImage = Control<Image>()).ButtonPressed();
+		Make<InputMenuButtonShowCrosshair>(b => b.tickImage = Control<Image>()).ButtonPressed();
+		SettingSlider sensitivity = MakeSlider(InputSystem.SettingMouseSensitivity, 10f);
+		sensitivity.slider.value = 2.5f;
+		sensitivity.SliderChanged();
+		Assert.Equal(2.5f, InputSystem.MouseSensitivity);
+
+		QuitAndStartAgain();
+		Make<InputSystem>();
+		Assert.False(InputSystem.AllowVibration);
+		Assert.False(InputSystem.ConfineCursor);
+		Assert.True(InputSystem.PermanentCrosshair);
+		Assert.False(InputSystem.ControlsInverted);
+		Assert.Equal(2.5f, InputSystem.MouseSensitivity);
+	}
+
+	[Fact]
+	public void RemapperOpensFromTheMenuAndClosesOnAResolutionChange()
+	{
+		GameObject prefab = new GameObject("ControlMapper");
+		prefab.AddComponent<ControlMapper>();
+		Make<ControlMapperHelper>(h => h.controlMapperPrefab = prefab);
+		InputOptionsMenu menu = Make<InputOptionsMenu>();
+
+		menu.OpenControlsRemapper();
+		Assert.True(ControlMapperHelper.IsControlMapperOpen());
+		GraphicsManager.SetResolution(1280, 720, false);
+		Assert.False(ControlMapperHelper.IsControlMapperOpen());
+	}
+}
