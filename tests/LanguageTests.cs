@@ -2,6 +2,7 @@
 using System;
 using I2.Loc;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class LanguageTests : GameTest, IDisposable
@@ -17,22 +18,33 @@ public class LanguageTests : GameTest, IDisposable
 		Dispose();
 	}
 
+	static LocalisationDropdown MakeDropdown()
+	{
+		GameObject menu = new GameObject("Language");
+		menu.SetActive(false);
+		LocalisationDropdown languages = menu.AddComponent<LocalisationDropdown>();
+		languages.dropdown = new GameObject("Dropdown").AddComponent<Dropdown>();
+		menu.SetActive(true);
+		Host.Step();
+		return languages;
+	}
+
 	[Fact]
-	public void LanguagesAreListedAndTheChosenOneIsUsed()
+	public void TheLanguageDropdownListsTheLanguagesAndSwitchesToTheChosenOne()
 	{
 		new GameObject("Localisation").AddComponent<LocalisationManager>();
-		Host.Step();
-		Assert.Equal(27, LocalisationManager.NumLanguages);
-		Assert.Equal("German", LocalisationManager.LanguageNames[2]);
-		Assert.Equal("Deutsch (German)", LocalisationManager.TranslatedLanguageNames[2]);
-		Assert.Equal("English", LocalisationManager.CurrentLanguage);
+		LocalisationDropdown languages = MakeDropdown();
+		Assert.Equal(27, languages.dropdown.options.Count);
+		Assert.Equal("Deutsch (German)", languages.dropdown.options[2].text);
+		Assert.Equal(0, languages.dropdown.value);
 
-		Assert.True(LocalisationManager.SetLanguage(2));
+		languages.dropdown.value = 2;
+		languages.DropdownChanged();
 		Assert.Equal("German", LocalisationManager.CurrentLanguage);
 	}
 
 	[Fact]
-	public void SteamNamesTermsAndOutOfRangeChoices()
+	public void SteamNamesTermsAndChoicesThatChangeNothing()
 	{
 		Assert.Equal("Chinese (Simplified)", LocalisationManager.ConvertSteamLanguageString("schinese"));
 		Assert.Equal("Chinese (Traditional)", LocalisationManager.ConvertSteamLanguageString("TChinese"));
@@ -40,9 +52,10 @@ public class LanguageTests : GameTest, IDisposable
 		Assert.Equal("PRESET", LocalisationManager.Translate("PRESET")); // no translation: the term itself
 
 		new GameObject("Localisation").AddComponent<LocalisationManager>();
+		Host.Step(); // the start sets the language of the player's system (English here)
 		Assert.False(LocalisationManager.SetLanguage(0)); // already English
 		Assert.False(LocalisationManager.SetLanguage(27));
 		Assert.True(LocalisationManager.SetLanguage(3));
-		Assert.Equal("Chinese (Simplified)", LocalisationManager.CurrentLanguage);
+		Assert.Equal(3, MakeDropdown().dropdown.value); // the menu opens on the language in use
 	}
 }

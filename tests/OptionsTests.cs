@@ -1,5 +1,6 @@
 // The options menus: graphics, audio and input settings, applied at once and kept in the settings file.
 using System;
+using System.Linq;
 using Rewired.UI.ControlMapper;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -59,6 +60,19 @@ public abstract class OptionsTest : GameTest, IDisposable
 		return new GameObject(typeof(T).Name).AddComponent<T>();
 	}
 
+	// A scroller of the graphics options panel (button, arrows, texts), left inactive for the caller to place.
+	protected static T GraphicsScroller<T>(params string[] labels) where T : FinalMenuScrollerGraphicsOption
+	{
+		GameObject go = new GameObject(typeof(T).Name);
+		go.SetActive(false);
+		go.AddComponent<RectTransform>();
+		go.AddComponent<JALVIRIOButton>();
+		T scroller = go.AddComponent<T>();
+		LevelScenes.FillEngineFields(scroller);
+		scroller.labels = labels;
+		return scroller;
+	}
+
 	protected static AudioMixer MakeSoundManager()
 	{
 		AudioMixer mixer = new AudioMixer();
@@ -94,28 +108,79 @@ public abstract class OptionsTest : GameTest, IDisposable
 
 public class GraphicsOptionsTests : OptionsTest
 {
-	[Fact]
-	public void SavedQualitiesAreAppliedAtStartAndAMenuChoiceIsSaved()
+	// The graphics panel: resolution, display mode, shadows and texture size, with a high and a low preset.
+	static GraphicsOptionsMenu MakeGraphicsPanel()
 	{
-		PlayerPrefs.SetInt("GFX-54", 2); // VSync, chosen in an earlier run
-		PlayerPrefs.SetInt("GFX-58", 1); // half texture resolution
-		QualitySettings.vSyncCount = 1;
-		QualitySettings.masterTextureLimit = 0;
-		AdvancedLightRenderer.NoShadows = false;
-
+		Make<InputSystem>();
 		Make<GraphicsManager>();
-		Assert.Equal(2, QualitySettings.vSyncCount);
-		Assert.Equal(1, QualitySettings.masterTextureLimit);
-		Assert.Equal(1, PlayerPrefs.GetInt("GFX-52")); // bloom gets its default
+		GraphicsMenuButtonResolution resolution = GraphicsScroller<GraphicsMenuButtonResolution>("-");
+		GraphicsMenuButtonFullscreen fullscreen = GraphicsScroller<GraphicsMenuButtonFullscreen>("WINDOW", "FULLSCREEN");
+		FinalMenuScrollerGraphicsOption template = GraphicsScroller<FinalMenuScrollerGraphicsOption>("-");
+		resolution.gameObject.SetActive(true);
+		fullscreen.gameObject.SetActive(true);
+		return Make<GraphicsOptionsMenu>(m =>
+		{
+			LevelScenes.FillEngineFields(m);
+			m.resolutionScroller = resolution.gameObject;
+			m.fullscreenScroller = fullscreen.gameObject;
+			m.templateButton = template.gameObject;
+			m.presetScroller = LevelScenes.CreateScroller("Preset", "HIGH", "LOW");
+			m.graphicsOptions = new[]
+			{
+				new GraphicsOptionsMenu.GraphicsMenuOption { name = "Resolution" },
+				new GraphicsOptionsMenu.GraphicsMenuOption { name = "Display" },
+				new GraphicsOptionsMenu.GraphicsMenuOption { name = "Shadows", graphicsOption = GraphicsManager.Shadows, qualityLevels = new[] { 0, 1, 2 }, qualityLevelName = new[] { "SOFT", "HARD", "OFF" } },
+				new GraphicsOptionsMenu.GraphicsMenuOption { name = "Textures", graphicsOption = GraphicsManager.TextureResolution, qualityLevels = new[] { 0, 1, 2 }, qualityLevelName = new[] { "FULL", "HALF", "QUARTER" } },
+			};
+			m.presets = new[]
+			{
+				new GraphicsOptionsMenu.GraphicsMenuPreset { name = "HIGH", optionQualities = new[] { -1, -1, 0, 0 } },
+				new GraphicsOptionsMenu.GraphicsMenuPreset { name = "LOW", optionQualities = new[] { -1, -1, 2, 2 } },
+			};
+		});
+	}
 
-		ShadowDropdown shadows = Make<ShadowDropdown>(d => d.shadowDropdown = Control<Dropdown>());
-		Assert.Equal(3, shadows.shadowDropdown.options.Count);
-		shadows.shadowDropdown.value = 2; // "NO SHADOWS"
-		shadows.SetShadowQuality();
-		Assert.True(AdvancedLightRenderer.NoShadows);
+	[Fact]
+	public void APresetIsAppliedAndSavedFromTheGraphicsPanel()
+	{
+		GraphicsOptionsMenu menu = MakeGraphicsPanel();
+		Assert.Equal(0, menu.presetScroller.Index); // the saved qualities are the high preset
+		Assert.False(menu.applyButton.activeSelf);
 
-		Host.Reset(); // written at once: even a run that ends without quitting keeps it
+		menu.presetScroller.ButtonClicked(); // LOW
+		Host.Step();
+		Assert.True(menu.applyButton.activeSelf);
+		Assert.Equal(0, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Shadows)); // not before Apply
+
+		menu.ApplyChanges();
+		Assert.False(menu.applyButton.activeSelf);
 		Assert.Equal(2, PlayerPrefs.GetInt("GFX-55"));
+		Assert.Equal(2, PlayerPrefs.GetInt("GFX-58"));
+		Assert.Equal(2, QualitySettings.masterTextureLimit);
+		Assert.True(AdvancedLightRenderer.NoShadows);
+		Assert.False(GraphicsManager.UseDynamicOptimiser); // a choice of the player's own
+	}
+
+	[Fact]
+	public void CancelKeepsTheSavedQualitiesAndAMixShowsCustom()
+	{
+		GraphicsOptionsMenu menu = MakeGraphicsPanel();
+		menu.presetScroller.ButtonClicked(); // LOW, then cancelled
+		Host.Step();
+		menu.CancelChanges();
+		Host.Step();
+		Assert.Equal(0, menu.presetScroller.Index);
+		Assert.Equal(0, PlayerPrefs.GetInt("GFX-55"));
+		Assert.False(menu.applyButton.activeSelf);
+
+		FinalMenuScrollerGraphicsOption textures = UnityEngine.Object.FindObjectsOfType<FinalMenuScrollerGraphicsOption>()
+			.Single(o => o.graphicsMenuOption != null && o.graphicsMenuOption.graphicsOption == GraphicsManager.TextureResolution);
+		textures.ButtonClicked(); // HALF: no preset has it
+		menu.ApplyChanges();
+		Assert.Equal(2, menu.presetScroller.Index);
+		Assert.Equal("CUSTOM", menu.presetScroller.labels[2]);
+		Assert.Equal(1, PlayerPrefs.GetInt("GFX-58"));
+		Assert.Equal(0, PlayerPrefs.GetInt("GFX-55"));
 	}
 
 	[Fact]
@@ -125,17 +190,21 @@ public class GraphicsOptionsTests : OptionsTest
 		int seen = -1;
 		GraphicsManager.AddQualityChangeHandler(GraphicsManager.Shadows, (option, quality) => seen = quality);
 		PlayerPrefs.SetInt("GFX-55", 2);
+		PlayerPrefs.SetInt("GFX-58", 1); // half texture resolution
 		PlayerPrefs.SetInt("GFX-56", 3); // HBAO is not offered at start: clamped to FXAA and saved
 		PlayerPrefs.SetInt("GFX-54", 5); // out of range vsync
 		AdvancedLightRenderer.NoShadows = false;
+		QualitySettings.masterTextureLimit = 0;
 
 		Make<GraphicsManager>();
 		Assert.Equal(2, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.Shadows));
 		Assert.Equal(2, seen);
 		Assert.True(AdvancedLightRenderer.NoShadows);
+		Assert.Equal(1, QualitySettings.masterTextureLimit);
 		Assert.Equal(2, GraphicsManager.GetGraphicsOptionQuality(GraphicsManager.AntiAliasing));
 		Assert.Equal(2, PlayerPrefs.GetInt("GFX-56"));
 		Assert.Equal(2, QualitySettings.vSyncCount);
+		Assert.Equal(1, PlayerPrefs.GetInt("GFX-52")); // bloom gets its default
 
 		// Soft shadows at half size
 		GraphicsManager.SetGraphicsOptionQuality(GraphicsManager.Shadows, 1);
@@ -144,9 +213,16 @@ public class GraphicsOptionsTests : OptionsTest
 	}
 
 	[Fact]
-	public void OlderGraphicsMenuTogglesAndSavesEachOption()
+	public void OlderMenusSaveEachChoiceAtOnce()
 	{
 		Make<GraphicsManager>();
+		AdvancedLightRenderer.NoShadows = false;
+		ShadowDropdown shadows = Make<ShadowDropdown>(d => d.shadowDropdown = Control<Dropdown>());
+		Assert.Equal(3, shadows.shadowDropdown.options.Count);
+		shadows.shadowDropdown.value = 2; // "NO SHADOWS"
+		shadows.SetShadowQuality();
+		Assert.True(AdvancedLightRenderer.NoShadows);
+
 		GraphicsMenu menu = Make<GraphicsMenu>(m =>
 		{
 			m.motionBlurButtonText = Control<Text>();
@@ -162,13 +238,14 @@ public class GraphicsOptionsTests : OptionsTest
 
 		menu.ToggleBloom();
 		Assert.Equal("ENABLE BLOOM", menu.bloomButtonText.text);
-		Assert.Equal(0, PlayerPrefs.GetInt("GFX-52"));
-		menu.ToggleBloom();
-		Assert.Equal(1, PlayerPrefs.GetInt("GFX-52"));
 
 		menu.vsyncToggle.isOn = true;
 		menu.SetVSync();
 		Assert.Equal(1, QualitySettings.vSyncCount);
+
+		Host.Reset(); // written at once: even a run that ends without quitting keeps them
+		Assert.Equal(2, PlayerPrefs.GetInt("GFX-55"));
+		Assert.Equal(0, PlayerPrefs.GetInt("GFX-52"));
 		Assert.Equal(1, PlayerPrefs.GetInt("GFX-54"));
 	}
 
@@ -228,25 +305,35 @@ public class AudioOptionsTests : OptionsTest
 
 public class InputOptionsTests : OptionsTest
 {
+	static FinalMenuOptionToggle MakeToggle(FinalMenuOptionToggle.Setting setting)
+	{
+		return Make<FinalMenuOptionToggle>(t =>
+		{
+			t.gameObject.AddComponent<JALVIRIOToggle>();
+			t.setting = setting;
+		});
+	}
+
 	[Fact]
 	public void InvertYLookIsSavedAndReadBackByTheNextRun()
 	{
 		Make<InputSystem>();
-		Assert.False(InputSystem.ControlsInverted);
-		InputMenuButtonInvertYLook button = Make<InputMenuButtonInvertYLook>(b => b.tickImage = Control<Image>());
-		Assert.False(button.tickImage.enabled);
+		FinalMenuOptionToggle invert = MakeToggle(FinalMenuOptionToggle.Setting.InvertYLook);
+		Toggle toggle = invert.GetComponent<Toggle>();
+		Assert.False(toggle.isOn);
 
-		button.ButtonPressed();
-		Assert.True(button.tickImage.enabled);
+		toggle.isOn = true;
+		Host.Step();
 		Assert.True(InputSystem.ControlsInverted);
 
 		QuitAndStartAgain();
 		Make<InputSystem>();
 		Assert.True(InputSystem.ControlsInverted);
+		Assert.True(MakeToggle(FinalMenuOptionToggle.Setting.InvertYLook).GetComponent<Toggle>().isOn);
 	}
 
 	[Fact]
-	public void EachToggleChangesOnlyItsOwnSettingFromTheDefaults()
+	public void EachOptionChangesOnlyItsOwnSettingFromTheDefaults()
 	{
 		Make<InputSystem>();
 		Assert.True(InputSystem.AllowVibration);
@@ -255,8 +342,12 @@ public class InputOptionsTests : OptionsTest
 		Assert.Equal(1f, InputSystem.MouseSensitivity);
 
 		Make<InputMenuButtonGamepadVibration>(b => b.tickImage = Control<Image>()).ButtonPressed();
-		Make<InputMenuButtonLockCursor>(b => b.tickImage = Control<Image>()).ButtonPressed();
-		Make<InputMenuButtonShowCrosshair>(b => b.tickImage = Control<Image>()).ButtonPressed();
+		InputMenuButtonLockCursor lockCursor = Make<InputMenuButtonLockCursor>(b => b.tickImage = Control<Image>());
+		Assert.True(lockCursor.tickImage.enabled);
+		lockCursor.ButtonPressed();
+		Assert.False(lockCursor.tickImage.enabled);
+		MakeToggle(FinalMenuOptionToggle.Setting.ShowCrosshair).GetComponent<Toggle>().isOn = true;
+		Host.Step();
 		SettingSlider sensitivity = MakeSlider(InputSystem.SettingMouseSensitivity, 10f);
 		sensitivity.slider.value = 2.5f;
 		sensitivity.SliderChanged();
@@ -269,6 +360,23 @@ public class InputOptionsTests : OptionsTest
 		Assert.True(InputSystem.PermanentCrosshair);
 		Assert.False(InputSystem.ControlsInverted);
 		Assert.Equal(2.5f, InputSystem.MouseSensitivity);
+	}
+
+	[Fact]
+	public void ControlsHelpIsHiddenFromTheMenuAndStaysHiddenNextRun()
+	{
+		LevelScenes.StartGame();
+		Assert.True(ControlsHelp.ShowControlsHelp);
+		InputMenuButtonControlsHelp button = Make<InputMenuButtonControlsHelp>(b => b.tickImage = Control<Image>());
+		button.ButtonPressed();
+		Assert.False(button.tickImage.enabled);
+		Assert.False(ControlsHelp.ShowControlsHelp);
+
+		QuitAndStartAgain();
+		ControlsHelp.ShowControlsHelp = true; // left on: only reading the setting turns it off
+		LevelScenes.StartGame();
+		Assert.False(ControlsHelp.ShowControlsHelp);
+		Assert.False(MakeToggle(FinalMenuOptionToggle.Setting.ControlsHelp).GetComponent<Toggle>().isOn);
 	}
 
 	[Fact]
