@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 
 public class ServerListManager : MonoBehaviour
 {
-    public const string BaseURL = "http://www.gameservers.example/lobby/servers/";
+    public static string BaseURL = "http://www.gameservers.example/lobby/servers/";
     public const string AddServerPage = "addserver.php";
     public const string UpdateServerPage = "updateserver.php";
     public const string RemoveServerPage = "removeserver.php";
@@ -197,13 +197,14 @@ public class ServerListManager : MonoBehaviour
 
     public IEnumerator DownloadServerList(ServerListCallback callback)
     {
-        var listDownload = new WWW("http://www.gameservers.example/lobby/servers/getserverlist.php");
+        var listDownload = new WWW(BaseURL + GetServerListPage);
 
         yield return listDownload;
 
         // If we're inactive or there's an error, escape.
         if (!enabled || !string.IsNullOrEmpty(listDownload.error))
         {
+            DownloadingList = false; // the list may be asked for again
             yield break;
         }
 
