@@ -226,7 +226,7 @@ public class AnimatedGIFAtlases : MonoBehaviour
 				continue;
 			}
 
-			var fsplit = f.Split ('-');
+			var fsplit = Path.GetFileName (f).Split ('-');
 			if (fsplit.Length < 5) {
 				removeFiles.Add (f);
 				continue;
