@@ -132,17 +132,10 @@ public class GifCapture : MonoBehaviour {
     }
 
     public static int GetFrameAtTime(float time) {
-        float timeOffset = 0;
-        int index = GetFirstIndexOfReplay();
-        if (index > 0) {
-            timeOffset = index * TotalCaptureFramesRecip;
-            time += timeOffset;
-            while (time > 1f) { time--; }
-        }
-        if (time == 1f) {
-            time = time - Mathf.Epsilon;
-        }
-        return Mathf.FloorToInt(time * Mathf.Max(1, Mathf.Min(TotalCaptureFrames, FramesCaptured)));
+        // Counted in whole frames from the oldest one in the ring (time offsets in floats missed by one); time 1 is the last frame.
+        int frames = Mathf.Max(1, Mathf.Min(TotalCaptureFrames, FramesCaptured));
+        int frame = Mathf.Clamp(Mathf.FloorToInt(time * frames), 0, frames - 1);
+        return (GetFirstIndexOfReplay() + frame) % TotalCaptureFrames;
     }
 
     public static void EnableGifCapture() {

@@ -1,22 +1,18 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
-public class CaptureTests : GameTest
+public class CaptureTests : BrawlTest
 {
 	readonly List<string> log = new List<string>();
-	readonly List<string> errors = new List<string>();
 
 	public CaptureTests()
 	{
-		Application.logMessageReceived += (message, stack, type) =>
-		{
-			log.Add(message);
-			if (type == LogType.Error || type == LogType.Exception)
-				errors.Add(message);
-		};
+		Application.logMessageReceived += (message, stack, type) => log.Add(message);
 	}
 
 	static void WriteJpg(string path)
@@ -73,5 +69,138 @@ public class CaptureTests : GameTest
 		Host.Step();
 		Assert.True(biker[0] == null);
 		Assert.NotSame(biker, atlases.GetAtlasesForLevel(4, "BikerBar"));
+	}
+
+	[Fact]
+	public void F10TakesAScreenshotIntoTheScreenshotsFolder()
+	{
+		GameObject managers = new GameObject("Managers");
+		managers.AddComponent<GameManager>();
+		managers.AddComponent<InputSystem>();
+		Host.Step();
+		log.Clear();
+
+		Input.SetKey(KeyCode.F10, true);
+		Host.Step();
+		Input.SetKey(KeyCode.F10, false);
+		Host.Step();
+
+		Assert.Empty(errors);
+		string folder = Path.Combine(dataPath, "Screenshots");
+		Assert.True(Directory.Exists(folder));
+		string shot = Assert.Single(log, m => m.Contains("CaptureScreenshot"));
+		Match name = Regex.Match(shot, @"(\S+)/PTTR_\d{4}-\d{2}-\d{2}_\d{2}-\d{2}-\d{2}_\d{4}\.png$");
+		Assert.True(name.Success, shot);
+		Assert.Equal(folder, name.Groups[1].Value);
+	}
+
+	static T AddUI<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject child = new GameObject(name, typeof(RectTransform));
+		child.transform.SetParent(parent.transform, false);
+		return child.AddComponent<T>();
+	}
+
+	// The GIF maker of the pause screen, with the controls its inspector fields point at.
+	static DisplayReplayTextures CreateGifMaker()
+	{
+		GameObject panel = new GameObject("GifMaker", typeof(RectTransform));
+		DisplayReplayTextures maker = panel.AddComponent<DisplayReplayTextures>();
+		maker.gifFrameImage = AddUI<RawImage>(panel, "Frame");
+		maker.startSlider = AddUI<Slider>(panel, "Start");
+		maker.endSlider = AddUI<Slider>(panel, "End");
+		maker.endSlider.value = 1f;
+		maker.gifFrameTransform = AddUI<RectTransform>(panel, "FrameArea");
+		maker.gifImageTransform = maker.gifFrameImage.rectTransform;
+		maker.playbackPoint = AddUI<RectTransform>(panel, "Playback");
+		maker.gifMakerPanel = (RectTransform)panel.transform;
+		maker.gifProgressText = AddUI<Text>(panel, "Progress");
+		maker.buttonUploadGif = AddUI<RectTransform>(panel, "Upload").gameObject;
+		maker.buttonOpenURL = AddUI<RectTransform>(panel, "OpenURL").gameObject;
+		maker.gifCaptureButtonGroup = panel.AddComponent<CanvasGroup>();
+		AddUI<JALVIRIOButton>(panel, "CaptureToggle");
+		maker.gifCaptureEnabledText = panel.transform.Find("CaptureToggle").gameObject.AddComponent<FinalMenuStandardButton>();
+		return maker;
+	}
+
+	[Fact]
+	public void PausedGameTurnsTheCapturedFramesIntoAGifFile()
+	{
+		BrawlScenes.CreateManagers();
+		BrawlScenes.CreateEntityManager();
+		GameObject camera = new GameObject("Main Camera");
+		camera.AddComponent<Camera>();
+		camera.AddComponent<GifCapture>();
+		DisplayReplayTextures maker = CreateGifMaker();
+		RenderTexture screen = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
+		for (int i = 0; i < 6; i++)
+		{
+			GifCapture.CaptureFrame(screen);
+			Host.Step();
+		}
+
+		GameManager.Pause();
+		try
+		{
+			Host.Step();
+			maker.CreateGif();
+			Assert.True(GifEncode.CreatingGif);
+			for (int i = 0; i < 20 && GifEncode.CreatingGif; i++)
+				Host.Step();
+			Host.Step();
+		}
+		finally
+		{
+			GameManager.UnPause();
+		}
+
+		Assert.Empty(errors);
+		Assert.Equal("GIF Created", maker.gifProgressText.text);
+		Assert.True(maker.buttonUploadGif.activeSelf);
+		string gif = Assert.Single(Directory.GetFiles(SaveManager.LocalGifDirectory()));
+		Assert.Matches(@"PTTRGif_\d{4}-\d{2}-\d{2}_\d{2}-\d{2}-\d{2}_\d{3}\.gif$", gif);
+		using (SixLabors.ImageSharp.Image image = SixLabors.ImageSharp.Image.Load(gif))
+		{
+			Assert.Equal(GifCapture.CaptureWidth, image.Width);
+			Assert.Equal(GifCapture.CaptureHeight, image.Height);
+			Assert.Equal(6, image.Frames.Count);
+		}
+	}
+
+	[Fact]
+	public void AFullReplayRingRunsFromTheOldestFrameAndAGifCanSpanItsWrap()
+	{
+		BrawlScenes.CreateManagers();
+		BrawlScenes.CreateEntityManager();
+		GameObject camera = new GameObject("Main Camera");
+		camera.AddComponent<Camera>();
+		camera.AddComponent<GifCapture>();
+		DisplayReplayTextures maker = CreateGifMaker();
+		RenderTexture screen = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
+		for (int i = 0; i < GifCapture.TotalCaptureFrames + 5; i++)
+			GifCapture.CaptureFrame(screen);
+
+		Assert.Equal(5, GifCapture.GetFrameAtTime(0f));
+		Assert.Equal(4, GifCapture.GetFrameAtTime(1f));
+		Assert.Equal(0, GifCapture.GetFrameAtTime(0.975f));
+
+		GameManager.Pause();
+		try
+		{
+			maker.startSlider.value = 0.9725f;
+			Host.Step();
+			maker.CreateGif();
+			for (int i = 0; i < 20 && GifEncode.CreatingGif; i++)
+				Host.Step();
+		}
+		finally
+		{
+			GameManager.UnPause();
+		}
+
+		Assert.Empty(errors);
+		string gif = Assert.Single(Directory.GetFiles(SaveManager.LocalGifDirectory()));
+		using (SixLabors.ImageSharp.Image image = SixLabors.ImageSharp.Image.Load(gif))
+			Assert.Equal(6, image.Frames.Count);
 	}
 }
