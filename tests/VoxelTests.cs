@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using Xunit;
 
-public class VoxelTests : GameTest
+public class VoxelTests : BrawlTest
 {
 	// A MagicaVoxel file: a MAIN chunk holding SIZE (x, y, z as Magica counts them), XYZI (x, y, z, colour as Magica
 	// writes them) and, if given, RGBA (256 colours, entry i for colour i + 1).
@@ -162,5 +164,115 @@ public class VoxelTests : GameTest
 		File.WriteAllText(notVox, "this is not a voxel model at all");
 		Assert.Null(VoxFile.VoxDataFromFile(notVox));
 		Assert.Null(VoxFile.VoxDataFromFile(Path.Combine(dataPath, "missing.vox")));
+	}
+
+	// A crate of 4x4x4 blocks of a quarter metre, as a breakable prop of the level is set up.
+	static VoxelObject CreateCrate(Vector3 position)
+	{
+		GameObject crate = new GameObject("Crate");
+		crate.SetActive(false);
+		crate.transform.position = position;
+		crate.AddComponent<MeshFilter>();
+		crate.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+		VoxelObject voxels = crate.AddComponent<VoxelObject>();
+		voxels.width = voxels.height = voxels.depth = 4;
+		voxels.blockSize = 0.25f;
+		voxels.useParentsMesh = false;
+		voxels.internalStructure = VoxelObject.InternalStructure.NonHuman;
+		crate.SetActive(true);
+		return voxels;
+	}
+
+	static float MaxY(Mesh mesh)
+	{
+		float max = float.MinValue;
+		foreach (Vector3 vertex in mesh.vertices)
+			max = Mathf.Max(max, vertex.y);
+		return max;
+	}
+
+	[Fact]
+	public void SlicingAVoxelObjectRemovesTheBlocksAboveThePlaneAndRebuildsItsMesh()
+	{
+		BrawlScenes.CreateManagers();
+		VoxelObject crate = CreateCrate(new Vector3(2f, 0f, 0f));
+		Host.Step();
+		Assert.Equal(64, crate.numActiveBlocks);
+		Mesh whole = crate.GetComponent<MeshFilter>().sharedMesh;
+		Assert.NotEmpty(whole.triangles);
+		Assert.Equal(1f, MaxY(whole), 3);
+
+		crate.SliceByPlane(Vector3.up, new Vector3(2f, 0.3f, 0f));
+		Assert.Equal(32, crate.numActiveBlocks);
+		for (int i = 0; i < crate.blocks.Length; i++)
+			Assert.Equal(i / 4 % 4 < 2 ? 7 : 0, crate.blocks[i]);
+		Host.Step();
+
+		Mesh sliced = crate.GetComponent<MeshFilter>().sharedMesh;
+		Assert.NotEmpty(sliced.triangles);
+		Assert.Equal(0.5f, MaxY(sliced), 3);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void ABladeSweptThroughAVoxelObjectCutsTheBlocksAlongItsPath()
+	{
+		BrawlScenes.CreateLevelWithPlayer();
+		new GameObject("VoxelWeaponManager").AddComponent<VoxelWeaponManager>();
+		VoxelObject crate = CreateCrate(new Vector3(2f, 0f, 0f));
+		GameObject blade = new GameObject("Blade");
+		blade.SetActive(false);
+		blade.transform.position = new Vector3(1.5f, 0.6f, 0.6f);
+		blade.AddComponent<Rigidbody>();
+		VoxelWeapon cutter = blade.AddComponent<VoxelWeapon>();
+		cutter.keepRigidbody = true;
+		cutter.lockToParent = false;
+		cutter.updateWithoutParentWeapon = true;
+		cutter.damageRadius = 0.1f;
+		blade.SetActive(true);
+		Host.Step();
+
+		blade.transform.position = new Vector3(3.5f, 0.6f, 0.6f);
+		blade.GetComponent<Rigidbody>().position = blade.transform.position;
+		Host.Step();
+		blade.SendMessage("OnTriggerEnter", crate.GetComponent<Collider>());
+		Host.Step();
+
+		Assert.InRange(crate.numActiveBlocks, 1, 63);
+		for (int i = 0; i < crate.blocks.Length; i++)
+		{
+			Vector3 block = new Vector3(i / 16, i / 4 % 4, i % 4) * crate.blockSize;
+			float fromPath = new Vector2(block.y - 0.6f, block.z - 0.6f).magnitude;
+			if (crate.blocks[i] == 0)
+				Assert.True(fromPath < 0.5f, "block " + i + " cut away from the path");
+			else if (fromPath > 0.5f)
+				Assert.Equal(7, crate.blocks[i]);
+		}
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void ACutThroughTheMiddleSeparatesThePiecesIntoFallingObjectsOfTheirOwn()
+	{
+		BrawlScenes.CreateLevelWithPlayer();
+		VoxelObject crate = CreateCrate(new Vector3(2f, 0f, 0f));
+		Host.Step();
+
+		// Only the third layer lies above y 0.3 and below y 0.6.
+		crate.SliceByPlane(new[] { Vector3.up, Vector3.down }, new[] { new Vector3(2f, 0.3f, 0f), new Vector3(2f, 0.6f, 0f) });
+		Assert.Equal(48, crate.numActiveBlocks);
+		Host.Run(2);
+
+		Assert.Equal(0, crate.numActiveBlocks);
+		List<VoxelObject> pieces = new List<VoxelObject>(UnityEngine.Object.FindObjectsOfType<VoxelObject>());
+		pieces.Remove(crate);
+		Assert.Equal(new[] { 16, 32 }, pieces.ConvertAll(p => p.numActiveBlocks).OrderBy(n => n));
+		foreach (VoxelObject piece in pieces)
+		{
+			Assert.Equal(crate.transform.position, piece.transform.position);
+			Assert.False(piece.GetComponent<Rigidbody>().isKinematic);
+			Assert.NotEmpty(piece.GetComponent<MeshFilter>().sharedMesh.triangles);
+		}
+		Assert.Empty(errors);
 	}
 }
