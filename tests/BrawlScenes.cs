@@ -6,13 +6,14 @@ using Rewired;
 using TNet;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.UI;
 
 public abstract class BrawlTest : GameTest
 {
 	static readonly int[] BrawlActions =
 	{
 		InputSystem.ActionMoveForward, InputSystem.ActionStrafe, InputSystem.ActionAttack, InputSystem.ActionPickUp,
-		InputSystem.ActionDrop, InputSystem.ActionThrow, InputSystem.ActionKick, InputSystem.ActionBlock,
+		InputSystem.ActionDrop, InputSystem.ActionThrow, InputSystem.ActionRun, InputSystem.ActionKick, InputSystem.ActionBlock,
 		InputSystem.ActionPower1, InputSystem.ActionPower2, InputSystem.ActionPower3, InputSystem.ActionPause,
 	};
 
@@ -20,17 +21,12 @@ public abstract class BrawlTest : GameTest
 
 	protected BrawlTest()
 	{
-		GameManager.InMenu = false;
+		// As a level the player walks into resets the game (AddMissingManagers).
+		GameManager.FullResetForNewLevel("BikerBar-Standard");
 		GameManager.Paused = false;
-		GameManager.IsDead = false;
-		GameManager.HasWon = false;
-		GameManager.ArenaEnd = false;
-		GameManager.IsArena = false;
-		GameManager.IsUGC = false;
 		PTTRPlayer.CanControl = true;
 		CharacterManager.player = null;
 		CharacterManager.enemies.Clear();
-		CharacterManager.EnemiesKilled = 0;
 		TimeScaleManager.SetTimeScale(1f);
 		foreach (int action in BrawlActions)
 			Press(action, false);
@@ -59,6 +55,10 @@ public abstract class BrawlTest : GameTest
 
 static class BrawlScenes
 {
+	// The player prefab's walking and running speeds.
+	public const float WalkSpeed = 4f;
+	public const float RunSpeed = 8f;
+
 	// The first scene's root kept across loads, with the managers the game uses from its first frame.
 	public static GameObject CreateManagers()
 	{
@@ -85,6 +85,7 @@ static class BrawlScenes
 			}
 		}
 		soundManager.impactSounds = impacts.ToArray();
+		soundManager.soundLibrary = CreateSoundLibrary(managers);
 		managers.AddComponent<TNObject>().uid = 1;
 		managers.AddComponent<SteamNetworkManager>();
 		managers.AddComponent<NetSceneManager>();
@@ -94,6 +95,27 @@ static class BrawlScenes
 		netPlayers.AddComponent<NetPlayerManager>();
 		managers.SetActive(true);
 		return managers;
+	}
+
+	// The sounds the brawl plays by name, one clip each. The library is read once a run, by the first sound manager.
+	static readonly string[] SoundNames =
+	{
+		"Power1Used", "Power2Used", "Power3Used", "Power1Ready", "Power2Ready", "Power3Ready", "FootstepDefault",
+	};
+
+	static SoundLibrary CreateSoundLibrary(GameObject managers)
+	{
+		SoundLibrary library = managers.AddComponent<SoundLibrary>();
+		library.sounds = new SoundLibrary.Sound[SoundNames.Length];
+		for (int i = 0; i < SoundNames.Length; i++)
+			library.sounds[i] = new SoundLibrary.Sound { soundName = SoundNames[i], clips = new[] { new AudioClip() } };
+		return library;
+	}
+
+	// A private [SerializeField] as the prefab sets it in the inspector.
+	static void SetSerialized(object component, string field, object value)
+	{
+		component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
 	}
 
 	public static GameObject Child(GameObject parent, string name)
@@ -108,6 +130,7 @@ static class BrawlScenes
 		GameObject holder = new GameObject("EntityManager");
 		holder.SetActive(false);
 		EntityManager entityManager = holder.AddComponent<EntityManager>();
+		holder.AddComponent<EnemyManager>();
 		entityManager.skeletonFlashMat = new Material(Shader.Find("Standard"));
 		// The effects it spawns: prefabs with nothing of their own to run here.
 		entityManager.bluntHitParticles = new GameObject("BluntHit");
@@ -141,6 +164,11 @@ static class BrawlScenes
 		PTTRFirstPersonController mover = body.AddComponent<PTTRFirstPersonController>();
 		mover.headJoint = Child(body, "HeadJoint").transform;
 		mover.headJoint.localPosition = new Vector3(0f, 0.6f, 0f);
+		mover.leftFoot = Child(body, "LeftFoot").transform;
+		mover.rightFoot = Child(body, "RightFoot").transform;
+		SetSerialized(mover, "m_WalkSpeed", WalkSpeed);
+		SetSerialized(mover, "m_RunSpeed", RunSpeed);
+		SetSerialized(mover, "m_StepInterval", 5f);
 		WeaponAttack arms = body.AddComponent<WeaponAttack>();
 		PTTRPlayer player = body.AddComponent<PTTRPlayer>();
 
@@ -155,12 +183,53 @@ static class BrawlScenes
 		player.lookAtTransform = cameraObject.transform;
 		player.bodyMaterials = new[] { new Material(Shader.Find("Standard")) };
 		player.bodyRenderers = new Renderer[0];
+		player.hitSound = new AudioClip();
+		player.blockSound = new AudioClip();
 		player.disableWhenDead = new Behaviour[] { mover };
+		Child(body, "NearbyEnemies").AddComponent<NearbyEnemyTrigger>().player = player;
 		arms.weaponHand = Child(cameraObject, "WeaponHand").transform;
 		arms.weaponHand.localPosition = new Vector3(0.3f, -0.3f, 0.5f);
 
 		body.SetActive(true);
 		return player;
+	}
+
+	// The power bar of the level's HUD: three levels of 20 bits.
+	public static PowerHUD CreatePowerHUD()
+	{
+		GameObject hud = new GameObject("PowerHUD", typeof(RectTransform));
+		hud.SetActive(false);
+		PowerHUD bar = hud.AddComponent<PowerHUD>();
+		bar.highlightBitLevel1 = UI<Image>(hud, "HighlightBit1").gameObject;
+		bar.highlightBitLevel2 = UI<Image>(hud, "HighlightBit2").gameObject;
+		bar.highlightBitLevel3 = UI<Image>(hud, "HighlightBit3").gameObject;
+		bar.whiteBitLevel1 = UI<Image>(hud, "WhiteBit1").gameObject;
+		bar.whiteBitLevel2 = UI<Image>(hud, "WhiteBit2").gameObject;
+		bar.whiteBitLevel3 = UI<Image>(hud, "WhiteBit3").gameObject;
+		bar.level1Background = UI<Image>(hud, "Background1");
+		bar.level2Background = UI<Image>(hud, "Background2");
+		bar.level3Background = UI<Image>(hud, "Background3");
+		bar.level1Bits = UI<Image>(hud, "Bits1");
+		bar.level2Bits = UI<Image>(hud, "Bits2");
+		bar.level3Bits = UI<Image>(hud, "Bits3");
+		bar.level1BackgroundHighlight = UI<Image>(hud, "BackgroundHighlight1");
+		bar.level2BackgroundHighlight = UI<Image>(hud, "BackgroundHighlight2");
+		bar.level3BackgroundHighlight = UI<Image>(hud, "BackgroundHighlight3");
+		bar.level1Mask = UI<RectTransform>(hud, "Mask1");
+		bar.level2Mask = UI<RectTransform>(hud, "Mask2");
+		bar.level3Mask = UI<RectTransform>(hud, "Mask3");
+		bar.notificationPower1 = UI<Text>(hud, "Power1Ready");
+		bar.notificationPower2 = UI<Text>(hud, "Power2Ready");
+		bar.notificationPower3 = UI<Text>(hud, "Power3Ready");
+		hud.SetActive(true);
+		return bar;
+	}
+
+	static T UI<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject child = new GameObject(name, typeof(RectTransform));
+		child.transform.SetParent(parent.transform, false);
+		return child.GetComponent<T>() ?? child.AddComponent<T>();
 	}
 
 	// A one-handed weapon lying at the position.
@@ -183,6 +252,7 @@ static class BrawlScenes
 		GameObject body = new GameObject("Enemy");
 		body.SetActive(false);
 		body.transform.position = position;
+		body.AddComponent<BoxCollider>();
 		Enemy enemy = body.AddComponent<Enemy>();
 		GameObject head = Child(body, "Head");
 		head.transform.localPosition = new Vector3(0f, 1.6f, 0f);

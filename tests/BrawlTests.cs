@@ -34,11 +34,10 @@ public class BrawlTests : BrawlTest
 	{
 		PTTRPlayer player = BrawlScenes.CreateLevelWithPlayer();
 		Enemy enemy = BrawlScenes.CreateEnemy(new Vector3(0f, -1f, 1.2f));
-		Weapon bat = BrawlScenes.CreateWeapon(new Vector3(0.5f, 0f, 0.5f));
 		Host.Run(2);
 
 		Tap(InputSystem.ActionAttack);
-		RunSeconds(0.5f);
+		RunSeconds(0.4f);
 		float afterPunch = enemy.health;
 		Assert.True(afterPunch < 1f);
 		Assert.True(enemy.InCombat());
@@ -48,6 +47,7 @@ public class BrawlTests : BrawlTest
 		RunSeconds(0.7f);
 		Assert.True(enemy.health < afterPunch);
 
+		Weapon bat = BrawlScenes.CreateWeapon(new Vector3(0.3f, 0f, 0.3f));
 		Tap(InputSystem.ActionPickUp);
 		Assert.Same(bat, player.CurrentWeapon());
 		for (int swing = 0; swing < 10 && !enemy.isDead; swing++)
@@ -59,6 +59,162 @@ public class BrawlTests : BrawlTest
 		Assert.Equal(1, CharacterManager.EnemiesKilled);
 		Assert.Equal(4f, player.power);
 		Assert.DoesNotContain(enemy, CharacterManager.enemies);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void ABlockedBlowWearsTheWeaponInsteadOfThePlayer()
+	{
+		PTTRPlayer player = BrawlScenes.CreateLevelWithPlayer();
+		Weapon bottle = BrawlScenes.CreateWeapon(new Vector3(0.3f, 0f, 0.3f));
+		Enemy enemy = BrawlScenes.CreateEnemy(new Vector3(0f, -1f, 1.2f));
+		enemy.transform.rotation = Quaternion.LookRotation(Vector3.back);
+		Host.Run(2);
+		Tap(InputSystem.ActionPickUp);
+		Assert.Same(bottle, player.CurrentWeapon());
+
+		Press(InputSystem.ActionBlock, true);
+		EntityManager.StartCombat();
+		for (int frame = 0; frame < 600 && bottle.blockCount == 0; frame++)
+			Host.Step();
+		Assert.True(player.blocking);
+		Assert.Equal(1, bottle.blockCount);
+		Assert.Equal(1f - bottle.weaponDamageAmountOnBlock, bottle.health, 4);
+		Assert.Equal(1f, player.health);
+
+		Press(InputSystem.ActionBlock, false);
+		for (int frame = 0; frame < 600 && player.health == 1f; frame++)
+			Host.Step();
+		Assert.False(player.blocking);
+		Assert.InRange(player.health, 0.89f, 0.94f);
+		Assert.Equal(1, bottle.blockCount);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void AWeaponWearsDownAndBreaksInTheHandAtZeroUnlessUnbreakable()
+	{
+		PTTRPlayer player = BrawlScenes.CreateLevelWithPlayer();
+		Weapon bottle = BrawlScenes.CreateWeapon(new Vector3(0.3f, 0f, 0.3f));
+		Host.Run(2);
+		Tap(InputSystem.ActionPickUp);
+
+		Assert.True(bottle.DamageWeapon(0.4f));
+		Assert.Equal(0.6f, bottle.health, 4);
+		CheatsManager.UnbreakableWeapons = true;
+		Assert.False(bottle.DamageWeapon(1f));
+		Assert.Equal(0.6f, bottle.health, 4);
+		CheatsManager.UnbreakableWeapons = false;
+
+		Assert.True(bottle.DamageWeapon(0.6f));
+		Assert.Equal(0f, bottle.health);
+		Assert.Same(bottle, player.CurrentWeapon());
+		Host.Run(2);
+		Assert.True(bottle == null);
+		Assert.Null(player.CurrentWeapon());
+		Assert.Equal(1, StatsManager.CurrentLevelWeaponsBroken);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void PowersNeedTheirPowerAndSpendIt()
+	{
+		PTTRPlayer player = BrawlScenes.CreateLevelWithPlayer();
+		BrawlScenes.CreatePowerHUD();
+		Enemy enemy = BrawlScenes.CreateEnemy(new Vector3(0f, -1f, 3f));
+		Weapon bottle = BrawlScenes.CreateWeapon(new Vector3(0.3f, 0f, 0.3f));
+		Host.Run(2);
+		player.GetComponentInChildren<NearbyEnemyTrigger>().SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+		Assert.Contains(enemy, player.nearbyEnemies);
+		Tap(InputSystem.ActionPickUp);
+
+		// Shockwave: 20 power; drops the weapon and knocks down the enemies around.
+		player.SetSpecial(19f);
+		Tap(InputSystem.ActionPower1);
+		Assert.Equal(19f, player.power);
+		Assert.Same(bottle, player.CurrentWeapon());
+		player.AddSpecial(1f);
+		Tap(InputSystem.ActionPower1);
+		Assert.Equal(0f, player.power);
+		Assert.Null(player.CurrentWeapon());
+		Assert.Equal(1, StatsManager.CurrentLevelShockwaves);
+		RunSeconds(1.5f);
+		Assert.True(enemy.IsKnockedDown);
+		Assert.Same(player, enemy.GetTarget());
+
+		// Berserk: 40 power; slows time while the power drains, then gives the 40 back as spent.
+		player.SetSpecial(50f);
+		Tap(InputSystem.ActionPower2);
+		Assert.True(player.raging);
+		RunSeconds(2.5f);
+		Assert.Equal(PTTRPlayer.BerserkTimeScale, Time.timeScale, 3);
+		Assert.True(player.power < 50f);
+		for (int frame = 0; frame < 25 * 60 && player.raging; frame++)
+			Host.Step();
+		Assert.False(player.raging);
+		Assert.Equal(10f, player.power);
+		RunSeconds(1f);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(1, StatsManager.CurrentLevelBerserks);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void HoldingForwardWalksAndHoldingRunToo()
+	{
+		PTTRPlayer player = BrawlScenes.CreateLevelWithPlayer();
+		Host.Run(2);
+		Vector3 start = player.transform.position;
+
+		Press(InputSystem.ActionMoveForward, true);
+		RunSeconds(1f);
+		float walked = player.transform.position.z - start.z;
+		Assert.InRange(walked, 0.9f * BrawlScenes.WalkSpeed, 1.1f * BrawlScenes.WalkSpeed);
+
+		Press(InputSystem.ActionRun, true);
+		RunSeconds(1f);
+		float ran = player.transform.position.z - start.z - walked;
+		Assert.InRange(ran, 0.9f * BrawlScenes.RunSpeed, 1.1f * BrawlScenes.RunSpeed);
+		Press(InputSystem.ActionMoveForward, false);
+		Press(InputSystem.ActionRun, false);
+		Host.Run(2);
+		float stopped = player.transform.position.z;
+		RunSeconds(0.5f);
+		Assert.Equal(stopped, player.transform.position.z, 3);
+		Assert.Equal(start.x, player.transform.position.x, 3);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void BeatenToDeathThePlayerDropsTheWeaponLosesTheCameraAndControl()
+	{
+		PTTRPlayer player = BrawlScenes.CreateLevelWithPlayer();
+		Weapon bottle = BrawlScenes.CreateWeapon(new Vector3(0.3f, 0f, 0.3f));
+		Enemy enemy = BrawlScenes.CreateEnemy(new Vector3(0f, -1f, 1.2f));
+		enemy.transform.rotation = Quaternion.LookRotation(Vector3.back);
+		enemy.attackDamageMultiplier = 20f;
+		Host.Run(2);
+		Tap(InputSystem.ActionPickUp);
+		Camera camera = player.mainCamera;
+
+		EntityManager.StartCombat();
+		for (int frame = 0; frame < 600 && !GameManager.IsDead; frame++)
+			Host.Step();
+		Assert.True(GameManager.IsDead);
+		Assert.True(player.IsDead());
+		Assert.Equal(0f, player.health);
+		Assert.Null(player.CurrentWeapon());
+		Assert.False(bottle.held);
+		Assert.Null(camera.transform.parent);
+		Assert.NotNull(camera.GetComponent<Rigidbody>());
+
+		float enemyHealth = enemy.health;
+		Vector3 position = player.transform.position;
+		Press(InputSystem.ActionMoveForward, true);
+		Tap(InputSystem.ActionAttack);
+		RunSeconds(0.5f);
+		Assert.Equal(enemyHealth, enemy.health);
+		Assert.Equal(position.z, player.transform.position.z, 3);
 		Assert.Empty(errors);
 	}
 }

@@ -218,7 +218,6 @@ public class VoxelTests : BrawlTest
 	public void ABladeSweptThroughAVoxelObjectCutsTheBlocksAlongItsPath()
 	{
 		BrawlScenes.CreateLevelWithPlayer();
-		new GameObject("VoxelWeaponManager").AddComponent<VoxelWeaponManager>();
 		VoxelObject crate = CreateCrate(new Vector3(2f, 0f, 0f));
 		GameObject blade = new GameObject("Blade");
 		blade.SetActive(false);
