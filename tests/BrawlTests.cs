@@ -217,4 +217,34 @@ public class BrawlTests : BrawlTest
 		Assert.Equal(position.z, player.transform.position.z, 3);
 		Assert.Empty(errors);
 	}
+
+	[Fact]
+	public void AKickThatKnocksDownSpendsTheKickUntilItRecovers()
+	{
+		PTTRPlayer player = BrawlScenes.CreateLevelWithPlayer();
+		player.GetComponent<WeaponAttack>().footWeapon.knockdownChance = 1f;
+		Enemy first = BrawlScenes.CreateEnemy(new Vector3(0f, -1f, 1.2f));
+		Enemy second = BrawlScenes.CreateEnemy(new Vector3(0.4f, -1f, 1.4f));
+		Host.Run(2);
+
+		Tap(InputSystem.ActionKick);
+		RunSeconds(0.8f);
+		Assert.True(first.IsKnockedDown);
+		Assert.True(player.kickCooldown < 0.5f);
+
+		first.Teleport(new Vector3(0f, -1f, 20f));
+		float secondHealth = second.health;
+		Tap(InputSystem.ActionKick);
+		RunSeconds(0.8f);
+		Assert.True(second.health < secondHealth);
+		Assert.False(second.IsKnockedDown);
+
+		RunSeconds(4f);
+		Assert.Equal(1f, player.kickCooldown);
+		second.Teleport(new Vector3(0.4f, -1f, 1.4f));
+		Tap(InputSystem.ActionKick);
+		RunSeconds(0.8f);
+		Assert.True(second.IsKnockedDown);
+		Assert.Empty(errors);
+	}
 }
