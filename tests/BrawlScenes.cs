@@ -1,0 +1,264 @@
+// A played level as the brawl needs it, built in code with the plainest values (scenes hold no content here): the
+// managers root, the level's EntityManager, the player as its prefab would be, weapons lying about and enemies with a
+// body part to hit. Also the game's static state a level starts with, and the brawl's input through Rewired.
+using System.Collections.Generic;
+using Rewired;
+using TNet;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+
+public abstract class BrawlTest : GameTest
+{
+	static readonly int[] BrawlActions =
+	{
+		InputSystem.ActionMoveForward, InputSystem.ActionStrafe, InputSystem.ActionAttack, InputSystem.ActionPickUp,
+		InputSystem.ActionDrop, InputSystem.ActionThrow, InputSystem.ActionRun, InputSystem.ActionKick, InputSystem.ActionBlock,
+		InputSystem.ActionPower1, InputSystem.ActionPower2, InputSystem.ActionPower3, InputSystem.ActionPause,
+	};
+
+	protected readonly List<string> errors = new List<string>();
+
+	protected BrawlTest()
+	{
+		// As a level the player walks into resets the game (AddMissingManagers).
+		GameManager.FullResetForNewLevel("BikerBar-Standard");
+		GameManager.Paused = false;
+		PTTRPlayer.CanControl = true;
+		CharacterManager.player = null;
+		CharacterManager.enemies.Clear();
+		TimeScaleManager.SetTimeScale(1f);
+		foreach (int action in BrawlActions)
+			Press(action, false);
+		Application.logMessageReceived += (message, stack, type) =>
+		{
+			// Steam is not running here: its refusal is the one error every run logs.
+			if ((type == LogType.Error || type == LogType.Exception) && !message.StartsWith("[Steamworks.NET] SteamAPI_Init() failed"))
+				errors.Add(message + "\n" + stack);
+		};
+	}
+
+	protected static void Press(int action, bool pressed)
+	{
+		ReInput.players.GetPlayer(0).SetButton(action, pressed);
+	}
+
+	// Presses a button for one frame, then lets it go.
+	protected static void Tap(int action)
+	{
+		Press(action, true);
+		Host.Step();
+		Press(action, false);
+		Host.Step();
+	}
+}
+
+static class BrawlScenes
+{
+	// The player prefab's walking and running speeds.
+	public const float WalkSpeed = 4f;
+	public const float RunSpeed = 8f;
+
+	// The first scene's root kept across loads, with the managers the game uses from its first frame.
+	public static GameObject CreateManagers()
+	{
+		GameObject managers = new GameObject("Managers");
+		managers.SetActive(false);
+		managers.AddComponent<SteamManager>();
+		managers.AddComponent<GameManager>();
+		managers.AddComponent<InputSystem>();
+		JALVIRIOSoundManager soundManager = managers.AddComponent<JALVIRIOSoundManager>();
+		AudioMixer mixer = new AudioMixer();
+		soundManager.defaultAudioMixerGroup = new AudioMixerGroup(mixer);
+		soundManager.soundTypeMixers = new AudioMixerGroup[3];
+		for (int i = 0; i < soundManager.soundTypeMixers.Length; i++)
+			soundManager.soundTypeMixers[i] = new AudioMixerGroup(mixer);
+		// An impact sound for every pair of surfaces.
+		List<JALVIRIOSoundManager.ImpactSoundArray> impacts = new List<JALVIRIOSoundManager.ImpactSoundArray>();
+		int surfaces = System.Enum.GetValues(typeof(JALVIRIOSoundManager.SurfaceType)).Length;
+		for (int a = 0; a < surfaces; a++)
+		{
+			for (int b = a; b < surfaces; b++)
+			{
+				impacts.Add(new JALVIRIOSoundManager.ImpactSoundArray((JALVIRIOSoundManager.SurfaceType)a,
+					(JALVIRIOSoundManager.SurfaceType)b, new[] { new AudioClip() }, 1f));
+			}
+		}
+		soundManager.impactSounds = impacts.ToArray();
+		soundManager.soundLibrary = CreateSoundLibrary(managers);
+		managers.AddComponent<TNObject>().uid = 1;
+		managers.AddComponent<SteamNetworkManager>();
+		managers.AddComponent<NetSceneManager>();
+		managers.AddComponent<NetObjectManager>();
+		GameObject netPlayers = Child(managers, "NetPlayerManager");
+		netPlayers.AddComponent<TNObject>().uid = 2;
+		netPlayers.AddComponent<NetPlayerManager>();
+		managers.SetActive(true);
+		return managers;
+	}
+
+	// The sounds the brawl plays by name, one clip each. The library is read once a run, by the first sound manager.
+	static readonly string[] SoundNames =
+	{
+		"Power1Used", "Power2Used", "Power3Used", "Power1Ready", "Power2Ready", "Power3Ready", "FootstepDefault",
+	};
+
+	static SoundLibrary CreateSoundLibrary(GameObject managers)
+	{
+		SoundLibrary library = managers.AddComponent<SoundLibrary>();
+		library.sounds = new SoundLibrary.Sound[SoundNames.Length];
+		for (int i = 0; i < SoundNames.Length; i++)
+			library.sounds[i] = new SoundLibrary.Sound { soundName = SoundNames[i], clips = new[] { new AudioClip() } };
+		return library;
+	}
+
+	// A private [SerializeField] as the prefab sets it in the inspector.
+	static void SetSerialized(object component, string field, object value)
+	{
+		component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
+	}
+
+	public static GameObject Child(GameObject parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.SetParent(parent.transform, false);
+		return child;
+	}
+
+	public static EntityManager CreateEntityManager()
+	{
+		GameObject holder = new GameObject("EntityManager");
+		holder.SetActive(false);
+		EntityManager entityManager = holder.AddComponent<EntityManager>();
+		holder.AddComponent<EnemyManager>();
+		entityManager.skeletonFlashMat = new Material(Shader.Find("Standard"));
+		// The effects it spawns: prefabs with nothing of their own to run here.
+		entityManager.bluntHitParticles = new GameObject("BluntHit");
+		entityManager.bluntHitMinorParticles = new GameObject("BluntHitMinor");
+		entityManager.mouthBloodParticles = new GameObject("MouthBlood");
+		entityManager.bloodExplosion = new GameObject("BloodExplosion");
+		entityManager.bloodExplosionHead = new GameObject("BloodExplosionHead");
+		entityManager.bloodExplosionDirectional = new GameObject("BloodExplosionDirectional");
+		entityManager.bloodExplosionHeadDirectional = new GameObject("BloodExplosionHeadDirectional");
+		entityManager.pushEffect = new GameObject("PushEffect");
+		holder.SetActive(true);
+		return entityManager;
+	}
+
+	// The managers, the level's EntityManager and the player standing at the origin looking along +z.
+	public static PTTRPlayer CreateLevelWithPlayer()
+	{
+		CreateManagers();
+		CreateEntityManager();
+		return CreatePlayer();
+	}
+
+	// The player prefab: controller, arms (WeaponAttack) and the camera rig with its effects.
+	public static PTTRPlayer CreatePlayer()
+	{
+		GameObject body = new GameObject("Player");
+		body.SetActive(false);
+		body.AddComponent<AudioSource>();
+		CharacterController controller = body.AddComponent<CharacterController>();
+		controller.height = 1.7f;
+		PTTRFirstPersonController mover = body.AddComponent<PTTRFirstPersonController>();
+		mover.headJoint = Child(body, "HeadJoint").transform;
+		mover.headJoint.localPosition = new Vector3(0f, 0.6f, 0f);
+		mover.leftFoot = Child(body, "LeftFoot").transform;
+		mover.rightFoot = Child(body, "RightFoot").transform;
+		SetSerialized(mover, "m_WalkSpeed", WalkSpeed);
+		SetSerialized(mover, "m_RunSpeed", RunSpeed);
+		SetSerialized(mover, "m_StepInterval", 5f);
+		WeaponAttack arms = body.AddComponent<WeaponAttack>();
+		PTTRPlayer player = body.AddComponent<PTTRPlayer>();
+
+		GameObject cameraObject = Child(mover.headJoint.gameObject, "Main Camera");
+		cameraObject.tag = "MainCamera";
+		Camera camera = cameraObject.AddComponent<Camera>();
+		cameraObject.AddComponent<MeshCollider>().enabled = false;
+		player.mainCamera = camera;
+		player.cameraEffects = cameraObject.AddComponent<CameraEffects>();
+		player.bloodOverlay = cameraObject.AddComponent<UnityStandardAssets.ImageEffects.ScreenOverlay>();
+		player.bloodOverlay.intensity = 0f;
+		player.lookAtTransform = cameraObject.transform;
+		player.bodyMaterials = new[] { new Material(Shader.Find("Standard")) };
+		player.bodyRenderers = new Renderer[0];
+		player.hitSound = new AudioClip();
+		player.blockSound = new AudioClip();
+		player.disableWhenDead = new Behaviour[] { mover };
+		Child(body, "NearbyEnemies").AddComponent<NearbyEnemyTrigger>().player = player;
+		arms.weaponHand = Child(cameraObject, "WeaponHand").transform;
+		arms.weaponHand.localPosition = new Vector3(0.3f, -0.3f, 0.5f);
+
+		body.SetActive(true);
+		return player;
+	}
+
+	// The power bar of the level's HUD: three levels of 20 bits.
+	public static PowerHUD CreatePowerHUD()
+	{
+		GameObject hud = new GameObject("PowerHUD", typeof(RectTransform));
+		hud.SetActive(false);
+		PowerHUD bar = hud.AddComponent<PowerHUD>();
+		bar.highlightBitLevel1 = UI<Image>(hud, "HighlightBit1").gameObject;
+		bar.highlightBitLevel2 = UI<Image>(hud, "HighlightBit2").gameObject;
+		bar.highlightBitLevel3 = UI<Image>(hud, "HighlightBit3").gameObject;
+		bar.whiteBitLevel1 = UI<Image>(hud, "WhiteBit1").gameObject;
+		bar.whiteBitLevel2 = UI<Image>(hud, "WhiteBit2").gameObject;
+		bar.whiteBitLevel3 = UI<Image>(hud, "WhiteBit3").gameObject;
+		bar.level1Background = UI<Image>(hud, "Background1");
+		bar.level2Background = UI<Image>(hud, "Background2");
+		bar.level3Background = UI<Image>(hud, "Background3");
+		bar.level1Bits = UI<Image>(hud, "Bits1");
+		bar.level2Bits = UI<Image>(hud, "Bits2");
+		bar.level3Bits = UI<Image>(hud, "Bits3");
+		bar.level1BackgroundHighlight = UI<Image>(hud, "BackgroundHighlight1");
+		bar.level2BackgroundHighlight = UI<Image>(hud, "BackgroundHighlight2");
+		bar.level3BackgroundHighlight = UI<Image>(hud, "BackgroundHighlight3");
+		bar.level1Mask = UI<RectTransform>(hud, "Mask1");
+		bar.level2Mask = UI<RectTransform>(hud, "Mask2");
+		bar.level3Mask = UI<RectTransform>(hud, "Mask3");
+		bar.notificationPower1 = UI<Text>(hud, "Power1Ready");
+		bar.notificationPower2 = UI<Text>(hud, "Power2Ready");
+		bar.notificationPower3 = UI<Text>(hud, "Power3Ready");
+		hud.SetActive(true);
+		return bar;
+	}
+
+	static T UI<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject child = new GameObject(name, typeof(RectTransform));
+		child.transform.SetParent(parent.transform, false);
+		return child.GetComponent<T>() ?? child.AddComponent<T>();
+	}
+
+	// A one-handed weapon lying at the position.
+	public static Weapon CreateWeapon(Vector3 position)
+	{
+		GameObject item = new GameObject("Bottle");
+		item.SetActive(false);
+		item.transform.position = position;
+		item.AddComponent<Rigidbody>();
+		item.AddComponent<BoxCollider>();
+		Weapon weapon = item.AddComponent<Weapon>();
+		weapon.weaponHoldType = Weapon.WeaponHoldType.OneHanded;
+		item.SetActive(true);
+		return weapon;
+	}
+
+	// An enemy standing at the position, with a head to hit.
+	public static Enemy CreateEnemy(Vector3 position)
+	{
+		GameObject body = new GameObject("Enemy");
+		body.SetActive(false);
+		body.transform.position = position;
+		body.AddComponent<BoxCollider>();
+		Enemy enemy = body.AddComponent<Enemy>();
+		GameObject head = Child(body, "Head");
+		head.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+		Bodypart part = head.AddComponent<Bodypart>();
+		part.enemy = enemy;
+		body.SetActive(true);
+		return enemy;
+	}
+}
