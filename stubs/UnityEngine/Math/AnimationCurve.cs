@@ -27,6 +27,8 @@ namespace UnityEngine
 	{
 		Keyframe[] m_Keys;
 
+		public AnimationCurve() : this(new Keyframe[0]) { }
+
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
 		public Keyframe[] keys
@@ -38,8 +40,6 @@ namespace UnityEngine
 				Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
 			}
 		}
-
-		public int length { get { return m_Keys.Length; } }
 
 		public float Evaluate(float time)
 		{

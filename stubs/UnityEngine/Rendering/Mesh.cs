@@ -131,6 +131,7 @@ namespace UnityEngine
 			bounds = b;
 		}
 
+		// Removes all vertex data and indices (the vertex layout is not modelled, so the flag changes nothing).
 		public void Clear(bool keepVertexLayout = true)
 		{
 			m_Vertices = new Vector3[0];
