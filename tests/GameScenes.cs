@@ -1,30 +1,19 @@
 // The objects the game's scenes would hold for the main menu, a played level and the arena, built in code with the
 // plainest values (scenes hold no content here), and the game's static state a new run starts with.
+using System;
 using System.Collections.Generic;
 using TNet;
 using UnityEngine;
-using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-public abstract class PlayTest : GameTest
+public abstract class PlayTest : GameTest, IDisposable
 {
 	protected readonly List<string> errors = new List<string>();
 
 	protected PlayTest()
 	{
-		GameManager.InMenu = true;
-		GameManager.Paused = false;
-		GameManager.IsDead = false;
-		GameManager.HasWon = false;
-		GameManager.IsArena = false;
-		GameManager.IsUGC = false;
-		GameManager.ArenaEnd = false;
-		GameManager.LastGameLevel = string.Empty;
-		GameManager.LoadedNewLevel = false;
-		DifficultyManager.SetMode(false);
-		LevelModifiers.ActiveModifiers.Clear();
-		LevelModifiers.ModifiersBitmask = 0ul;
-		TimeScaleManager.SetTimeScale(1f);
+		FreshRun();
 		Application.logMessageReceived += (message, stack, type) =>
 		{
 			// Steam is not running here: its refusal is the one error every run logs.
@@ -34,38 +23,57 @@ public abstract class PlayTest : GameTest
 			}
 		};
 	}
+
+	// The next test starts from a fresh run's state too.
+	public new void Dispose()
+	{
+		base.Dispose();
+		FreshRun();
+	}
+
+	// The game's static state as a new run starts with it.
+	static void FreshRun()
+	{
+		GameManager.InMenu = false;
+		GameManager.Paused = false;
+		GameManager.IsDead = false;
+		GameManager.HasWon = false;
+		GameManager.IsArena = false;
+		GameManager.IsUGC = false;
+		GameManager.ArenaEnd = false;
+		GameManager.LastGameLevel = string.Empty;
+		GameManager.LoadedNewLevel = false;
+		EntityManager.EveryoneIsAngry = false;
+		CharacterManager.EnemiesKilled = 0;
+		DifficultyManager.SetMode(false);
+		LevelModifiers.ActiveModifiers.Clear();
+		LevelModifiers.ModifiersBitmask = 0ul;
+		CheatsManager.ResetToDefaults();
+		TimeScaleManager.SetTimeScale(1f);
+	}
 }
 
 static class GameScenes
 {
-	// The first scene's root kept across loads, with the managers the game uses from its first frame.
-	public static GameObject CreateManagers()
+	// Boots the game as the start does (its first scene, then frames) until the main menu scene is up.
+	public static void StartGame()
 	{
-		GameObject managers = new GameObject("Managers");
-		managers.SetActive(false);
-		managers.AddComponent<SteamManager>();
-		managers.AddComponent<GameManager>();
-		managers.AddComponent<InputSystem>();
-		managers.AddComponent<GraphicsManager>();
-		managers.AddComponent<LocalisationManager>();
-		JALVIRIOSoundManager soundManager = managers.AddComponent<JALVIRIOSoundManager>();
-		AudioMixer mixer = new AudioMixer();
-		soundManager.defaultAudioMixerGroup = new AudioMixerGroup(mixer);
-		soundManager.soundTypeMixers = new AudioMixerGroup[3];
-		for (int i = 0; i < soundManager.soundTypeMixers.Length; i++)
+		Boot.CreateFirstScene();
+		for (int frames = 0; SceneManager.GetActiveScene().name != Boot.MainMenuScene && frames < 3600; ++frames)
 		{
-			soundManager.soundTypeMixers[i] = new AudioMixerGroup(mixer);
+			Host.Step();
 		}
-		managers.AddComponent<ControlMapperHelper>();
-		managers.AddComponent<TNObject>().uid = 1;
-		managers.AddComponent<SteamNetworkManager>();
-		managers.AddComponent<NetSceneManager>();
-		managers.AddComponent<NetObjectManager>();
-		GameObject netPlayers = Child(managers, "NetPlayerManager");
-		netPlayers.AddComponent<TNObject>().uid = 2;
-		netPlayers.AddComponent<NetPlayerManager>();
-		managers.SetActive(true);
-		return managers;
+	}
+
+	// From the main menu scene into a level, as the menu's play buttons do (the menu scene holds the managers object,
+	// and the loading screen is shown while the level loads).
+	public static void LoadFromMenu(string level)
+	{
+		StartGame();
+		CreateEntityManager();
+		CreateLoadingScreen();
+		GameManager.LoadLevel(level);
+		Host.Step();
 	}
 
 	public static GameObject Child(GameObject parent, string name)

@@ -5,21 +5,11 @@ using Xunit;
 
 public class LevelEndTests : PlayTest
 {
-	// Plays the given level from the menu until its scene is up (the level's objects are built by the caller).
-	static void LoadFromMenu(string level)
-	{
-		GameScenes.CreateManagers();
-		GameScenes.CreateEntityManager();
-		GameScenes.CreateLoadingScreen();
-		GameManager.LoadLevel(level);
-		Host.Step();
-	}
-
 	[Fact]
 	public void ClearedLevelIsWonThroughItsExitAndShowsItsStats()
 	{
 		DifficultyManager.SetMode(true);
-		LoadFromMenu("Disco-Challenge");
+		GameScenes.LoadFromMenu("Disco-Challenge");
 		LevelProgression progression = GameScenes.CreateLevel();
 		PTTRPlayer player = GameScenes.CreatePlayer();
 		LevelExitZone exit = GameScenes.CreateExitZone();

@@ -7,7 +7,7 @@ public class LevelTests : PlayTest
 	[Fact]
 	public void ScenarioIsPlayedInTheChosenModeAndRestartsTheSameLevel()
 	{
-		GameScenes.CreateManagers();
+		GameScenes.StartGame();
 		GameScenes.CreateEntityManager();
 		GameScenes.CreateLoadingScreen();
 		GameScenes.CreateScenarioMenu(PaintTheTownRed.LevelIndex_Prison, PaintTheTownRed.PlayMode_Challenge).Play();

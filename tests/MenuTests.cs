@@ -7,15 +7,12 @@ public class MenuTests : PlayTest
 	[Fact]
 	public void MainMenuOpensItsSectionsAndTheLevelEditor()
 	{
-		GameScenes.CreateManagers();
-		SceneManager.LoadScene("FinalMenu");
-		Host.Step();
+		GameScenes.StartGame();
 		FinalMenuMainMenu menu = GameScenes.CreateMainMenu();
-		Host.Run(3);
-		System.Console.WriteLine(string.Join("\n", errors));
+		Host.Step();
 
 		menu.ArenaSolo();
-		Host.Run(60);
+		Host.Step();
 		Assert.Equal(1f, menu.arenaSoloGroup.alpha);
 		Assert.True(menu.arenaSoloGroup.interactable);
 		Assert.Equal(0f, menu.childGroups[0].alpha);
@@ -28,6 +25,6 @@ public class MenuTests : PlayTest
 		menu.LevelEditor();
 		Host.Step();
 		Assert.Equal("LevelEditor", SceneManager.GetActiveScene().name);
-		Assert.True(errors.Count == 0, string.Join("\n----\n", errors));
+		Assert.True(errors.Count == 0, string.Join("\n", errors));
 	}
 }

@@ -6,11 +6,7 @@ public class PauseTests : PlayTest
 	[Fact]
 	public void PauseKeyStopsTimeAndOpensThePauseMenuUntilPressedAgain()
 	{
-		GameScenes.CreateManagers();
-		GameScenes.CreateEntityManager();
-		GameScenes.CreateLoadingScreen();
-		GameManager.LoadLevel("BikerBar-Standard");
-		Host.Step();
+		GameScenes.LoadFromMenu("BikerBar-Standard");
 		GameScenes.CreateLevel();
 		GameScenes.CreatePlayer();
 		PauseMenu pauseMenu = GameScenes.CreatePauseMenu();

@@ -7,7 +7,7 @@ public class SandboxTests : PlayTest
 	[Fact]
 	public void SandboxButtonsToggleCheatsAndSpawnUntilRestart()
 	{
-		GameScenes.CreateManagers();
+		GameScenes.StartGame();
 		GameScenes.CreateEntityManager();
 		GameScenes.CreateLoadingScreen();
 		// The mode scroller is hidden for the Sandbox but keeps the mode last chosen for a scenario.
