@@ -83,6 +83,14 @@ static class GameScenes
 		return child;
 	}
 
+	// A child with a RectTransform, as UI objects have.
+	public static GameObject UIChild(GameObject parent, string name)
+	{
+		GameObject child = Child(parent, name);
+		child.AddComponent<RectTransform>();
+		return child;
+	}
+
 	// A menu button: the button and the element that labels it.
 	public static FinalMenuStandardButton Button(GameObject parent, string name)
 	{
@@ -165,6 +173,16 @@ static class GameScenes
 		new GameObject("AddMissingManagers").AddComponent<AddMissingManagers>();
 		CreateEntityManager();
 		new GameObject("Level").AddComponent<Level>();
+		GameObject musicObject = new GameObject("LevelMusic");
+		musicObject.SetActive(false);
+		LevelMusic music = musicObject.AddComponent<LevelMusic>();
+		GameObject musicSource = Child(musicObject, "MusicSource");
+		musicSource.AddComponent<AudioSource>();
+		music.musicSources = new[] { musicSource.AddComponent<JALVIRIOSoundSource>() };
+		music.preCombatMusic = new[] { new LevelMusic.Music { clip = new AudioClip() } };
+		music.combatMusic = new[] { new LevelMusic.Music { clip = new AudioClip() } };
+		music.ambientMusic = new[] { new LevelMusic.Music { clip = new AudioClip() } };
+		musicObject.SetActive(true);
 		GameObject progressionObject = new GameObject("LevelProgression");
 		progressionObject.SetActive(false);
 		LevelProgression progression = progressionObject.AddComponent<LevelProgression>();
@@ -289,5 +307,101 @@ static class GameScenes
 		action.weapons = new[] { weapon.AddComponent<Weapon>() };
 		action.numWeaponsToSpawn = weaponsPerPress;
 		return sandbox;
+	}
+
+	// An arena challenge asset: its fights have no enemies or traps, whose prefabs are Resources prefabs (none here).
+	public static ArenaChallenge CreateChallenge(int fights)
+	{
+		ArenaChallenge asset = new ArenaChallenge();
+		asset.challenge = new Arena.Challenge();
+		for (int i = 0; i < fights; i++)
+		{
+			asset.challenge.fights.Add(new Arena.Challenge.Fight { popularity = 0f });
+		}
+		return asset;
+	}
+
+	// The arena panel of the main menu with its challenge scroller at the given entry (only Play is used).
+	public static FinalMenuArena CreateArenaMenu(int challengeIndex)
+	{
+		GameObject panel = new GameObject("ArenaSolo");
+		panel.SetActive(false);
+		FinalMenuArena arena = panel.AddComponent<FinalMenuArena>();
+		arena.challengeScroller = Child(panel, "Challenge").AddComponent<FinalMenuScrollerButton>();
+		arena.challengeScroller.index = challengeIndex;
+		return arena;
+	}
+
+	// The arena scene: what every level holds, the arena with its gates, senators and crowd stand, the floor grid, the
+	// wave icons and the stats panel shown between waves.
+	public static Arena CreateArena()
+	{
+		CreateLevel();
+		EnemyAppearance appearance = new EnemyAppearance();
+		Material material = new Material(Shader.Find("Standard"));
+		appearance.overrideHeadMaterial = new[] { new Enemy.HeadMaterialGroup { face = material } };
+		appearance.overrideBodyMaterial = material;
+		foreach (System.Reflection.FieldInfo field in typeof(EntityManager).GetFields())
+		{
+			if (field.FieldType == typeof(EnemyAppearance))
+			{
+				field.SetValue(EntityManager.Instance, appearance);
+			}
+		}
+		CreatePlayer();
+
+		GameObject floor = new GameObject("Floor");
+		floor.SetActive(false);
+		floor.AddComponent<FloorGrid>();
+		floor.AddComponent<MeshFilter>();
+		floor.AddComponent<ArenaFloorMesh>().placeholderFloor = floor.AddComponent<MeshRenderer>();
+		floor.SetActive(true);
+		new GameObject("CrowdSection").AddComponent<CrowdSection>();
+
+		GameObject canvas = new GameObject("MainGameCanvas");
+		canvas.AddComponent<RectTransform>();
+		canvas.AddComponent<Canvas>();
+		GameObject iconsObject = UIChild(canvas, "ArenaChallengeIcons");
+		iconsObject.SetActive(false);
+		ArenaChallengeIcons icons = iconsObject.AddComponent<ArenaChallengeIcons>();
+		icons.waveImage = UIChild(iconsObject, "WaveImage");
+		icons.waveImage.AddComponent<Image>();
+		icons.waveImage.AddComponent<Outline>();
+		Child(icons.waveImage, "Link");
+		icons.blankSprites = new[] { new Sprite(), new Sprite(), new Sprite() };
+		icons.filledSprites = new[] { new Sprite(), new Sprite(), new Sprite() };
+		icons.bigWaveSprites = new[] { new Sprite(), new Sprite(), new Sprite() };
+		icons.bigWaveImage = UIChild(iconsObject, "BigWave");
+		icons.bigWaveImage.AddComponent<Image>();
+		icons.waveCompleteTextObject = Child(iconsObject, "WaveComplete");
+		icons.waveCompleteTextObject.AddComponent<Text>();
+		icons.challengeCompleteTextObject = Child(iconsObject, "ChallengeComplete");
+		icons.challengeCompleteTextObject.AddComponent<Text>();
+		icons.challengeFailedTextObject = Child(iconsObject, "ChallengeFailed");
+		icons.challengeFailedTextObject.AddComponent<Text>();
+		icons.blackBarTop = UIChild(iconsObject, "BlackBarTop").AddComponent<Image>();
+		icons.blackBarBottom = UIChild(iconsObject, "BlackBarBottom").AddComponent<Image>();
+		iconsObject.SetActive(true);
+
+		ArenaStatsUI stats = CoopScenes.Build<ArenaStatsUI>("ArenaStats", canvas.transform);
+		stats.gameObject.AddComponent<CanvasGroup>().alpha = 0f;
+		stats.gameObject.AddComponent<EndOfArenaWaveStats>().leftSideText = Child(stats.gameObject, "Times").AddComponent<Text>();
+		stats.gameObject.SetActive(true);
+
+		GameObject arenaObject = new GameObject("Arena");
+		arenaObject.SetActive(false);
+		Arena arena = arenaObject.AddComponent<Arena>();
+		arena.crowdPrefab = new GameObject("CrowdMember");
+		arena.crowdPrefab.SetActive(false);
+		arena.crowdPrefab.AddComponent<Animator>();
+		arena.crowdPrefab.AddComponent<CrowdMember>();
+		arena.senators = new Animator[3];
+		for (int i = 0; i < arena.senators.Length; i++)
+		{
+			arena.senators[i] = Child(arenaObject, "Senator" + i).AddComponent<Animator>();
+		}
+		arena.statsObject = stats.gameObject;
+		arenaObject.SetActive(true);
+		return arena;
 	}
 }
