@@ -404,4 +404,30 @@ static class GameScenes
 		arenaObject.SetActive(true);
 		return arena;
 	}
+
+	// A modifier toggle of the scenario menu; its modifier is read from its name ("Toggle-<Modifier>").
+	public static ModifierToggle CreateModifierToggle(string modifier, params ModifierToggle[] disableWhenEnabled)
+	{
+		GameObject toggleObject = new GameObject("Toggle-" + modifier);
+		toggleObject.SetActive(false);
+		toggleObject.AddComponent<RectTransform>();
+		toggleObject.AddComponent<Toggle>();
+		ModifierToggle toggle = toggleObject.AddComponent<ModifierToggle>();
+		toggle.disableWhenEnabled = disableWhenEnabled;
+		toggleObject.SetActive(true);
+		return toggle;
+	}
+
+	// The list of the modifiers chosen, shown beside the scenario menu.
+	public static FinalMenuModifiersList CreateModifiersList()
+	{
+		GameObject listObject = new GameObject("ModifiersList");
+		listObject.SetActive(false);
+		listObject.AddComponent<RectTransform>();
+		FinalMenuModifiersList list = listObject.AddComponent<FinalMenuModifiersList>();
+		list.containerTransform = listObject.GetComponent<RectTransform>();
+		list.listText = UIChild(listObject, "List").AddComponent<Text>();
+		listObject.SetActive(true);
+		return list;
+	}
 }
