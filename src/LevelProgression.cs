@@ -174,7 +174,7 @@ public class LevelProgression : MonoBehaviour {
 			Debug.Log(GameManager.CurrentLevel+" TriggerState "+stage.stageName);
 			stage.hasTriggered = true;
 			if (!string.IsNullOrEmpty(stage.stageName)){
-				StageTimes[stage.stageName]=Time.time;
+				StageTimes[stage.stageName]=time;
 			}
 			EnemyTriggerZone[] stageZones=stage.zones;
 			if (stageZones!=null){

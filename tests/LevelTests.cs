@@ -56,4 +56,53 @@ public class LevelTests : PlayTest
 		Assert.False(PaintTheTownRed.DisplayLoadingScreenForLevel("FinalMenu"));
 		Assert.True(PaintTheTownRed.DisplayLoadingScreenForLevel("Sandbox"));
 	}
+
+	static LevelProgression.ProgressStage Stage(string name)
+	{
+		return new LevelProgression.ProgressStage { stageName = name };
+	}
+
+	[Fact]
+	public void LevelStagesTriggerByCombatTimeKillsAndOtherStages()
+	{
+		LevelProgression.ProgressStage byTime = Stage("Doors");
+		byTime.time = 2f;
+		LevelProgression.ProgressStage byKills = Stage("Half");
+		byKills.kills = 0.5f;
+		LevelProgression.ProgressStage byNonWaveKills = Stage("Guards");
+		byNonWaveKills.nonWaveKills = 1f;
+		LevelProgression.ProgressStage afterStage = Stage("Backup");
+		afterStage.triggerAfterStage = "Doors";
+		afterStage.timeAfterStage = 1f;
+		GameScenes.LoadFromMenu("Prison-Standard");
+		LevelProgression progression = GameScenes.CreateLevel(byTime, byKills, byNonWaveKills, afterStage);
+		Host.Step();
+		progression.SetNumEnemies(2, 2);
+
+		// Nothing happens before the fight starts.
+		Host.Run(180);
+		Assert.False(byTime.hasTriggered);
+		EntityManager.StartCombat();
+		Host.Run(110);
+		Assert.False(byTime.hasTriggered);
+		Host.Run(20);
+		Assert.True(byTime.hasTriggered);
+		Assert.False(afterStage.hasTriggered);
+		Host.Run(65);
+		Assert.True(afterStage.hasTriggered);
+
+		CharacterManager.EnemiesKilled = 1;
+		Host.Step();
+		Assert.False(byKills.hasTriggered);
+		CharacterManager.EnemiesKilled = 2;
+		Host.Step();
+		Assert.True(byKills.hasTriggered);
+		Assert.True(byNonWaveKills.hasTriggered);
+		Assert.False(progression.AreAllEnemiesDead());
+		Assert.Equal(2, LevelProgression.EnemiesRemaining);
+		CharacterManager.EnemiesKilled = 4;
+		Host.Step();
+		Assert.True(progression.AreAllEnemiesDead());
+		Assert.True(errors.Count == 0, string.Join("\n", errors));
+	}
 }
