@@ -192,23 +192,6 @@ static class GameScenes
 		return progression;
 	}
 
-	// The player: character controller, first-person controller, arms and the camera rig.
-	public static PTTRPlayer CreatePlayer()
-	{
-		GameObject playerObject = new GameObject("PTTRPlayer");
-		playerObject.SetActive(false);
-		playerObject.AddComponent<CharacterController>();
-		playerObject.AddComponent<PTTRFirstPersonController>();
-		playerObject.AddComponent<WeaponAttack>();
-		PTTRPlayer player = playerObject.AddComponent<PTTRPlayer>();
-		GameObject camera = Child(Child(playerObject, "CameraParent"), "MainCamera");
-		camera.tag = "MainCamera";
-		player.mainCamera = camera.AddComponent<Camera>();
-		player.bodyMaterials = new[] { new Material(Shader.Find("Standard")) };
-		playerObject.SetActive(true);
-		return player;
-	}
-
 	// The level's exit: shown once every enemy is down, a trigger the player walks into.
 	public static LevelExitZone CreateExitZone()
 	{
@@ -348,7 +331,7 @@ static class GameScenes
 				field.SetValue(EntityManager.Instance, appearance);
 			}
 		}
-		CreatePlayer();
+		BrawlScenes.CreatePlayer();
 
 		GameObject floor = new GameObject("Floor");
 		floor.SetActive(false);

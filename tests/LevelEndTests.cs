@@ -11,7 +11,7 @@ public class LevelEndTests : PlayTest
 		DifficultyManager.SetMode(true);
 		GameScenes.LoadFromMenu("Disco-Challenge");
 		LevelProgression progression = GameScenes.CreateLevel();
-		PTTRPlayer player = GameScenes.CreatePlayer();
+		PTTRPlayer player = BrawlScenes.CreatePlayer();
 		LevelExitZone exit = GameScenes.CreateExitZone();
 		WinLoseUI winLose = GameScenes.CreateWinLoseUI();
 		Host.Step();

@@ -25,7 +25,7 @@ public class ModifierTests : PlayTest
 		GameScenes.CreateScenarioMenu(PaintTheTownRed.LevelIndex_BikerBar, PaintTheTownRed.PlayMode_Standard).Play();
 		Host.Step();
 		GameScenes.CreateLevel();
-		PTTRPlayer player = GameScenes.CreatePlayer();
+		PTTRPlayer player = BrawlScenes.CreatePlayer();
 		Host.Run(3);
 		Assert.True(CheatsManager.UnlimitedPower);
 		Assert.True(LevelModifiers.IsModifierSet(LevelModifiers.Modifier.NoWeapons));

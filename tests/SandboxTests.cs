@@ -15,7 +15,7 @@ public class SandboxTests : PlayTest
 		Host.Step();
 		Assert.Equal("Sandbox", SceneManager.GetActiveScene().name);
 		GameScenes.CreateLevel();
-		GameScenes.CreatePlayer();
+		BrawlScenes.CreatePlayer();
 		SandboxLevel sandbox = GameScenes.CreateSandbox(3);
 		WorldButton invincibility = GameScenes.CreateWorldButton<WorldButtonInvincibility>("Invincibility", true);
 		Host.Step();
