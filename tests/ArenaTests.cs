@@ -69,4 +69,60 @@ public class ArenaTests : PlayTest
 		Assert.Equal(0, Arena.CurrentFightIndex);
 		Assert.True(errors.Count == 0, string.Join("\n", errors));
 	}
+
+	[Fact]
+	public void FightTrapsSitOnTheFloorGridWithTheirTypesTimings()
+	{
+		Arena.Challenge.Fight fight = new Arena.Challenge.Fight();
+		fight.AddTrap(65, Arena.ChallengeTrap.Type.Blades);
+		fight.AddTrap(599, Arena.ChallengeTrap.Type.GroundSpikes);
+		fight.AddTrap(30, Arena.ChallengeTrap.Type.DirectionFlameThrower);
+
+		Arena.ChallengeTrap blades = fight.GetTrap(65);
+		Assert.Equal(Arena.ChallengeTrap.Type.Blades, blades.type);
+		Assert.Equal(2, blades.positionX);
+		Assert.Equal(5, blades.positionZ);
+		Assert.Equal(5f, blades.inactiveTime);
+		Assert.Equal(11.5f, blades.activeTime);
+		Assert.Equal(FloorGrid.GetTilePosition(2, 5), FloorGrid.GetTilePosition(65));
+		Arena.ChallengeTrap spikes = fight.GetTrap(599);
+		Assert.Equal(19, spikes.positionX);
+		Assert.Equal(29, spikes.positionZ);
+		Assert.Equal(2f, spikes.activeTime);
+		Assert.Equal(12f, fight.GetTrap(30).activeTime);
+		Assert.Equal(1, fight.GetTrap(30).positionX);
+
+		Assert.Null(fight.GetTrap(66));
+		fight.RemoveTrap(66);
+		Assert.Equal(3, fight.traps.Count);
+		fight.RemoveTrap(65);
+		Assert.Null(fight.GetTrap(65));
+		Assert.Equal(2, fight.traps.Count);
+
+		// A tile outside the arena's oval is taken but gets no trap.
+		FloorGrid grid = new GameObject("Floor").AddComponent<FloorGrid>();
+		GameObject trap;
+		Assert.False(grid.CreateTile(0, 0, 0f, Arena.ChallengeTrap.Type.Blades, out trap));
+		Assert.Null(trap);
+		Assert.True(grid.HasTrap(0, 0));
+		Assert.False(grid.HasTrap(10, 15));
+		Assert.True(FloorGrid.PositionInsideOval(0f, 0f));
+	}
+
+	[Fact]
+	public void WaveStatsAndCrowdFactionsFollowTheFight()
+	{
+		GameObject panel = new GameObject("ArenaStats");
+		EndOfArenaWaveStats waveStats = panel.AddComponent<EndOfArenaWaveStats>();
+		waveStats.leftSideText = panel.AddComponent<UnityEngine.UI.Text>();
+		Arena.WaveTime = 65.5f;
+		Arena.TotalTime = 125.25f;
+		waveStats.ShowStats();
+		Assert.Equal("01:05.50\n02:05.25", waveStats.leftSideText.text);
+
+		// The crowd is seated by the fighters' factions; types of no faction sit with the bikers.
+		Assert.Equal(Arena.CharacterFaction.Biker, Arena.GetFactionOfType(Arena.ChallengeEnemy.Type.Boxer));
+		Assert.Equal(Arena.CharacterFaction.PrisonGuard, Arena.GetFactionOfType(Arena.ChallengeEnemy.Type.PrisonRiotGuard));
+		Assert.Equal(Arena.CharacterFaction.Biker, Arena.GetFactionOfType(Arena.ChallengeEnemy.Type.Chef));
+	}
 }

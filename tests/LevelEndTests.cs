@@ -41,4 +41,40 @@ public class LevelEndTests : PlayTest
 		Assert.Equal("Disco-Challenge", SceneManager.GetActiveScene().name);
 		Assert.True(errors.Count == 0, string.Join("\n", errors));
 	}
+
+	[Fact]
+	public void EndPanelShowsALossAndItsButtonsWaitForIt()
+	{
+		GameScenes.LoadFromMenu("Prison-Standard");
+		GameScenes.CreateLevel();
+		PTTRPlayer player = BrawlScenes.CreatePlayer();
+		WinLoseUI winLose = GameScenes.CreateWinLoseUI();
+		CanvasGroup panel = winLose.GetComponent<CanvasGroup>();
+		Host.Step();
+
+		// Hidden, its buttons do nothing.
+		winLose.RestartLevel();
+		winLose.ResturnToMenu();
+		Host.Step();
+		Assert.Equal("Prison-Standard", SceneManager.GetActiveScene().name);
+
+		player.SubtractHealth(1f);
+		Host.Step();
+		Assert.True(GameManager.IsDead);
+		Assert.Equal(1f, panel.alpha);
+		Assert.True(winLose.loseText.enabled);
+		Assert.False(winLose.winText.enabled);
+
+		// Back to the menu only once the panel has been up half a second.
+		winLose.ResturnToMenu();
+		Host.Step();
+		Assert.Equal("Prison-Standard", SceneManager.GetActiveScene().name);
+		Host.Run(30);
+		winLose.ResturnToMenu();
+		Host.Step();
+		Assert.Equal("FinalMenu", SceneManager.GetActiveScene().name);
+		Assert.True(GameManager.InMenu);
+		Assert.False(GameManager.IsDead);
+		Assert.True(errors.Count == 0, string.Join("\n", errors));
+	}
 }

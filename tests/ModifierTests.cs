@@ -32,4 +32,67 @@ public class ModifierTests : PlayTest
 		Assert.Equal(PTTRPlayer.SniperRequiredPower, player.power);
 		Assert.True(errors.Count == 0, string.Join("\n", errors));
 	}
+
+	[Fact]
+	public void ModifiersKeepABitEachAndCountOnlyInSoloStandardLevels()
+	{
+		LevelModifiers.AddModifier(LevelModifiers.Modifier.NoSlowMo);
+		LevelModifiers.AddModifier(LevelModifiers.Modifier.NoSlowMo);
+		LevelModifiers.AddModifier(LevelModifiers.Modifier.HiddenGun);
+		Assert.Equal((1ul << 8) | (1ul << 14), LevelModifiers.ModifiersBitmask);
+		Assert.Equal(new[] { "No Slow-Mo", "Hidden Gun" }, LevelModifiers.GetActiveNames());
+		LevelModifiers.RemoveModifier(LevelModifiers.Modifier.NoSlowMo);
+		LevelModifiers.RemoveModifier(LevelModifiers.Modifier.NoSlowMo);
+		Assert.Equal(1ul << 14, LevelModifiers.ModifiersBitmask);
+		Assert.Equal(LevelModifiers.Modifier.WeakEnemies, LevelModifiers.FindModifierFromString("weakenemies"));
+		Assert.Equal(LevelModifiers.Modifier.None, LevelModifiers.FindModifierFromString("Nothing"));
+
+		Assert.True(LevelModifiers.IsModifierSet(LevelModifiers.Modifier.HiddenGun));
+		DifficultyManager.SetMode(true);
+		Assert.False(LevelModifiers.IsModifierSet(LevelModifiers.Modifier.HiddenGun));
+		DifficultyManager.SetMode(false);
+		GameManager.IsArena = true;
+		Assert.False(LevelModifiers.IsModifierSet(LevelModifiers.Modifier.HiddenGun));
+		GameManager.IsArena = false;
+		UnityEngine.SceneManagement.SceneManager.LoadScene("Sandbox");
+		Host.Step();
+		Assert.False(LevelModifiers.IsModifierSet(LevelModifiers.Modifier.HiddenGun));
+	}
+
+	[Fact]
+	public void CheatsAreOffInChallengeModeAndResetForEachKindOfLevel()
+	{
+		CheatsManager.Invincibility = true;
+		CheatsManager.AlwaysKOKick = true;
+		DifficultyManager.SetMode(true);
+		Assert.False(CheatsManager.Invincibility);
+		Assert.False(CheatsManager.AlwaysKOKick);
+		DifficultyManager.SetMode(false);
+		Assert.True(CheatsManager.Invincibility);
+
+		// A play-test with cheats from the level editor: invincible, weak enemies, unlimited power.
+		GameManager.IsUGC = true;
+		LevelEditor.TestingLevel = true;
+		LevelEditor.TestingWithCheats = true;
+		CheatsManager.ResetToDefaults();
+		Assert.True(CheatsManager.Invincibility);
+		Assert.True(CheatsManager.WeakEnemies);
+		Assert.True(CheatsManager.UnlimitedPower);
+		Assert.False(CheatsManager.AlwaysKOKick);
+
+		// A plain play-test takes those modifiers away again.
+		LevelEditor.TestingWithCheats = false;
+		CheatsManager.ResetToDefaults();
+		Assert.False(CheatsManager.WeakEnemies);
+		Assert.False(CheatsManager.UnlimitedPower);
+		Assert.False(LevelModifiers.AreAnyModifiersActive());
+		LevelEditor.TestingLevel = false;
+
+		// The arena: enemies fight each other, no invincibility.
+		GameManager.IsUGC = false;
+		GameManager.IsArena = true;
+		CheatsManager.ResetToDefaults();
+		Assert.True(CheatsManager.EnemiesKillEachother);
+		Assert.False(CheatsManager.Invincibility);
+	}
 }
