@@ -257,12 +257,16 @@ static class GameScenes
 	}
 
 	// A button in the world with the action it does when pressed; toggles stay down until pressed again.
-	public static WorldButton CreateWorldButton<T>(string name, bool toggle) where T : WorldButtonAction
+	public static WorldButton CreateWorldButton<T>(string name, bool toggle, Action<T> setUp = null) where T : WorldButtonAction
 	{
 		GameObject buttonObject = new GameObject(name);
 		buttonObject.SetActive(false);
 		buttonObject.AddComponent<BoxCollider>();
-		buttonObject.AddComponent<T>();
+		T action = buttonObject.AddComponent<T>();
+		if (setUp != null)
+		{
+			setUp(action);
+		}
 		WorldButton button = buttonObject.AddComponent<WorldButton>();
 		button.stayPressed = toggle;
 		buttonObject.SetActive(true);

@@ -42,4 +42,36 @@ public class SandboxTests : PlayTest
 		Assert.Equal(0, WorldButtonSpawner.SpawnedWeaponCount);
 		Assert.True(errors.Count == 0, string.Join("\n", errors));
 	}
+
+	[Fact]
+	public void SpawnsStopAtTheirLimitAndOneWayButtonsStayDown()
+	{
+		GameScenes.LoadFromMenu("Sandbox");
+		GameScenes.CreateLevel();
+		SandboxLevel sandbox = GameScenes.CreateSandbox(60);
+		WorldButton spawner = Object.FindObjectOfType<WorldButtonSpawner>().GetComponent<WorldButton>();
+		GameObject cellDoor = new GameObject("CellDoor");
+		WorldButton oneWay = GameScenes.CreateWorldButton<WorldButtonObjectActiveToggle>("OpenCell", true, a => a.objectToToggle = cellDoor);
+		oneWay.canUnpress = false;
+		Host.Step();
+		Assert.False(cellDoor.activeSelf);
+
+		// Each press drops 60 weapons, but never more than 100 in all.
+		spawner.PressButton();
+		Host.Run(70);
+		spawner.PressButton();
+		Host.Run(70);
+		Assert.Equal(100, WorldButtonSpawner.SpawnedWeaponCount);
+		Assert.Equal("100/100 WEAPONS SPAWNED\nRESTART LEVEL TO RESET ", sandbox.weaponsSpawnedText.text);
+
+		oneWay.PressButton();
+		Host.Run(40);
+		Assert.True(cellDoor.activeSelf);
+		Assert.Null(oneWay.GetComponent<Collider>());
+		oneWay.PressButton();
+		Host.Run(40);
+		Assert.True(oneWay.pressed);
+		Assert.True(cellDoor.activeSelf);
+		Assert.True(errors.Count == 0, string.Join("\n", errors));
+	}
 }
