@@ -2,6 +2,7 @@
 // persistent data folder.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -17,6 +18,15 @@ public abstract class GameTest : IDisposable
 		Directory.CreateDirectory(dataPath);
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
 		Host.Reset();
+		ForgetSoundLibrary();
+	}
+
+	// The game loads its sound library once per run; each test's sound manager brings its own, as a new run would.
+	static void ForgetSoundLibrary()
+	{
+		typeof(SoundLibrary).GetField("Initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		SoundLibrary.Sounds = null;
+		SoundLibrary.SoundsMap.Clear();
 	}
 
 	public void Dispose()
