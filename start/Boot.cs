@@ -10,7 +10,7 @@ public static class Boot
 {
 	public const string MainMenuScene = "FinalMenu";
 
-	// The sound library's entries that the game's code plays by name; their clips are art, which is not here.
+	// The sound library's entries that the game's code plays by name, each with one blank clip (the art is not here).
 	static readonly string[] SoundNames =
 	{
 		"ArenaWaveCleared", "BloodSpurt", "CrowdBigReaction", "CrowdGlobalBigReaction", "CrowdSmallReaction", "EnemySplash",
@@ -52,7 +52,7 @@ public static class Boot
 		soundManager.soundLibrary = managers.AddComponent<SoundLibrary>();
 		soundManager.soundLibrary.sounds = new SoundLibrary.Sound[SoundNames.Length];
 		for (int i = 0; i < SoundNames.Length; i++)
-			soundManager.soundLibrary.sounds[i] = new SoundLibrary.Sound { soundName = SoundNames[i], clips = new AudioClip[0] };
+			soundManager.soundLibrary.sounds[i] = new SoundLibrary.Sound { soundName = SoundNames[i], clips = new[] { new AudioClip() } };
 
 		managers.AddComponent<ControlMapperHelper>();
 
