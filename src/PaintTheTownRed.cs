@@ -138,7 +138,7 @@ public class PaintTheTownRed : MonoBehaviour
 					return false;
 				}
 			}
-			return false; //This implies lastRunVersionSplit and compareToSplit are the same. not earlier.
+			return smallerParts < largerPartsLen; //The parts compared are the same: earlier only if the last run's version has fewer parts.
 		}
 		else
 		{
