@@ -10,7 +10,7 @@ public static class Boot
 {
 	public const string MainMenuScene = "FinalMenu";
 
-	// The sound library's entries that the game's code plays by name, one plain clip each (the sounds are art, which is not here).
+	// The sound library's entries that the game's code plays by name, each with one blank clip (the art is not here).
 	static readonly string[] SoundNames =
 	{
 		"ArenaWaveCleared", "BloodSpurt", "CrowdBigReaction", "CrowdGlobalBigReaction", "CrowdSmallReaction", "EnemySplash",
