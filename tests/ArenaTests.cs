@@ -1,3 +1,4 @@
+// Arena challenge: waves played before the crowd to the end of the challenge, the trap grid and the wave stats.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;

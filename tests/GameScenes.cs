@@ -285,6 +285,7 @@ static class GameScenes
 
 		GameObject area = new GameObject("SpawnArea");
 		area.AddComponent<MeshRenderer>();
+		// The weapon prefab the button drops copies of.
 		GameObject weapon = new GameObject("Bat");
 		weapon.AddComponent<Rigidbody>();
 		weapon.AddComponent<BoxCollider>();
@@ -296,7 +297,8 @@ static class GameScenes
 		return sandbox;
 	}
 
-	// An arena challenge asset: its fights have no enemies or traps, whose prefabs are Resources prefabs (none here).
+	// An arena challenge asset: its fights have no enemies or traps, whose prefabs are Resources prefabs (none here), and
+	// are so unpopular that each crowd stand seats one person.
 	public static ArenaChallenge CreateChallenge(int fights)
 	{
 		ArenaChallenge asset = new ArenaChallenge();
@@ -319,11 +321,12 @@ static class GameScenes
 		return arena;
 	}
 
-	// The arena scene: what every level holds, the arena with its gates, senators and crowd stand, the floor grid, the
-	// wave icons and the stats panel shown between waves.
+	// The arena scene: what every level holds, the arena with its senators and a crowd stand, the floor grid, the wave
+	// icons and the stats panel shown between waves.
 	public static Arena CreateArena()
 	{
 		CreateLevel();
+		// The appearances the crowd is dressed in.
 		EnemyAppearance appearance = new EnemyAppearance();
 		Material material = new Material(Shader.Find("Standard"));
 		appearance.overrideHeadMaterial = new[] { new Enemy.HeadMaterialGroup { face = material } };

@@ -1,6 +1,6 @@
+// Level end: the exit once every enemy is down, the win/lose panel with its stats, restart and return to the menu.
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 public class LevelEndTests : PlayTest
@@ -17,6 +17,7 @@ public class LevelEndTests : PlayTest
 		Host.Step();
 		progression.SetNumEnemies(3);
 		EntityManager.StartCombat();
+		// The exit shows once every enemy is down (their deaths are counted by CharacterManager).
 		Host.Run(60);
 		Assert.False(exit.GetComponent<Collider>().enabled);
 

@@ -1,3 +1,4 @@
+// Scenario levels: played from the menu in the chosen mode and restarted, level names and level stages.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;

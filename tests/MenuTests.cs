@@ -1,3 +1,4 @@
+// The main menu hub: its sections and the level editor.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;

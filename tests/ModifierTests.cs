@@ -1,3 +1,4 @@
+// Modifiers and cheats: chosen in the menu, applied to solo standard levels, reset for each kind of level.
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;

@@ -1,3 +1,4 @@
+// The pause menu and the time scale.
 using UnityEngine;
 using Xunit;
 

@@ -1,3 +1,4 @@
+// The Sandbox: its world buttons toggle cheats and spawn weapons up to a limit until the level is restarted.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
