@@ -42,18 +42,7 @@ public static class Boot
 		managers.AddComponent<GraphicsManager>();
 		managers.AddComponent<LocalisationManager>();
 
-		JALVIRIOSoundManager soundManager = managers.AddComponent<JALVIRIOSoundManager>();
-		AudioMixer mixer = new AudioMixer();
-		soundManager.defaultAudioMixerGroup = new AudioMixerGroup(mixer);
-		soundManager.soundTypeMixers = new AudioMixerGroup[3];
-		for (int i = 0; i < soundManager.soundTypeMixers.Length; i++)
-			soundManager.soundTypeMixers[i] = new AudioMixerGroup(mixer);
-
-		soundManager.soundLibrary = managers.AddComponent<SoundLibrary>();
-		soundManager.soundLibrary.sounds = new SoundLibrary.Sound[SoundNames.Length];
-		for (int i = 0; i < SoundNames.Length; i++)
-			soundManager.soundLibrary.sounds[i] = new SoundLibrary.Sound { soundName = SoundNames[i], clips = new[] { new AudioClip() } };
-
+		AddSoundManager(managers);
 		managers.AddComponent<ControlMapperHelper>();
 
 		// The network managers share the root's network object; the player manager has its own.
@@ -82,6 +71,23 @@ public static class Boot
 		managers.SetActive(true);
 		splash.SetActive(true);
 		return managers;
+	}
+
+	// The sound manager with its mixer groups and the sound library beside it.
+	public static JALVIRIOSoundManager AddSoundManager(GameObject managers)
+	{
+		JALVIRIOSoundManager soundManager = managers.AddComponent<JALVIRIOSoundManager>();
+		AudioMixer mixer = new AudioMixer();
+		soundManager.defaultAudioMixerGroup = new AudioMixerGroup(mixer);
+		soundManager.soundTypeMixers = new AudioMixerGroup[3];
+		for (int i = 0; i < soundManager.soundTypeMixers.Length; i++)
+			soundManager.soundTypeMixers[i] = new AudioMixerGroup(mixer);
+
+		soundManager.soundLibrary = managers.AddComponent<SoundLibrary>();
+		soundManager.soundLibrary.sounds = new SoundLibrary.Sound[SoundNames.Length];
+		for (int i = 0; i < SoundNames.Length; i++)
+			soundManager.soundLibrary.sounds[i] = new SoundLibrary.Sound { soundName = SoundNames[i], clips = new[] { new AudioClip() } };
+		return soundManager;
 	}
 
 	static GameObject AddChild(GameObject parent, string name)

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Rewired;
 using TNet;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 
 public abstract class BrawlTest : GameTest
@@ -16,8 +15,6 @@ public abstract class BrawlTest : GameTest
 		InputSystem.ActionDrop, InputSystem.ActionThrow, InputSystem.ActionRun, InputSystem.ActionKick, InputSystem.ActionBlock,
 		InputSystem.ActionPower1, InputSystem.ActionPower2, InputSystem.ActionPower3, InputSystem.ActionPause,
 	};
-
-	protected readonly List<string> errors = new List<string>();
 
 	protected BrawlTest()
 	{
@@ -30,26 +27,12 @@ public abstract class BrawlTest : GameTest
 		TimeScaleManager.SetTimeScale(1f);
 		foreach (int action in BrawlActions)
 			Press(action, false);
-		Application.logMessageReceived += (message, stack, type) =>
-		{
-			// Steam is not running here: its refusal is the one error every run logs.
-			if ((type == LogType.Error || type == LogType.Exception) && !message.StartsWith("[Steamworks.NET] SteamAPI_Init() failed"))
-				errors.Add(message + "\n" + stack);
-		};
+		CollectErrors(true);
 	}
 
 	protected static void Press(int action, bool pressed)
 	{
 		ReInput.players.GetPlayer(0).SetButton(action, pressed);
-	}
-
-	// Presses a button for one frame, then lets it go.
-	protected static void Tap(int action)
-	{
-		Press(action, true);
-		Host.Step();
-		Press(action, false);
-		Host.Step();
 	}
 }
 
@@ -67,12 +50,8 @@ static class BrawlScenes
 		managers.AddComponent<SteamManager>();
 		managers.AddComponent<GameManager>();
 		managers.AddComponent<InputSystem>();
-		JALVIRIOSoundManager soundManager = managers.AddComponent<JALVIRIOSoundManager>();
-		AudioMixer mixer = new AudioMixer();
-		soundManager.defaultAudioMixerGroup = new AudioMixerGroup(mixer);
-		soundManager.soundTypeMixers = new AudioMixerGroup[3];
-		for (int i = 0; i < soundManager.soundTypeMixers.Length; i++)
-			soundManager.soundTypeMixers[i] = new AudioMixerGroup(mixer);
+		// The sound manager and library as the start builds them.
+		JALVIRIOSoundManager soundManager = Boot.AddSoundManager(managers);
 		// An impact sound for every pair of surfaces.
 		List<JALVIRIOSoundManager.ImpactSoundArray> impacts = new List<JALVIRIOSoundManager.ImpactSoundArray>();
 		int surfaces = System.Enum.GetValues(typeof(JALVIRIOSoundManager.SurfaceType)).Length;
@@ -85,44 +64,21 @@ static class BrawlScenes
 			}
 		}
 		soundManager.impactSounds = impacts.ToArray();
-		soundManager.soundLibrary = CreateSoundLibrary(managers);
 		managers.AddComponent<TNObject>().uid = 1;
 		managers.AddComponent<SteamNetworkManager>();
 		managers.AddComponent<NetSceneManager>();
 		managers.AddComponent<NetObjectManager>();
-		GameObject netPlayers = Child(managers, "NetPlayerManager");
+		GameObject netPlayers = GameScenes.Child(managers, "NetPlayerManager");
 		netPlayers.AddComponent<TNObject>().uid = 2;
 		netPlayers.AddComponent<NetPlayerManager>();
 		managers.SetActive(true);
 		return managers;
 	}
 
-	// The sounds the brawl plays by name, one clip each. The library is read once a run, by the first sound manager.
-	static readonly string[] SoundNames =
-	{
-		"Power1Used", "Power2Used", "Power3Used", "Power1Ready", "Power2Ready", "Power3Ready", "FootstepDefault",
-	};
-
-	static SoundLibrary CreateSoundLibrary(GameObject managers)
-	{
-		SoundLibrary library = managers.AddComponent<SoundLibrary>();
-		library.sounds = new SoundLibrary.Sound[SoundNames.Length];
-		for (int i = 0; i < SoundNames.Length; i++)
-			library.sounds[i] = new SoundLibrary.Sound { soundName = SoundNames[i], clips = new[] { new AudioClip() } };
-		return library;
-	}
-
 	// A private [SerializeField] as the prefab sets it in the inspector.
 	static void SetSerialized(object component, string field, object value)
 	{
 		component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
-	}
-
-	public static GameObject Child(GameObject parent, string name)
-	{
-		GameObject child = new GameObject(name);
-		child.transform.SetParent(parent.transform, false);
-		return child;
 	}
 
 	public static EntityManager CreateEntityManager()
@@ -162,17 +118,17 @@ static class BrawlScenes
 		CharacterController controller = body.AddComponent<CharacterController>();
 		controller.height = 1.7f;
 		PTTRFirstPersonController mover = body.AddComponent<PTTRFirstPersonController>();
-		mover.headJoint = Child(body, "HeadJoint").transform;
+		mover.headJoint = GameScenes.Child(body, "HeadJoint").transform;
 		mover.headJoint.localPosition = new Vector3(0f, 0.6f, 0f);
-		mover.leftFoot = Child(body, "LeftFoot").transform;
-		mover.rightFoot = Child(body, "RightFoot").transform;
+		mover.leftFoot = GameScenes.Child(body, "LeftFoot").transform;
+		mover.rightFoot = GameScenes.Child(body, "RightFoot").transform;
 		SetSerialized(mover, "m_WalkSpeed", WalkSpeed);
 		SetSerialized(mover, "m_RunSpeed", RunSpeed);
 		SetSerialized(mover, "m_StepInterval", 5f);
 		WeaponAttack arms = body.AddComponent<WeaponAttack>();
 		PTTRPlayer player = body.AddComponent<PTTRPlayer>();
 
-		GameObject cameraObject = Child(mover.headJoint.gameObject, "Main Camera");
+		GameObject cameraObject = GameScenes.Child(mover.headJoint.gameObject, "Main Camera");
 		cameraObject.tag = "MainCamera";
 		Camera camera = cameraObject.AddComponent<Camera>();
 		cameraObject.AddComponent<MeshCollider>().enabled = false;
@@ -186,8 +142,8 @@ static class BrawlScenes
 		player.hitSound = new AudioClip();
 		player.blockSound = new AudioClip();
 		player.disableWhenDead = new Behaviour[] { mover };
-		Child(body, "NearbyEnemies").AddComponent<NearbyEnemyTrigger>().player = player;
-		arms.weaponHand = Child(cameraObject, "WeaponHand").transform;
+		GameScenes.Child(body, "NearbyEnemies").AddComponent<NearbyEnemyTrigger>().player = player;
+		arms.weaponHand = GameScenes.Child(cameraObject, "WeaponHand").transform;
 		arms.weaponHand.localPosition = new Vector3(0.3f, -0.3f, 0.5f);
 
 		body.SetActive(true);
@@ -254,7 +210,7 @@ static class BrawlScenes
 		body.transform.position = position;
 		body.AddComponent<BoxCollider>();
 		Enemy enemy = body.AddComponent<Enemy>();
-		GameObject head = Child(body, "Head");
+		GameObject head = GameScenes.Child(body, "Head");
 		head.transform.localPosition = new Vector3(0f, 1.6f, 0f);
 		Bodypart part = head.AddComponent<Bodypart>();
 		part.enemy = enemy;

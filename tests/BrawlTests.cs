@@ -10,12 +10,12 @@ public class BrawlTests : BrawlTest
 		Weapon bottle = BrawlScenes.CreateWeapon(new Vector3(0f, 0.5f, 1.5f));
 		Host.Run(2);
 
-		Tap(InputSystem.ActionPickUp);
+		GameScenes.Press(InputSystem.ActionPickUp);
 		Assert.Same(player, CharacterManager.player);
 		Assert.Same(bottle, CharacterManager.player.CurrentWeapon());
 		Assert.True(bottle.held);
 
-		Tap(InputSystem.ActionThrow);
+		GameScenes.Press(InputSystem.ActionThrow);
 		Assert.Null(player.CurrentWeapon());
 		Assert.True(bottle.thrown);
 		Assert.False(bottle.held);
@@ -36,23 +36,23 @@ public class BrawlTests : BrawlTest
 		Enemy enemy = BrawlScenes.CreateEnemy(new Vector3(0f, -1f, 1.2f));
 		Host.Run(2);
 
-		Tap(InputSystem.ActionAttack);
+		GameScenes.Press(InputSystem.ActionAttack);
 		RunSeconds(0.4f);
 		float afterPunch = enemy.health;
 		Assert.True(afterPunch < 1f);
 		Assert.True(enemy.InCombat());
 		Assert.Same(player, enemy.GetTarget());
 
-		Tap(InputSystem.ActionKick);
+		GameScenes.Press(InputSystem.ActionKick);
 		RunSeconds(0.7f);
 		Assert.True(enemy.health < afterPunch);
 
 		Weapon bat = BrawlScenes.CreateWeapon(new Vector3(0.3f, 0f, 0.3f));
-		Tap(InputSystem.ActionPickUp);
+		GameScenes.Press(InputSystem.ActionPickUp);
 		Assert.Same(bat, player.CurrentWeapon());
 		for (int swing = 0; swing < 10 && !enemy.isDead; swing++)
 		{
-			Tap(InputSystem.ActionAttack);
+			GameScenes.Press(InputSystem.ActionAttack);
 			RunSeconds(0.7f);
 		}
 		Assert.True(enemy.isDead);
@@ -70,7 +70,7 @@ public class BrawlTests : BrawlTest
 		Enemy enemy = BrawlScenes.CreateEnemy(new Vector3(0f, -1f, 1.2f));
 		enemy.transform.rotation = Quaternion.LookRotation(Vector3.back);
 		Host.Run(2);
-		Tap(InputSystem.ActionPickUp);
+		GameScenes.Press(InputSystem.ActionPickUp);
 		Assert.Same(bottle, player.CurrentWeapon());
 
 		Press(InputSystem.ActionBlock, true);
@@ -97,7 +97,7 @@ public class BrawlTests : BrawlTest
 		PTTRPlayer player = BrawlScenes.CreateLevelWithPlayer();
 		Weapon bottle = BrawlScenes.CreateWeapon(new Vector3(0.3f, 0f, 0.3f));
 		Host.Run(2);
-		Tap(InputSystem.ActionPickUp);
+		GameScenes.Press(InputSystem.ActionPickUp);
 
 		Assert.True(bottle.DamageWeapon(0.4f));
 		Assert.Equal(0.6f, bottle.health, 4);
@@ -126,15 +126,15 @@ public class BrawlTests : BrawlTest
 		Host.Run(2);
 		player.GetComponentInChildren<NearbyEnemyTrigger>().SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
 		Assert.Contains(enemy, player.nearbyEnemies);
-		Tap(InputSystem.ActionPickUp);
+		GameScenes.Press(InputSystem.ActionPickUp);
 
 		// Shockwave: 20 power; drops the weapon and knocks down the enemies around.
 		player.SetSpecial(19f);
-		Tap(InputSystem.ActionPower1);
+		GameScenes.Press(InputSystem.ActionPower1);
 		Assert.Equal(19f, player.power);
 		Assert.Same(bottle, player.CurrentWeapon());
 		player.AddSpecial(1f);
-		Tap(InputSystem.ActionPower1);
+		GameScenes.Press(InputSystem.ActionPower1);
 		Assert.Equal(0f, player.power);
 		Assert.Null(player.CurrentWeapon());
 		Assert.Equal(1, StatsManager.CurrentLevelShockwaves);
@@ -144,7 +144,7 @@ public class BrawlTests : BrawlTest
 
 		// Berserk: 40 power; slows time while the power drains, then gives the 40 back as spent.
 		player.SetSpecial(50f);
-		Tap(InputSystem.ActionPower2);
+		GameScenes.Press(InputSystem.ActionPower2);
 		Assert.True(player.raging);
 		RunSeconds(2.5f);
 		Assert.Equal(PTTRPlayer.BerserkTimeScale, Time.timeScale, 3);
@@ -194,7 +194,7 @@ public class BrawlTests : BrawlTest
 		enemy.transform.rotation = Quaternion.LookRotation(Vector3.back);
 		enemy.attackDamageMultiplier = 20f;
 		Host.Run(2);
-		Tap(InputSystem.ActionPickUp);
+		GameScenes.Press(InputSystem.ActionPickUp);
 		Camera camera = player.mainCamera;
 
 		EntityManager.StartCombat();
@@ -211,7 +211,7 @@ public class BrawlTests : BrawlTest
 		float enemyHealth = enemy.health;
 		Vector3 position = player.transform.position;
 		Press(InputSystem.ActionMoveForward, true);
-		Tap(InputSystem.ActionAttack);
+		GameScenes.Press(InputSystem.ActionAttack);
 		RunSeconds(0.5f);
 		Assert.Equal(enemyHealth, enemy.health);
 		Assert.Equal(position.z, player.transform.position.z, 3);
@@ -227,14 +227,14 @@ public class BrawlTests : BrawlTest
 		Enemy second = BrawlScenes.CreateEnemy(new Vector3(0.4f, -1f, 1.4f));
 		Host.Run(2);
 
-		Tap(InputSystem.ActionKick);
+		GameScenes.Press(InputSystem.ActionKick);
 		RunSeconds(0.8f);
 		Assert.True(first.IsKnockedDown);
 		Assert.True(player.kickCooldown < 0.5f);
 
 		first.Teleport(new Vector3(0f, -1f, 20f));
 		float secondHealth = second.health;
-		Tap(InputSystem.ActionKick);
+		GameScenes.Press(InputSystem.ActionKick);
 		RunSeconds(0.8f);
 		Assert.True(second.health < secondHealth);
 		Assert.False(second.IsKnockedDown);
@@ -242,7 +242,7 @@ public class BrawlTests : BrawlTest
 		RunSeconds(4f);
 		Assert.Equal(1f, player.kickCooldown);
 		second.Teleport(new Vector3(0.4f, -1f, 1.4f));
-		Tap(InputSystem.ActionKick);
+		GameScenes.Press(InputSystem.ActionKick);
 		RunSeconds(0.8f);
 		Assert.True(second.IsKnockedDown);
 		Assert.Empty(errors);

@@ -123,8 +123,8 @@ public class CaptureTests : BrawlTest
 		return maker;
 	}
 
-	[Fact]
-	public void PausedGameTurnsTheCapturedFramesIntoAGifFile()
+	// A level with the capturing camera and the GIF maker; the screen is the texture the frames are captured from.
+	static DisplayReplayTextures CreateCaptureScene(out RenderTexture screen)
 	{
 		BrawlScenes.CreateManagers();
 		BrawlScenes.CreateEntityManager();
@@ -132,7 +132,15 @@ public class CaptureTests : BrawlTest
 		camera.AddComponent<Camera>();
 		camera.AddComponent<GifCapture>();
 		DisplayReplayTextures maker = CreateGifMaker();
-		RenderTexture screen = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
+		screen = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
+		return maker;
+	}
+
+	[Fact]
+	public void PausedGameTurnsTheCapturedFramesIntoAGifFile()
+	{
+		RenderTexture screen;
+		DisplayReplayTextures maker = CreateCaptureScene(out screen);
 		for (int i = 0; i < 6; i++)
 		{
 			GifCapture.CaptureFrame(screen);
@@ -170,13 +178,8 @@ public class CaptureTests : BrawlTest
 	[Fact]
 	public void AFullReplayRingRunsFromTheOldestFrameAndAGifCanSpanItsWrap()
 	{
-		BrawlScenes.CreateManagers();
-		BrawlScenes.CreateEntityManager();
-		GameObject camera = new GameObject("Main Camera");
-		camera.AddComponent<Camera>();
-		camera.AddComponent<GifCapture>();
-		DisplayReplayTextures maker = CreateGifMaker();
-		RenderTexture screen = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
+		RenderTexture screen;
+		DisplayReplayTextures maker = CreateCaptureScene(out screen);
 		for (int i = 0; i < GifCapture.TotalCaptureFrames + 5; i++)
 			GifCapture.CaptureFrame(screen);
 

@@ -9,7 +9,7 @@ public class ChatTests : CoopTest
 	// In a co-op lobby (hosting, Bob joined) with the chat box of the menu scene.
 	ChatUI OpenChatInLobby()
 	{
-		StartGame();
+		GameScenes.StartGame();
 		Net.StartServer(0, "Ann's Game", 1, "Disco", 2, null, -1, 0);
 		EnterLobbyAsHost(1000);
 		bob = PlayerJoins(76561198000000002, "Bob");
@@ -20,14 +20,6 @@ public class ChatTests : CoopTest
 		return chat;
 	}
 
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Host.Step();
-		Input.SetKey(key, false);
-		Host.Step();
-	}
-
 	// Job 20: Y opens the chat line, Enter sends it (shown at once, sent to the others); Bob's answer comes in over the
 	// wire and is shown under it.
 	[Fact]
@@ -35,13 +27,13 @@ public class ChatTests : CoopTest
 	{
 		ChatUI chat = OpenChatInLobby();
 
-		Press(KeyCode.Y);
+		GameScenes.Press(KeyCode.Y);
 		Assert.True(chat.typing);
 		Assert.False(PTTRPlayer.CanControl);
 		Assert.Same(chat.chatInput.gameObject, EventSystem.current.currentSelectedGameObject);
 
 		chat.chatInput.text = " anyone for Disco? ";
-		Press(KeyCode.Return);
+		GameScenes.Press(KeyCode.Return);
 		Assert.False(chat.typing);
 		Assert.Equal(string.Empty, chat.chatInput.text);
 		Assert.Equal("<size=16><b>NonSteam:</b></size> anyone for Disco?\n", chat.chatList.text);
@@ -59,12 +51,12 @@ public class ChatTests : CoopTest
 	public void ChatSendsOnlyRealLinesAndShowsNoticesInTheirColour()
 	{
 		ChatUI chat = OpenChatInLobby();
-		Press(KeyCode.Y);
+		GameScenes.Press(KeyCode.Y);
 		chat.chatInput.text = "never mind";
-		Press(KeyCode.Escape);
-		Press(KeyCode.Y);
+		GameScenes.Press(KeyCode.Escape);
+		GameScenes.Press(KeyCode.Y);
 		chat.chatInput.text = "   ";
-		Press(KeyCode.Return);
+		GameScenes.Press(KeyCode.Return);
 		Assert.Empty(NetChat.Messages);
 
 		Color32 yellow = Color.yellow;

@@ -1,4 +1,4 @@
-// What the co-op, chat, leaderboard and older menu tests share: the game booted to its main menu as the start does, the
+// What the co-op, chat, leaderboard and older menu tests share: the game's co-op state a new run starts with, the
 // menu objects those scenes would hold (plainest values), and the way in behind the Steam gate: Steam's callbacks and the
 // packets its P2P thread would read are handed to the game's own private handlers, as Steam would hand them.
 using System;
@@ -12,8 +12,6 @@ using Xunit;
 
 public abstract class CoopTest : GameTest, IDisposable
 {
-	protected readonly List<string> errors = new List<string>();
-
 	protected CoopTest()
 	{
 		NetChat.ClearMessages();
@@ -25,13 +23,7 @@ public abstract class CoopTest : GameTest, IDisposable
 		NetworkManager.CurrentServerUGCLevelInfo = 0;
 		NetworkManager.AllPlayersConnected = false;
 		FinalMenuMultiplayer.JoinServerID = null;
-		Application.logMessageReceived += (message, stack, type) =>
-		{
-			if (type == LogType.Error || type == LogType.Exception)
-			{
-				errors.Add(message);
-			}
-		};
+		CollectErrors();
 	}
 
 	// Leaving the game: the managers are destroyed (the network manager disconnects), the lobby Steam would have closed
@@ -54,16 +46,6 @@ public abstract class CoopTest : GameTest, IDisposable
 	protected static SteamNetworkManager Net
 	{
 		get { return (SteamNetworkManager)NetworkManager.Instance; }
-	}
-
-	// Boots the game as the start does and runs frames until the main menu is up.
-	protected static void StartGame()
-	{
-		Boot.CreateFirstScene();
-		for (int frames = 0; SceneManager.GetActiveScene().name != Boot.MainMenuScene && frames < 3600; frames++)
-		{
-			Host.Step();
-		}
 	}
 
 	// Steam hands a callback or a call result to the handler the game registered for it.
@@ -210,25 +192,5 @@ static class CoopScenes
 		menu.playerListEntryTemplate = Build<ConnectedPlayerEntryUI>("PlayerEntry", menu.transform).gameObject;
 		menu.gameObject.SetActive(true);
 		return menu;
-	}
-
-	// The managers object a menu or level scene holds (GameManager.UnPause hides its "dead" text on every level load).
-	public static EntityManager CreateEntityManager()
-	{
-		GameObject holder = new GameObject("EntityManager");
-		holder.SetActive(false);
-		EntityManager entityManager = holder.AddComponent<EntityManager>();
-		entityManager.skeletonFlashMat = new Material(Shader.Find("Standard"));
-		holder.SetActive(true);
-		return entityManager;
-	}
-
-	// The loading screen GameManager.LoadLevel shows is a prefab from Resources (there are none here): the instance it
-	// would give, in the scene being left.
-	public static LoadingScreen CreateLoadingScreen()
-	{
-		LoadingScreen screen = Build<LoadingScreen>("LoadingScreen");
-		screen.gameObject.SetActive(true);
-		return screen;
 	}
 }

@@ -1,6 +1,7 @@
 // Shared set-up of the tests: one engine per process, so tests run one at a time, each on a fresh scene and a fresh
 // persistent data folder.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -11,6 +12,9 @@ using Xunit;
 public abstract class GameTest : IDisposable
 {
 	protected readonly string dataPath;
+
+	// The errors and exceptions the game logs, once the test has called CollectErrors.
+	protected readonly List<string> errors = new List<string>();
 
 	protected GameTest()
 	{
@@ -27,6 +31,20 @@ public abstract class GameTest : IDisposable
 		typeof(SoundLibrary).GetField("Initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		SoundLibrary.Sounds = null;
 		SoundLibrary.SoundsMap.Clear();
+	}
+
+	// Collects every error and exception logged from now on. With details, each carries its stack, and Steam's refusal
+	// to start (it is not running here, and every boot logs it) is left out.
+	protected void CollectErrors(bool details = false)
+	{
+		Application.logMessageReceived += (message, stack, type) =>
+		{
+			if ((type == LogType.Error || type == LogType.Exception)
+				&& !(details && message.StartsWith("[Steamworks.NET] SteamAPI_Init() failed")))
+			{
+				errors.Add(details ? message + "\n" + stack : message);
+			}
+		};
 	}
 
 	public void Dispose()

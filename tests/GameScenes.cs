@@ -9,19 +9,10 @@ using UnityEngine.UI;
 
 public abstract class PlayTest : GameTest, IDisposable
 {
-	protected readonly List<string> errors = new List<string>();
-
 	protected PlayTest()
 	{
 		FreshRun();
-		Application.logMessageReceived += (message, stack, type) =>
-		{
-			// Steam is not running here: its refusal is the one error every run logs.
-			if ((type == LogType.Error || type == LogType.Exception) && !message.StartsWith("[Steamworks.NET] SteamAPI_Init() failed"))
-			{
-				errors.Add(message + "\n" + stack);
-			}
-		};
+		CollectErrors(true);
 	}
 
 	// The next test starts from a fresh run's state too.
@@ -143,15 +134,12 @@ static class GameScenes
 	}
 
 	// GameManager.LoadLevel shows a loading screen, a prefab loaded from Resources; there are no prefabs here, so the
-	// test puts the instance the prefab would give in the scene being left.
+	// test puts the instance the prefab would give in the scene being left (the load replaces it).
 	public static LoadingScreen CreateLoadingScreen()
 	{
-		GameObject screen = new GameObject("LoadingScreen");
-		screen.SetActive(false);
-		LoadingScreen loadingScreen = screen.AddComponent<LoadingScreen>();
-		loadingScreen.timeouts = Child(screen, "Timeouts");
-		screen.SetActive(true);
-		return loadingScreen;
+		LoadingScreen screen = CoopScenes.Build<LoadingScreen>("LoadingScreen");
+		screen.gameObject.SetActive(true);
+		return screen;
 	}
 
 	// The scenario panel of the main menu with its level and mode scrollers at the given entries (only Play is used).
@@ -253,6 +241,15 @@ static class GameScenes
 		player.SetButton(action, true);
 		Host.Step();
 		player.SetButton(action, false);
+		Host.Step();
+	}
+
+	// Presses a key for one frame and lets it go.
+	public static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Host.Step();
+		Input.SetKey(key, false);
 		Host.Step();
 	}
 

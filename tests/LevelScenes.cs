@@ -10,7 +10,6 @@ using UnityEngine.UI;
 // errors and exceptions the game logs are collected.
 public abstract class UserLevelTest : GameTest
 {
-	protected readonly List<string> errors = new List<string>();
 	readonly string openedUrls;
 
 	// Without Steam, GameManager.OpenURL hands the address to the desktop's opener (xdg-open); a stand-in opener early on
@@ -47,7 +46,7 @@ public abstract class UserLevelTest : GameTest
 	// Boots to the main menu; Steam not running is the one error the boot logs.
 	protected void StartGame()
 	{
-		LevelScenes.StartGame();
+		GameScenes.StartGame();
 		errors.RemoveAll(e => e.StartsWith("[Steamworks.NET] SteamAPI_Init() failed."));
 	}
 
@@ -76,28 +75,12 @@ public abstract class UserLevelTest : GameTest
 		GameManager.PlayedUGCLevels.Clear();
 		openedUrls = Path.Combine(dataPath, "opened-urls.txt");
 		Environment.SetEnvironmentVariable("PTTR_OPENED_URLS", openedUrls);
-		Application.logMessageReceived += (message, stack, type) =>
-		{
-			if (type == LogType.Error || type == LogType.Exception)
-			{
-				errors.Add(message);
-			}
-		};
+		CollectErrors();
 	}
 }
 
 static class LevelScenes
 {
-	// Boots the game as the start does and runs frames until the main menu is up.
-	public static void StartGame()
-	{
-		Boot.CreateFirstScene();
-		for (int frames = 0; UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != Boot.MainMenuScene && frames < 3600; ++frames)
-		{
-			Host.Step();
-		}
-	}
-
 	// Gives every empty public field of an engine type (UI controls, CanvasGroups, GameObjects) a fresh object of its own,
 	// also inside the [Serializable] structs the component holds (property panels).
 	public static void FillEngineFields(object target, Transform parent = null, int depth = 0)
@@ -163,13 +146,6 @@ static class LevelScenes
 		T component = Add<T>(name);
 		component.gameObject.SetActive(true);
 		return component;
-	}
-
-	// The loading screen GameManager.LoadLevel shows is a prefab loaded from Resources, and there are no prefabs here: the
-	// test puts the instance the prefab would give in the scene being left (the load replaces it).
-	public static void PrepareLoadingScreen()
-	{
-		Active<LoadingScreen>("LoadingScreen");
 	}
 
 	// The managers object of a menu or level scene.
@@ -285,7 +261,7 @@ static class LevelScenes
 	public static LevelEditor OpenLevelEditorFromMenu()
 	{
 		CreateEntityManager();
-		PrepareLoadingScreen();
+		GameScenes.CreateLoadingScreen();
 		GameManager.LoadLevel("LevelEditor", false, -1, 0ul);
 		Host.Step();
 		LevelEditor editor = CreateLevelEditor();

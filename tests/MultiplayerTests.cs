@@ -9,7 +9,7 @@ public class MultiplayerTests : CoopTest
 	[Fact]
 	public void HostingAGameOpensALobbyAndListsWhoJoins()
 	{
-		StartGame();
+		GameScenes.StartGame();
 		FinalMenuMultiplayer menu = CoopScenes.CreateMultiplayerMenu();
 		menu.anyLevelSelect.scrollerScenario.Index = 2;
 		Host.Step();
@@ -48,7 +48,7 @@ public class MultiplayerTests : CoopTest
 	[Fact]
 	public void JoiningAGameFromTheListEntersItsLobbyAsAClient()
 	{
-		StartGame();
+		GameScenes.StartGame();
 		FinalMenuMultiplayer menu = CoopScenes.CreateMultiplayerMenu();
 		Host.Step();
 		Assert.NotNull(NetworkManager.ServerListCompleteCallback); // the list refreshes while not connected
@@ -85,12 +85,12 @@ public class MultiplayerTests : CoopTest
 	[Fact]
 	public void TheHostLoadsTheLevelOnceTheClientReportsIn()
 	{
-		StartGame();
+		GameScenes.StartGame();
 		Net.StartServer(0, "Ann's Game", 1, "Disco", 2, null, -1, 0);
 		EnterLobbyAsHost(1000);
 		NetworkManager.NetPlayer bob = PlayerJoins(76561198000000002, "Bob");
-		CoopScenes.CreateEntityManager();
-		CoopScenes.CreateLoadingScreen();
+		GameScenes.CreateEntityManager();
+		GameScenes.CreateLoadingScreen();
 		uint packetID = NetworkManager.CurrentLevelPacketID;
 
 		GameManager.LoadLevel("Disco-Standard");
@@ -112,7 +112,7 @@ public class MultiplayerTests : CoopTest
 	[Fact]
 	public void PacketsRunOnlyFromPlayersInTheGameAndForTheCurrentLevel()
 	{
-		StartGame();
+		GameScenes.StartGame();
 		Net.StartServer(0, "Ann's Game", 1, "Disco", 2, null, -1, 0);
 		EnterLobbyAsHost(1000);
 		NetworkManager.NetPlayer bob = PlayerJoins(76561198000000002, "Bob");
@@ -142,7 +142,7 @@ public class MultiplayerTests : CoopTest
 	[Fact]
 	public void QuickJoinAndRefreshEndWhenSteamFindsNoLobby()
 	{
-		StartGame();
+		GameScenes.StartGame();
 		FinalMenuMultiplayer menu = CoopScenes.CreateMultiplayerMenu();
 		menu.ButtonQuickJoin();
 		Host.Step();

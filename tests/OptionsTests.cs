@@ -365,7 +365,7 @@ public class InputOptionsTests : OptionsTest
 	[Fact]
 	public void ControlsHelpIsHiddenFromTheMenuAndStaysHiddenNextRun()
 	{
-		LevelScenes.StartGame();
+		GameScenes.StartGame();
 		Assert.True(ControlsHelp.ShowControlsHelp);
 		InputMenuButtonControlsHelp button = Make<InputMenuButtonControlsHelp>(b => b.tickImage = Control<Image>());
 		button.ButtonPressed();
@@ -374,7 +374,7 @@ public class InputOptionsTests : OptionsTest
 
 		QuitAndStartAgain();
 		ControlsHelp.ShowControlsHelp = true; // left on: only reading the setting turns it off
-		LevelScenes.StartGame();
+		GameScenes.StartGame();
 		Assert.False(ControlsHelp.ShowControlsHelp);
 		Assert.False(MakeToggle(FinalMenuOptionToggle.Setting.ControlsHelp).GetComponent<Toggle>().isOn);
 	}

@@ -6,14 +6,6 @@ using Xunit;
 
 public class PlayTestTests : UserLevelTest
 {
-	static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Host.Step();
-		Input.SetKey(key, false);
-		Host.Step();
-	}
-
 	[Fact]
 	public void APlayTestRunsTheSavedTempLevelAndItsScreenshotBecomesThePreview()
 	{
@@ -30,7 +22,7 @@ public class PlayTestTests : UserLevelTest
 		editor.ChangeLevelName("Test Run");
 		string simpleName = LevelEditor.CurrentLevelSimpleName;
 
-		LevelScenes.PrepareLoadingScreen();
+		GameScenes.CreateLoadingScreen();
 		LevelEditorUI.Instance.ButtonDoPlay();
 		Host.Step();
 		Assert.Equal("LevelEditorPlay", SceneManager.GetActiveScene().name);
@@ -45,7 +37,7 @@ public class PlayTestTests : UserLevelTest
 		new GameObject("AddMissingManagers").AddComponent<AddMissingManagers>();
 		PauseMenu pauseMenu = LevelScenes.CreatePauseMenu();
 		Host.Step();
-		Press(KeyCode.F8);
+		GameScenes.Press(KeyCode.F8);
 		Assert.Equal(Path.Combine(dataPath, "CreatedLevelPreviews", simpleName + ".png.tmp"), screenshot);
 		using (var screen = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(Screen.width, Screen.height))
 		{
@@ -79,7 +71,7 @@ public class PlayTestTests : UserLevelTest
 	{
 		StartGame();
 		LevelScenes.OpenLevelEditorFromMenu();
-		LevelScenes.PrepareLoadingScreen();
+		GameScenes.CreateLoadingScreen();
 		LevelEditorUI.Instance.ButtonDoPlayEasy();
 		Host.Step();
 		new GameObject("AddMissingManagers").AddComponent<AddMissingManagers>();
@@ -93,7 +85,7 @@ public class PlayTestTests : UserLevelTest
 		Host.Step();
 		LevelScenes.CreateLevelEditor();
 		Host.Step();
-		LevelScenes.PrepareLoadingScreen();
+		GameScenes.CreateLoadingScreen();
 		LevelEditorUI.Instance.ButtonDoPlay();
 		Host.Step();
 		new GameObject("AddMissingManagers").AddComponent<AddMissingManagers>();
@@ -136,7 +128,7 @@ public class PlayTestTests : UserLevelTest
 		LevelEditor editor = LevelScenes.OpenLevelEditorFromMenu();
 
 		// With its end zone the level is won only by reaching it.
-		LevelScenes.PrepareLoadingScreen();
+		GameScenes.CreateLoadingScreen();
 		LevelEditorUI.Instance.ButtonDoPlay();
 		Host.Step();
 		LevelScenes.CreateLevelEditorPlay();
@@ -150,7 +142,7 @@ public class PlayTestTests : UserLevelTest
 		Host.Step();
 		Assert.False(LevelEditor.HasLevelBeenCompleted(editor.ugcLevel));
 		editor.DeleteZone(editor.zones[0]);
-		LevelScenes.PrepareLoadingScreen();
+		GameScenes.CreateLoadingScreen();
 		LevelEditorUI.Instance.ButtonDoPlay();
 		Host.Step();
 		LevelScenes.CreateLevelEditorPlay();

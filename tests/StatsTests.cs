@@ -6,8 +6,6 @@ using Xunit;
 
 public class StatsTests : GameTest
 {
-	readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
-
 	// A new run: no tampering seen, every stat at 0, no leaderboard jobs or downloaded boards.
 	public StatsTests()
 	{
@@ -20,13 +18,7 @@ public class StatsTests : GameTest
 		{
 			boards.Clear();
 		}
-		Application.logMessageReceived += (message, stack, type) =>
-		{
-			if (type == LogType.Error || type == LogType.Exception)
-			{
-				errors.Add(message);
-			}
-		};
+		CollectErrors();
 	}
 
 	static StatsManager.LeaderboardJob[] Jobs

@@ -42,7 +42,7 @@ public class UserLevelTests : UserLevelTest
 		MenuElementUGCLevel thumbnail = LevelScenes.CreateLevelThumbnail();
 		thumbnail.Setup(Installed(5, file, "Shared Level"));
 
-		LevelScenes.PrepareLoadingScreen();
+		GameScenes.CreateLoadingScreen();
 		thumbnail.Play();
 		Host.Step();
 		Assert.Equal("LevelEditorPlay", SceneManager.GetActiveScene().name);
@@ -121,7 +121,7 @@ public class UserLevelTests : UserLevelTest
 		LZ4.compressBuffer(decompressed, ref compressed, 9, true);
 		string broken = Path.Combine(dataPath, "broken.lev");
 		File.WriteAllBytes(broken, compressed);
-		LevelScenes.PrepareLoadingScreen();
+		GameScenes.CreateLoadingScreen();
 		GameManager.PlayUGCLevel(Installed(10, broken, "Broken"));
 		Host.Step();
 		Assert.Equal("LevelEditorPlay", SceneManager.GetActiveScene().name);
