@@ -1,11 +1,10 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 // The player's arms and legs. Reads the attack, kick, block, throw, pick-up and drop input and turns it into what the
 // held weapon (or the fists, or the foot) does: a tap of attack swings (or punches), holding it charges a stab, an
-// overhead or an uppercut; holding throw charges a throw. Each attack winds up, hits for a short window and recovers;
-// at the start of the window the weapon also strikes the nearest body part in reach in front of the player.
+// overhead or an uppercut; holding throw charges a throw. Each attack winds up, hits for a short window (the weapon's
+// collisions land its blows) and recovers.
 // Also: picking up the weapon looked at (or the nearest one) and pressing world buttons, blocking, the power
 // animations and glow, the finger gun of the smite power, and showing or hiding the arms and legs.
 public class WeaponAttack : MonoBehaviour
@@ -49,8 +48,6 @@ public class WeaponAttack : MonoBehaviour
 	const float SmiteDamage = 100000f;
 	const float SmiteForce = 600f;
 
-	const float MaxStrikeAngle = 50f;
-
 	[Header("Body")]
 	public ArmsWeapon armsWeapon;
 	public WeaponBase punchWeapon;
@@ -62,11 +59,6 @@ public class WeaponAttack : MonoBehaviour
 	public Renderer[] armRenderers = new Renderer[0];
 	public Renderer[] legRenderers = new Renderer[0];
 	public Renderer[] glowRenderers = new Renderer[0];
-
-	[Header("Reach")]
-	public float weaponReach = 2.2f;
-	public float punchReach = 1.5f;
-	public float kickReach = 1.7f;
 
 	[Header("Throwing")]
 	public float minThrowForce = 10f;
@@ -205,6 +197,9 @@ public class WeaponAttack : MonoBehaviour
 		if (sniping)
 		{
 			UpdateHighlight(false);
+			// The finger gun is up: the smite's power starts draining.
+			if (!FingerGunRisingUp())
+				player.smiteCanStartCountingDown = true;
 			if (InputSystem.GetButtonDown(InputSystem.ActionAttack) && !FingerGunRisingUp() && Time.unscaledTime >= nextSnipeTime)
 				SnipeShoot();
 			if (InputSystem.GetButtonDown(InputSystem.ActionKick))
@@ -420,7 +415,6 @@ public class WeaponAttack : MonoBehaviour
 			if (attackCharged)
 				attackWeapon.currentHitForce *= ChargedHitForceMultiplier;
 			attackWeapon.PlayWooshSound();
-			StrikeInReach(attackWeapon);
 		}
 		else if (attackPhase == AttackPhase.Hitting)
 		{
@@ -473,50 +467,6 @@ public class WeaponAttack : MonoBehaviour
 			GetTimings(attackType, out windUp, out hitting, out recover);
 			StopHitting();
 			phaseEndTime = AttackClock() + recover;
-		}
-	}
-
-	// The blow lands on the nearest body part in reach in front of the player, through the weapon's own hit.
-	void StrikeInReach(WeaponBase weapon)
-	{
-		Transform aim = AimTransform();
-		Vector3 origin = aim.position;
-		Vector3 forward = aim.forward;
-		float reach = weapon == footWeapon ? kickReach : (weapon == currentWeapon ? weaponReach : punchReach);
-		float bestSqr = reach * reach;
-		Bodypart best = null;
-
-		List<Enemy> enemies = CharacterManager.enemies;
-		for (int e = 0; e < enemies.Count; e++)
-		{
-			Enemy enemy = enemies[e];
-			if (enemy == null)
-				continue;
-			Vector3 toEnemy = enemy.transform.position - origin;
-			if (toEnemy.sqrMagnitude > (reach + 2f) * (reach + 2f))
-				continue;
-
-			Bodypart[] parts = enemy.GetComponentsInChildren<Bodypart>();
-			for (int i = 0; i < parts.Length; i++)
-			{
-				Bodypart part = parts[i];
-				if (part.severed || part.enemy == null)
-					continue;
-				Vector3 toPart = part.transform.position - origin;
-				float sqr = toPart.sqrMagnitude;
-				if (sqr < bestSqr && Vector3.Angle(forward, toPart) <= MaxStrikeAngle)
-				{
-					bestSqr = sqr;
-					best = part;
-				}
-			}
-		}
-
-		if (best != null)
-		{
-			Vector3 point = best.transform.position;
-			Vector3 normal = (origin - point).normalized;
-			weapon.Hit(best, point, point - normal * 0.1f, normal, origin, true);
 		}
 	}
 

@@ -1,6 +1,7 @@
 // The first scene ("Splash") as Unity's player would load it: the objects the game's code uses from the first frame,
 // with the plain values their inspector fields would hold. Scenes are not written here, so this builds them in code;
 // it holds no game logic (the game's own Awake/OnEnable/Start do the rest once the objects are active).
+using System.Collections.Generic;
 using TNet;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -73,7 +74,7 @@ public static class Boot
 		return managers;
 	}
 
-	// The sound manager with its mixer groups and the sound library beside it.
+	// The sound manager with its mixer groups, its impact sounds and the sound library beside it.
 	public static JALVIRIOSoundManager AddSoundManager(GameObject managers)
 	{
 		JALVIRIOSoundManager soundManager = managers.AddComponent<JALVIRIOSoundManager>();
@@ -87,6 +88,19 @@ public static class Boot
 		soundManager.soundLibrary.sounds = new SoundLibrary.Sound[SoundNames.Length];
 		for (int i = 0; i < SoundNames.Length; i++)
 			soundManager.soundLibrary.sounds[i] = new SoundLibrary.Sound { soundName = SoundNames[i], clips = new[] { new AudioClip() } };
+
+		// An impact sound for every pair of surfaces, with one blank clip each.
+		int surfaces = System.Enum.GetValues(typeof(JALVIRIOSoundManager.SurfaceType)).Length;
+		List<JALVIRIOSoundManager.ImpactSoundArray> impacts = new List<JALVIRIOSoundManager.ImpactSoundArray>();
+		for (int a = 0; a < surfaces; a++)
+		{
+			for (int b = a; b < surfaces; b++)
+			{
+				impacts.Add(new JALVIRIOSoundManager.ImpactSoundArray((JALVIRIOSoundManager.SurfaceType)a,
+					(JALVIRIOSoundManager.SurfaceType)b, new[] { new AudioClip() }, 1f));
+			}
+		}
+		soundManager.impactSounds = impacts.ToArray();
 		return soundManager;
 	}
 

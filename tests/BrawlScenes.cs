@@ -1,11 +1,11 @@
 // A played level as the brawl needs it, built in code with the plainest values (scenes hold no content here): the
 // managers root, the level's EntityManager, the player as its prefab would be, weapons lying about and enemies with a
 // body part to hit. Also the game's static state a level starts with, and the brawl's input through Rewired.
-using System.Collections.Generic;
 using Rewired;
 using TNet;
 using UnityEngine;
 using UnityEngine.UI;
+using Xunit;
 
 public abstract class BrawlTest : GameTest
 {
@@ -14,6 +14,7 @@ public abstract class BrawlTest : GameTest
 		InputSystem.ActionMoveForward, InputSystem.ActionStrafe, InputSystem.ActionAttack, InputSystem.ActionPickUp,
 		InputSystem.ActionDrop, InputSystem.ActionThrow, InputSystem.ActionRun, InputSystem.ActionKick, InputSystem.ActionBlock,
 		InputSystem.ActionPower1, InputSystem.ActionPower2, InputSystem.ActionPower3, InputSystem.ActionPause,
+		InputSystem.ActionLookLeftRight, InputSystem.ActionLookUpDown,
 	};
 
 	protected BrawlTest()
@@ -34,6 +35,19 @@ public abstract class BrawlTest : GameTest
 	{
 		ReInput.players.GetPlayer(0).SetButton(action, pressed);
 	}
+
+	// A blow of the weapon, pressed with the action, that reaches the enemy: once the weapon strikes, its voxel blades
+	// touch the enemy's head as the physics would (their trigger message); then the attack runs out.
+	protected static void Land(int action, WeaponBase weapon, Enemy enemy)
+	{
+		GameScenes.Press(action);
+		for (int frame = 0; frame < 60 && !weapon.isAttacking; frame++)
+			Host.Step();
+		Assert.True(weapon.isAttacking);
+		foreach (VoxelWeapon blade in weapon.voxelWeapons)
+			blade.SendMessage("OnTriggerEnter", enemy.GetComponentInChildren<Bodypart>().GetComponent<Collider>());
+		Host.Run(60);
+	}
 }
 
 static class BrawlScenes
@@ -50,20 +64,8 @@ static class BrawlScenes
 		managers.AddComponent<SteamManager>();
 		managers.AddComponent<GameManager>();
 		managers.AddComponent<InputSystem>();
-		// The sound manager and library as the start builds them.
-		JALVIRIOSoundManager soundManager = Boot.AddSoundManager(managers);
-		// An impact sound for every pair of surfaces.
-		List<JALVIRIOSoundManager.ImpactSoundArray> impacts = new List<JALVIRIOSoundManager.ImpactSoundArray>();
-		int surfaces = System.Enum.GetValues(typeof(JALVIRIOSoundManager.SurfaceType)).Length;
-		for (int a = 0; a < surfaces; a++)
-		{
-			for (int b = a; b < surfaces; b++)
-			{
-				impacts.Add(new JALVIRIOSoundManager.ImpactSoundArray((JALVIRIOSoundManager.SurfaceType)a,
-					(JALVIRIOSoundManager.SurfaceType)b, new[] { new AudioClip() }, 1f));
-			}
-		}
-		soundManager.impactSounds = impacts.ToArray();
+		// The sound manager, its impact sounds and library as the start builds them.
+		Boot.AddSoundManager(managers);
 		managers.AddComponent<TNObject>().uid = 1;
 		managers.AddComponent<SteamNetworkManager>();
 		managers.AddComponent<NetSceneManager>();
@@ -137,6 +139,9 @@ static class BrawlScenes
 		player.bloodOverlay = cameraObject.AddComponent<UnityStandardAssets.ImageEffects.ScreenOverlay>();
 		player.bloodOverlay.intensity = 0f;
 		player.lookAtTransform = cameraObject.transform;
+		// The mouse look: the body turns left and right, the camera up and down.
+		body.AddComponent<SimpleMouseRotator>().rotationRange = new Vector2(0f, 360f);
+		cameraObject.AddComponent<SimpleMouseRotator>().rotationRange = new Vector2(140f, 0f);
 		player.bodyMaterials = new[] { new Material(Shader.Find("Standard")) };
 		player.bodyRenderers = new Renderer[0];
 		player.hitSound = new AudioClip();
@@ -145,9 +150,26 @@ static class BrawlScenes
 		GameScenes.Child(body, "NearbyEnemies").AddComponent<NearbyEnemyTrigger>().player = player;
 		arms.weaponHand = GameScenes.Child(cameraObject, "WeaponHand").transform;
 		arms.weaponHand.localPosition = new Vector3(0.3f, -0.3f, 0.5f);
+		arms.punchWeapon = BodyWeapon(cameraObject, "Fist", new Vector3(0f, 0f, 1f));
+		arms.footWeapon = BodyWeapon(cameraObject, "Foot", new Vector3(0f, -0.4f, 1f));
 
 		body.SetActive(true);
 		return player;
+	}
+
+	// A part of the body that fights, with its voxel blade where its blow reaches.
+	static ArmsWeapon BodyWeapon(GameObject parent, string name, Vector3 reach)
+	{
+		ArmsWeapon weapon = GameScenes.Child(parent, name).AddComponent<ArmsWeapon>();
+		weapon.voxelWeapons = new[] { VoxelBlade(weapon.gameObject, reach) };
+		return weapon;
+	}
+
+	static VoxelWeapon VoxelBlade(GameObject weapon, Vector3 position)
+	{
+		GameObject blade = GameScenes.Child(weapon, "VoxelWeapon");
+		blade.transform.localPosition = position;
+		return blade.AddComponent<VoxelWeapon>();
 	}
 
 	// The power bar of the level's HUD: three levels of 20 bits.
@@ -198,11 +220,13 @@ static class BrawlScenes
 		item.AddComponent<BoxCollider>();
 		Weapon weapon = item.AddComponent<Weapon>();
 		weapon.weaponHoldType = Weapon.WeaponHoldType.OneHanded;
+		weapon.voxelWeapons = new[] { VoxelBlade(item, new Vector3(0f, 0f, 0.5f)) };
 		item.SetActive(true);
 		return weapon;
 	}
 
-	// An enemy standing at the position, with a head to hit.
+	// An enemy standing at the position, with a head to hit: a metre's cube of voxels around its centre, of a kind that
+	// blows do not cut away, so each blow lands on it.
 	public static Enemy CreateEnemy(Vector3 position)
 	{
 		GameObject body = new GameObject("Enemy");
@@ -214,6 +238,17 @@ static class BrawlScenes
 		head.transform.localPosition = new Vector3(0f, 1.6f, 0f);
 		Bodypart part = head.AddComponent<Bodypart>();
 		part.enemy = enemy;
+		head.AddComponent<BoxCollider>();
+		head.AddComponent<MeshFilter>();
+		head.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+		VoxelObject voxels = head.AddComponent<VoxelObject>();
+		voxels.width = voxels.height = voxels.depth = 10;
+		voxels.blockSize = 0.1f;
+		voxels.xOffset = voxels.yOffset = voxels.zOffset = -0.5f;
+		voxels.useParentsMesh = false;
+		voxels.internalStructure = VoxelObject.InternalStructure.NonHuman;
+		voxels.nonHumanVoxelType = VoxelObject.VoxelType_BlackTest;
+		voxels.bodyPart = part;
 		body.SetActive(true);
 		return enemy;
 	}

@@ -36,29 +36,40 @@ public class BrawlTests : BrawlTest
 		Enemy enemy = BrawlScenes.CreateEnemy(new Vector3(0f, -1f, 1.2f));
 		Host.Run(2);
 
-		GameScenes.Press(InputSystem.ActionAttack);
-		RunSeconds(0.4f);
+		WeaponAttack arms = player.GetComponent<WeaponAttack>();
+		Land(InputSystem.ActionAttack, arms.punchWeapon, enemy);
 		float afterPunch = enemy.health;
 		Assert.True(afterPunch < 1f);
 		Assert.True(enemy.InCombat());
 		Assert.Same(player, enemy.GetTarget());
 
-		GameScenes.Press(InputSystem.ActionKick);
-		RunSeconds(0.7f);
+		Land(InputSystem.ActionKick, arms.footWeapon, enemy);
 		Assert.True(enemy.health < afterPunch);
 
 		Weapon bat = BrawlScenes.CreateWeapon(new Vector3(0.3f, 0f, 0.3f));
 		GameScenes.Press(InputSystem.ActionPickUp);
 		Assert.Same(bat, player.CurrentWeapon());
 		for (int swing = 0; swing < 10 && !enemy.isDead; swing++)
-		{
-			GameScenes.Press(InputSystem.ActionAttack);
-			RunSeconds(0.7f);
-		}
+			Land(InputSystem.ActionAttack, bat, enemy);
 		Assert.True(enemy.isDead);
 		Assert.Equal(1, CharacterManager.EnemiesKilled);
 		Assert.Equal(4f, player.power);
 		Assert.DoesNotContain(enemy, CharacterManager.enemies);
+		Assert.Empty(errors);
+	}
+
+	// The start's first scene holds the impact sounds a blow plays.
+	[Fact]
+	public void APunchInAGameBootedByTheStartLogsNoError()
+	{
+		GameScenes.StartGame();
+		BrawlScenes.CreateEntityManager();
+		PTTRPlayer player = BrawlScenes.CreatePlayer();
+		Enemy enemy = BrawlScenes.CreateEnemy(new Vector3(0f, -1f, 1.2f));
+		Host.Run(2);
+
+		Land(InputSystem.ActionAttack, player.GetComponent<WeaponAttack>().punchWeapon, enemy);
+		Assert.True(enemy.health < 1f);
 		Assert.Empty(errors);
 	}
 
@@ -156,6 +167,57 @@ public class BrawlTests : BrawlTest
 		RunSeconds(1f);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(1, StatsManager.CurrentLevelBerserks);
+
+		// Smite: 60 power; once the finger gun is up the power drains in slow motion, down to the 20 it leaves.
+		player.SetSpecial(60f);
+		GameScenes.Press(InputSystem.ActionPower3);
+		Assert.True(player.sniping);
+		RunSeconds(5f);
+		Assert.Equal(PTTRPlayer.SmiteTimeScale, Time.timeScale, 3);
+		Assert.True(player.power < 60f);
+		for (int frame = 0; frame < 30 * 60 && player.sniping; frame++)
+			Host.Step();
+		Assert.False(player.sniping);
+		Assert.Equal(PTTRPlayer.ForcePushRequiredPower, player.power);
+		RunSeconds(1f);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(1, StatsManager.CurrentLevelSmites);
+		Assert.Empty(errors);
+	}
+
+	// Five frames of the look axes.
+	static void Look(float right, float up)
+	{
+		Rewired.Player input = Rewired.ReInput.players.GetPlayer(0);
+		input.SetAxis(InputSystem.ActionLookLeftRight, right);
+		input.SetAxis(InputSystem.ActionLookUpDown, up);
+		Host.Run(5);
+		input.SetAxis(InputSystem.ActionLookLeftRight, 0f);
+		input.SetAxis(InputSystem.ActionLookUpDown, 0f);
+		Host.Run(2);
+	}
+
+	[Fact]
+	public void TheLookAxesTurnTheBodyAndTheCameraAsTheOptionsSay()
+	{
+		PTTRPlayer player = BrawlScenes.CreateLevelWithPlayer();
+		Transform camera = player.mainCamera.transform;
+		Host.Run(2);
+
+		Look(2f, 1f);
+		Assert.Equal(10f, player.transform.eulerAngles.y, 3);
+		Assert.Equal(355f, camera.localRotation.eulerAngles.x, 3);
+
+		// Inverted and twice as sensitive, the same push looks down twice as far.
+		InputSystem.SetInvertControls(true);
+		SettingsManager.SaveSetting(InputSystem.SettingMouseSensitivity, 2f);
+		Look(0f, 1f);
+		Assert.Equal(5f, camera.localRotation.eulerAngles.x, 3);
+		Assert.Equal(10f, player.transform.eulerAngles.y, 3);
+
+		// No further down than the camera's range.
+		Look(0f, 20f);
+		Assert.Equal(70f, camera.localRotation.eulerAngles.x, 3);
 		Assert.Empty(errors);
 	}
 
@@ -222,28 +284,25 @@ public class BrawlTests : BrawlTest
 	public void AKickThatKnocksDownSpendsTheKickUntilItRecovers()
 	{
 		PTTRPlayer player = BrawlScenes.CreateLevelWithPlayer();
-		player.GetComponent<WeaponAttack>().footWeapon.knockdownChance = 1f;
+		WeaponBase foot = player.GetComponent<WeaponAttack>().footWeapon;
+		foot.knockdownChance = 1f;
 		Enemy first = BrawlScenes.CreateEnemy(new Vector3(0f, -1f, 1.2f));
 		Enemy second = BrawlScenes.CreateEnemy(new Vector3(0.4f, -1f, 1.4f));
 		Host.Run(2);
 
-		GameScenes.Press(InputSystem.ActionKick);
-		RunSeconds(0.8f);
+		Land(InputSystem.ActionKick, foot, first);
 		Assert.True(first.IsKnockedDown);
 		Assert.True(player.kickCooldown < 0.5f);
 
-		first.Teleport(new Vector3(0f, -1f, 20f));
 		float secondHealth = second.health;
-		GameScenes.Press(InputSystem.ActionKick);
-		RunSeconds(0.8f);
+		Land(InputSystem.ActionKick, foot, second);
 		Assert.True(second.health < secondHealth);
 		Assert.False(second.IsKnockedDown);
 
 		RunSeconds(4f);
 		Assert.Equal(1f, player.kickCooldown);
 		second.Teleport(new Vector3(0.4f, -1f, 1.4f));
-		GameScenes.Press(InputSystem.ActionKick);
-		RunSeconds(0.8f);
+		Land(InputSystem.ActionKick, foot, second);
 		Assert.True(second.IsKnockedDown);
 		Assert.Empty(errors);
 	}
