@@ -34,7 +34,7 @@ public class LevelEditorTests : UserLevelTest
 	}
 
 	[Fact]
-	public void ARoomDrawnWithTheMouseCanBeUndoneAndRedone()
+	public void ARoomDrawnWithTheMouseLiesOnTheFloorCanBeUndoneAndRedoneAndKeepsItsCornerOrderWhenReshaped()
 	{
 		LevelEditor editor = LevelScenes.CreateLevelEditor();
 		Host.Step();
@@ -51,6 +51,7 @@ public class LevelEditorTests : UserLevelTest
 		Assert.Equal(8.5f, drawn.corners.Max(c => c.x), 2);
 		Assert.Equal(-4f, drawn.corners.Min(c => c.y), 2);
 		Assert.Equal(-1f, drawn.corners.Max(c => c.y), 2);
+		Assert.Equal(0f, drawn.roomInfo.yPosition);
 
 		PressWithCtrl(KeyCode.Z);
 		Assert.Single(editor.ugcLevel.roomStates);
@@ -60,6 +61,18 @@ public class LevelEditorTests : UserLevelTest
 		PressWithCtrl(KeyCode.Y);
 		Assert.Equal(2, editor.ugcLevel.roomStates.Count);
 		Assert.Equal(2, editor.rooms.Count);
+
+		// Picked by its floor, its third corner dragged out: the room is not taken for inverted, so no corner changes place.
+		LevelEditorUI.Instance.ButtonSubEditRooms();
+		Click(ScreenPoint(7f, -2f));
+		Drag(ScreenPoint(8.5f, -1f), ScreenPoint(9.5f, 0f));
+		Vector2[] expected = { new Vector2(6f, -4f), new Vector2(8.5f, -4f), new Vector2(9.5f, 0f), new Vector2(6f, -1f) };
+		List<UGCLevel.UGCVector2> corners = editor.ugcLevel.roomStates[1].corners;
+		Assert.Equal(expected.Length, corners.Count);
+		for (int i = 0; i < expected.Length; ++i)
+		{
+			Assert.True(Vector2.Distance(expected[i], corners[i].AsVector2) < 0.01f, "corner " + i + " at " + corners[i].AsVector2);
+		}
 		Assert.Empty(errors);
 	}
 
@@ -82,20 +95,23 @@ public class LevelEditorTests : UserLevelTest
 	{
 		LevelEditor editor = LevelScenes.CreateLevelEditor();
 		Host.Step();
-		// A second room beside the east wall (wall 1) of the first; its west wall (wall 3) is then moved onto that wall and
-		// joined to it both ways, as dragging the wall onto the other room does (joined walls match end to end).
-		editor.AddRoom(new Vector3(6f, 0f, -5f), new Vector3(9f, 0f, 10f), 4f);
+		// A second room beside the east wall (wall 1) of the first, picked by its floor; its west wall (wall 3) is Shift-dragged
+		// onto the middle of that wall. The longer wall is split at the shorter one's ends, and the middle part is joined.
+		editor.AddRoom(new Vector3(6f, 0f, 0f), new Vector3(9f, 0f, 5f), 4f);
+		Click(ScreenPoint(7.5f, 2.5f));
+		Input.SetKey(KeyCode.LeftShift, true);
+		Drag(ScreenPoint(6f, 2.5f), ScreenPoint(5f, 2.5f));
+		Input.SetKey(KeyCode.LeftShift, false);
 		UGCLevel.RoomState first = editor.ugcLevel.roomStates[0];
 		UGCLevel.RoomState second = editor.ugcLevel.roomStates[1];
-		second.corners[0] = new UGCLevel.UGCVector2(5f, -5f);
-		second.corners[3] = new UGCLevel.UGCVector2(5f, 10f);
-		first.wallConnections[1].Set(editor.rooms[1], 3);
-		second.wallConnections[3].Set(editor.rooms[0], 1);
-		editor.RecordState();
-		editor.RecreateRooms();
+		Assert.Equal(new UGCLevel.UGCVector2(5f, 0f), first.corners[2]);
+		Assert.Equal(new UGCLevel.UGCVector2(5f, 5f), first.corners[3]);
+		Assert.Equal(new UGCLevel.UGCVector2(5f, 5f), second.corners[3]);
+		Assert.Equal(3, first.wallConnections[2].otherRoomWallIndex);
+		Assert.Equal(2, second.wallConnections[3].otherRoomWallIndex);
 
 		ChooseDoorType(editor, 1, 3, 1);
-		Assert.Equal(1, first.wallConnections[1].doorType);
+		Assert.Equal(1, first.wallConnections[2].doorType);
 		Assert.Single(editor.proxyDoors);
 		Vector3 door = editor.proxyDoors[0].transform.position;
 		Assert.Equal(new Vector3(5f, 0f, 2.5f), door);
@@ -111,7 +127,7 @@ public class LevelEditorTests : UserLevelTest
 		Input.SetKey(KeyCode.Delete, false);
 		Host.Step();
 		Assert.Single(editor.ugcLevel.roomStates);
-		Assert.Equal(-1, first.wallConnections[1].otherRoomWallIndex);
+		Assert.Equal(-1, first.wallConnections[2].otherRoomWallIndex);
 		Assert.Single(editor.proxyDoors);
 		Assert.Empty(errors);
 	}
@@ -195,6 +211,22 @@ public class LevelEditorTests : UserLevelTest
 		PressWithCtrl(KeyCode.Z);
 		Assert.Equal(height, editor.ugcLevel.stairs[1].height, 3);
 		Assert.Equal(-3f, editor.ugcLevel.stairs[1].positionX, 2);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void KeyCPlacesTheChosenPropOnTheFloorUnderTheCursor()
+	{
+		LevelEditor editor = LevelScenes.CreateLevelEditor();
+		Host.Step();
+		LevelEditorUI.Instance.ButtonMainEditProps(); // the first category of props: weapons
+		Input.mousePosition = ScreenPoint(2f, 3f);
+		Input.SetKey(KeyCode.C, true);
+		Host.Step();
+		Input.SetKey(KeyCode.C, false);
+		Host.Step();
+		Assert.True(Vector3.Distance(new Vector3(2f, 0f, 3f), editor.ugcLevel.weapons.Single().position) < 0.01f);
+		Assert.Single(editor.proxyWeapons);
 		Assert.Empty(errors);
 	}
 }

@@ -179,6 +179,12 @@ static class LevelScenes
 		camera.transform.SetParent(iso.transform, false);
 		iso.isoCamera = camera.AddComponent<Camera>();
 		camera.AddComponent<DrawLines>();
+		// The plane at floor height (y = 0) the camera finds floor points on; world rays skip it.
+		GameObject zeroPlane = new GameObject("ZeroPlane");
+		zeroPlane.layer = LayerMask.NameToLayer("Ignore Raycast");
+		BoxCollider plane = zeroPlane.AddComponent<BoxCollider>();
+		plane.size = new Vector3(1000f, 0f, 1000f);
+		iso.zeroPlane = plane;
 		iso.gameObject.SetActive(true);
 
 		LevelEditorMusic music = Add<LevelEditorMusic>("Music");
@@ -186,6 +192,7 @@ static class LevelScenes
 		music.clips = new AudioClip[2];
 		LevelEditorProps props = Add<LevelEditorProps>("Props");
 		LevelEditorWeapons weapons = Add<LevelEditorWeapons>("Weapons");
+		weapons.proxies = new[] { Prefab<LevelEditorProxy>("WeaponProxy") };
 		LevelEditorCharacters characters = Add<LevelEditorCharacters>("Characters");
 		LevelEditorDoors doors = Add<LevelEditorDoors>("Doors");
 		doors.all = new[] { new GameObject("SingleDoor"), new GameObject("DoubleDoor") };

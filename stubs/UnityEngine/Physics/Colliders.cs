@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's colliders and CharacterController (Unity is not here): they keep their values and report
-// their world bounds; there is no collision world, so ray tests against them find nothing. A CharacterController moves
-// its transform by the motion it is given (no ground, no walls).
+// their world bounds. A ray meets a BoxCollider's box and a MeshCollider's triangles (front faces, as in Unity) through
+// their transforms; other shapes are not hit. A CharacterController moves its transform by the motion it is given (no
+// ground, no walls).
 using System;
 
 namespace UnityEngine
@@ -45,7 +46,29 @@ namespace UnityEngine
 			return world;
 		}
 
-		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
+		// The nearest point where the ray meets this collider's shape within maxDistance.
+		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		{
+			hitInfo = new RaycastHit();
+			float distance;
+			Vector3 normal;
+			if (!Cast(ray, maxDistance, out distance, out normal))
+			{
+				return false;
+			}
+			hitInfo.point = ray.origin + ray.direction * distance;
+			hitInfo.normal = normal;
+			hitInfo.distance = distance;
+			hitInfo.collider = this;
+			return true;
+		}
+
+		protected virtual bool Cast(Ray ray, float maxDistance, out float distance, out Vector3 normal)
+		{
+			distance = 0f;
+			normal = Vector3.zero;
+			return false;
+		}
 	}
 
 	public class BoxCollider : Collider
@@ -53,6 +76,44 @@ namespace UnityEngine
 		public Vector3 center;
 		public Vector3 size = Vector3.one;
 		protected override bool LocalBounds(out Bounds local) { local = new Bounds(center, size); return true; }
+
+		// Slabs in the box's own space (the ray's parameter stays the world distance); a ray starting inside misses.
+		protected override bool Cast(Ray ray, float maxDistance, out float distance, out Vector3 normal)
+		{
+			Vector3 o = transform.InverseTransformPoint(ray.origin);
+			Vector3 d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
+			o -= center;
+			distance = 0f;
+			normal = Vector3.zero;
+			float far = maxDistance;
+			int axis = -1;
+			for (int i = 0; i < 3; i++)
+			{
+				float half = Mathf.Abs(size[i]) * 0.5f;
+				if (d[i] == 0f)
+				{
+					if (Mathf.Abs(o[i]) > half)
+					{
+						return false;
+					}
+					continue;
+				}
+				float t1 = (-half - o[i]) / d[i], t2 = (half - o[i]) / d[i];
+				if (Mathf.Min(t1, t2) > distance)
+				{
+					distance = Mathf.Min(t1, t2);
+					axis = i;
+				}
+				far = Mathf.Min(far, Mathf.Max(t1, t2));
+			}
+			if (axis < 0 || distance > far)
+			{
+				return false;
+			}
+			float side = d[axis] > 0f ? -1f : 1f;
+			normal = transform.TransformDirection(new Vector3(axis == 0 ? side : 0f, axis == 1 ? side : 0f, axis == 2 ? side : 0f));
+			return true;
+		}
 	}
 
 	public class SphereCollider : Collider
@@ -70,6 +131,42 @@ namespace UnityEngine
 		{
 			local = sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
 			return sharedMesh != null;
+		}
+
+		// The nearest triangle met from its front (Moller-Trumbore, in world space).
+		protected override bool Cast(Ray ray, float maxDistance, out float distance, out Vector3 normal)
+		{
+			distance = maxDistance;
+			normal = Vector3.zero;
+			if (sharedMesh == null)
+			{
+				return false;
+			}
+			Vector3[] v = sharedMesh.vertices;
+			for (int i = 0; i < v.Length; i++)
+			{
+				v[i] = transform.TransformPoint(v[i]);
+			}
+			int[] t = sharedMesh.triangles;
+			const float Edge = 1e-5f;
+			for (int i = 0; i + 2 < t.Length; i += 3)
+			{
+				Vector3 a = v[t[i]], e1 = v[t[i + 1]] - a, e2 = v[t[i + 2]] - a;
+				Vector3 p = Vector3.Cross(ray.direction, e2);
+				float det = Vector3.Dot(e1, p);
+				if (det <= 0f)
+				{
+					continue; // seen from behind, or no area
+				}
+				Vector3 s = ray.origin - a, q = Vector3.Cross(s, e1);
+				float u = Vector3.Dot(s, p) / det, w = Vector3.Dot(ray.direction, q) / det, at = Vector3.Dot(e2, q) / det;
+				if (u >= -Edge && w >= -Edge && u + w <= 1f + Edge && at >= 0f && at <= distance)
+				{
+					distance = at;
+					normal = Vector3.Cross(e1, e2).normalized;
+				}
+			}
+			return normal != Vector3.zero;
 		}
 	}
 

@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine's Physics queries and hit/contact types (Unity is not here): there is no collision world,
-// so every ray, sphere cast and overlap finds nothing (false, empty arrays); gravity is kept. Collision, ContactPoint
-// and RaycastHit carry values but nothing here produces them.
+// Stand-in for UnityEngine's Physics queries and hit/contact types (Unity is not here): Raycast gives the nearest hit
+// among the enabled colliders of active objects on the mask's layers (shapes as in Colliders.cs); there is no
+// simulation, so RaycastAll, sphere casts and overlaps find nothing; gravity is kept. Collision and ContactPoint carry
+// values but nothing here produces them.
 using System;
 
 namespace UnityEngine
@@ -11,8 +12,9 @@ namespace UnityEngine
 	{
 		public Vector3 point { get; set; }
 		public Vector3 normal { get; set; }
-		public Collider collider { get { return null; } }
-		public Transform transform { get { return null; } }
+		public float distance { get; set; }
+		public Collider collider { get; internal set; }
+		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
 	public struct ContactPoint
@@ -44,10 +46,25 @@ namespace UnityEngine
 
 		static bool Miss(out RaycastHit hitInfo) { hitInfo = new RaycastHit(); return false; }
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return false; }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return Miss(out hitInfo); }
-		public static bool Raycast(Ray ray, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return Miss(out hitInfo); }
+		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { RaycastHit hit; return Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask, queryTriggerInteraction); }
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction); }
+		public static bool Raycast(Ray ray, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { RaycastHit hit; return Raycast(ray, out hit, maxDistance, layerMask, queryTriggerInteraction); }
+
+		// Triggers are hit unless the query ignores them (Unity's global setting hits them).
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			hitInfo = new RaycastHit();
+			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+			{
+				RaycastHit hit;
+				if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && !(c.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore) && c.Raycast(ray, out hit, maxDistance))
+				{
+					hitInfo = hit;
+					maxDistance = hit.distance;
+				}
+			}
+			return hitInfo.collider != null;
+		}
 		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return new RaycastHit[0]; }
 		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return Miss(out hitInfo); }
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = ~0, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return new Collider[0]; }
