@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -20,12 +19,13 @@ public class CaptureTests : BrawlTest
 		File.WriteAllBytes(path, new Texture2D(4, 4).EncodeToJPG());
 	}
 
+	// The atlas list's host (under .example, a name kept out of use) cannot be reached.
 	[Fact]
-	public void CommunityAtlasesOfflineTheListDownloadFailsAndIsHandled()
+	public void CommunityAtlasesListHostUnreachableTheDownloadFailsAndIsHandled()
 	{
 		GameObject holder = new GameObject("Atlases");
 		AnimatedGIFAtlases atlases = holder.AddComponent<AnimatedGIFAtlases>();
-		Host.Run(3);
+		RunUntil(() => atlases.HasDownloaded);
 
 		Assert.Empty(errors);
 		Assert.Contains("Failed getting atlas list", log);
@@ -46,7 +46,7 @@ public class CaptureTests : BrawlTest
 		GameObject holder = new GameObject("Atlases");
 		Object.DontDestroyOnLoad(holder);
 		AnimatedGIFAtlases atlases = holder.AddComponent<AnimatedGIFAtlases>();
-		Host.Run(3);
+		RunUntil(() => atlases.HasDownloaded);
 
 		Assert.Empty(errors);
 		Assert.False(File.Exists(Path.Combine(folder, "atlas-gif-BikerBar-1-a.jpg")));
@@ -72,26 +72,20 @@ public class CaptureTests : BrawlTest
 	}
 
 	[Fact]
-	public void F10TakesAScreenshotIntoTheScreenshotsFolder()
+	public void F10InALevelWritesAScreenSizedPngIntoTheScreenshotsFolder()
 	{
-		GameObject managers = new GameObject("Managers");
-		managers.AddComponent<GameManager>();
-		managers.AddComponent<InputSystem>();
+		BrawlScenes.CreateLevelWithPlayer();
 		Host.Step();
-		log.Clear();
-
-		Input.SetKey(KeyCode.F10, true);
-		Host.Step();
-		Input.SetKey(KeyCode.F10, false);
-		Host.Step();
+		GameScenes.Press(KeyCode.F10);
 
 		Assert.Empty(errors);
-		string folder = Path.Combine(dataPath, "Screenshots");
-		Assert.True(Directory.Exists(folder));
-		string shot = Assert.Single(log, m => m.Contains("CaptureScreenshot"));
-		Match name = Regex.Match(shot, @"(\S+)/PTTR_\d{4}-\d{2}-\d{2}_\d{2}-\d{2}-\d{2}_\d{4}\.png$");
-		Assert.True(name.Success, shot);
-		Assert.Equal(folder, name.Groups[1].Value);
+		string shot = Assert.Single(Directory.GetFiles(Path.Combine(dataPath, "Screenshots")));
+		Assert.Matches(@"PTTR_\d{4}-\d{2}-\d{2}_\d{2}-\d{2}-\d{2}_\d{4}\.png$", shot);
+		using (SixLabors.ImageSharp.Image image = SixLabors.ImageSharp.Image.Load(shot))
+		{
+			Assert.Equal(Screen.width, image.Width);
+			Assert.Equal(Screen.height, image.Height);
+		}
 	}
 
 	static T AddUI<T>(GameObject parent, string name) where T : Component

@@ -47,6 +47,16 @@ public abstract class GameTest : IDisposable
 		};
 	}
 
+	// Runs frames until done (a web request runs in the background, in real time), for ten seconds at most.
+	protected static void RunUntil(Func<bool> done)
+	{
+		for (int i = 0; !done() && i < 1000; i++)
+		{
+			Host.Step();
+			System.Threading.Thread.Sleep(10);
+		}
+	}
+
 	public void Dispose()
 	{
 		Host.Reset();

@@ -1,61 +1,68 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 public class OldMenuTests : CoopTest
 {
-	// Job 33: the older server browser asks the list server (its address set to this machine); the request fails, as
-	// offline, and the browser can ask again.
+	// Job 33: the older server browser reads the list from the list server (here a small HTTP server on this machine, at
+	// the address setting). A failed download lets it ask again. The list's lines are read into servers (nine fields; a
+	// short line is refused), servers not updated within 10 s of the list's time are dropped, and the browser lists the
+	// rest nearest first, those not yet pinged last.
 	[Fact]
-	public void TheServerBrowserAsksTheListServerAgainAfterAFailedDownload()
+	public void TheServerBrowserReadsTheListServerAfterAFailedDownloadAndListsNearestFirst()
 	{
-		ServerListManager.BaseURL = "http://127.0.0.1/lobby/servers/";
+		TcpListener port = new TcpListener(IPAddress.Loopback, 0);
+		port.Start();
+		string address = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/lobby/servers/";
+		port.Stop();
+		HttpListener server = new HttpListener();
+		server.Prefixes.Add(address);
+		server.Start();
+		string[] answers =
+		{
+			null,
+			"1000<br>7;Ann's Game;127.0.0.1;0;1;4;2;0.7.2;1000<br>8;Bob's Game;127.0.0.1;1;2;2;1;0.7.2;995<br>"
+				+ "9;Old Game;127.0.0.1;0;1;4;1;0.6.1;980<br>10;Broken;127.0.0.1<br>",
+		};
+		Task.Run(() =>
+		{
+			foreach (string answer in answers)
+			{
+				HttpListenerContext request = server.GetContext();
+				request.Response.StatusCode = answer == null ? 503 : 200;
+				byte[] body = Encoding.UTF8.GetBytes(answer ?? "");
+				request.Response.OutputStream.Write(body, 0, body.Length);
+				request.Response.Close();
+			}
+		});
+		string baseURL = ServerListManager.BaseURL;
+		ServerListManager.BaseURL = address;
 		GameObject menu = new GameObject("Menu");
 		menu.AddComponent<ServerListManager>();
 		ServerBrowser browser = menu.AddComponent<ServerBrowser>();
-
-		browser.RefreshServers();
-		Assert.True(ServerListManager.IsDownloadingList);
-		Host.Run(3);
-		Assert.False(ServerListManager.IsDownloadingList);
-		Assert.Empty(ServerBrowser.serverList);
-		browser.RefreshServers();
-		Assert.True(ServerListManager.IsDownloadingList);
-		Host.Run(3);
-		Assert.False(ServerListManager.IsDownloadingList);
-		AssertOnlySteamAbsenceLogged();
-	}
-
-	// The list server's lines are read into servers (nine fields; a short line is refused), servers not updated within
-	// 10 s of the list's time are dropped, and the browser lists the rest nearest first, those not yet pinged last.
-	[Fact]
-	public void ServerListLinesAreReadAndListedNearestFirst()
-	{
-		GameObject menu = new GameObject("Menu");
-		ServerListManager manager = menu.AddComponent<ServerListManager>();
-		ServerBrowser browser = menu.AddComponent<ServerBrowser>();
-		string[] lines =
+		try
 		{
-			"7;Ann's Game;127.0.0.1;0;1;4;2;0.7.2;1000",
-			"8;Bob's Game;127.0.0.1;1;2;2;1;0.7.2;995",
-			"9;Old Game;127.0.0.1;0;1;4;1;0.6.1;980",
-			"10;Broken;127.0.0.1",
-		};
-		foreach (string line in lines)
+			browser.RefreshServers();
+			Assert.True(ServerListManager.IsDownloadingList);
+			RunUntil(() => !ServerListManager.IsDownloadingList);
+			Assert.Empty(ServerBrowser.serverList);
+			browser.RefreshServers();
+			RunUntil(() => !ServerListManager.IsDownloadingList);
+			Assert.Equal(new[] { "Ann's Game", "Bob's Game" }, ServerBrowser.serverList.Select(s => s.serverName).OrderBy(n => n));
+		}
+		finally
 		{
-			ServerInfo server = new ServerInfo();
-			if (server.SetData(line))
-			{
-				manager.servers[server.serverID] = server;
-			}
+			ServerListManager.BaseURL = baseURL;
+			server.Close();
 		}
 		Assert.Single(errors);
-		manager.RemoveOutOfDateServers(1000);
-		Assert.Equal(new uint[] { 7, 8 }, manager.servers.Keys.OrderBy(k => k));
-		ServerInfo ann = manager.servers[7];
-		ServerInfo bob = manager.servers[8];
-		Assert.Equal("Ann's Game", ann.serverName);
+		ServerInfo ann = ServerBrowser.serverList.Single(s => s.serverID == 7);
+		ServerInfo bob = ServerBrowser.serverList.Single(s => s.serverID == 8);
 		Assert.Equal(4, ann.maxPlayers);
 		Assert.Equal(2, ann.numPlayers);
 		Assert.False(ann.hasPassword);

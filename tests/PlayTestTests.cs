@@ -10,14 +10,6 @@ public class PlayTestTests : UserLevelTest
 	public void APlayTestRunsTheSavedTempLevelAndItsScreenshotBecomesThePreview()
 	{
 		StartGame();
-		string screenshot = null;
-		Application.logMessageReceived += (message, stack, type) =>
-		{
-			if (message.StartsWith("Application.CaptureScreenshot"))
-			{
-				screenshot = message.Substring(message.IndexOf(": ") + 2);
-			}
-		};
 		LevelEditor editor = LevelScenes.OpenLevelEditorFromMenu();
 		editor.ChangeLevelName("Test Run");
 		string simpleName = LevelEditor.CurrentLevelSimpleName;
@@ -33,16 +25,13 @@ public class PlayTestTests : UserLevelTest
 		Assert.True(LevelEditor.TestingLevel);
 		Assert.False(LevelEditor.TestingWithCheats);
 
-		// In the played level F8 takes the preview shot; the capture (no screen here) is stood in for by a screen-sized PNG.
+		// In the played level F8 takes the preview shot.
 		new GameObject("AddMissingManagers").AddComponent<AddMissingManagers>();
 		PauseMenu pauseMenu = LevelScenes.CreatePauseMenu();
 		Host.Step();
 		GameScenes.Press(KeyCode.F8);
-		Assert.Equal(Path.Combine(dataPath, "CreatedLevelPreviews", simpleName + ".png.tmp"), screenshot);
-		using (var screen = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(Screen.width, Screen.height))
-		{
-			SixLabors.ImageSharp.ImageExtensions.SaveAsPng(screen, screenshot);
-		}
+		string screenshot = Path.Combine(dataPath, "CreatedLevelPreviews", simpleName + ".png.tmp");
+		Assert.True(File.Exists(screenshot));
 
 		ReInput.players.GetPlayer(0).SetButton(InputSystem.ActionPause, true);
 		Host.Step();

@@ -1,9 +1,12 @@
 // Stand-in for UnityEngine's Application, Screen, Resolution, Cursor and SystemInfo (Unity is not here).
 // Application answers as a Linux standalone player would; persistentDataPath honours UNITY_PERSISTENT_DATA_PATH.
-// Quit runs OnApplicationQuit, saves PlayerPrefs and sets Host.QuitRequested; screenshots and URLs are only logged.
+// Quit runs OnApplicationQuit, saves PlayerPrefs and sets Host.QuitRequested; URLs are only logged. Nothing is drawn,
+// so a screenshot is a PNG of the screen's size in blank (black) pixels, written through ImageSharp.
 // Screen and Cursor keep the values they are given; SystemInfo answers fixed plain values.
 using System;
 using System.IO;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
 
 namespace UnityEngine
 {
@@ -62,7 +65,12 @@ namespace UnityEngine
 
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
 		public static void CaptureScreenshot(string filename) { CaptureScreenshot(filename, 1); }
-		public static void CaptureScreenshot(string filename, int superSize) { Debug.Log("Application.CaptureScreenshot (no screen here): " + filename); }
+
+		public static void CaptureScreenshot(string filename, int superSize)
+		{
+			using (Image<Rgb24> screen = new Image<Rgb24>(Screen.width, Screen.height))
+				screen.SaveAsPng(filename);
+		}
 	}
 
 	public struct Resolution
