@@ -200,16 +200,16 @@ public class DisplayReplayTextures : MonoBehaviour
 			string gifUploadEval = "GifUploadSuccess";
 			Dictionary<string,object> dict = new Dictionary<string,object>();
 			dict.Add("GifUrl", lastGifURL);
-			SolvoNor.LogUnityEvent(gifUploadEval, dict);
-			SolvoNor.LogGoogleEvent("GifUploadSuccess", lastGifURL, 1);
+			JALVIRIOAnalytics.LogUnityEvent(gifUploadEval, dict);
+			JALVIRIOAnalytics.LogGoogleEvent("GifUploadSuccess", lastGifURL, 1);
         }
         else
         {
 			string gifUploadEval = "GifUploadFail";
 			Dictionary<string,object> dict = new Dictionary<string,object>();
 			dict.Add("GifFailStage", 1);
-			SolvoNor.LogUnityEvent(gifUploadEval, dict);
-			SolvoNor.LogGoogleEvent("GifUploadFail", "1", 1);
+			JALVIRIOAnalytics.LogUnityEvent(gifUploadEval, dict);
+			JALVIRIOAnalytics.LogGoogleEvent("GifUploadFail", "1", 1);
         }
         transcodingGIF = false;
         uploadingToGFYCAT = false;

@@ -4,7 +4,7 @@ using TNet;
 
 // A character of the level: idles in its non-combat animation until a fight starts, then picks someone hostile
 // (a player or an enemy of another faction), walks up to them and swings with its weapon or fists.
-// The enemy moves itself; its NavMeshAgent only keeps the destination and speed it is given.
+// The enemy moves itself, not through its NavMeshAgent.
 // EnemyManager drives it (DoUpdate, DoLateUpdate, FireUpdate); the host decides, clients follow through the RFCs below.
 public class Enemy : MonoBehaviour, IEnemyTarget
 {

@@ -132,7 +132,7 @@ public class GifCapture : MonoBehaviour {
     }
 
     public static int GetFrameAtTime(float time) {
-        // Counted in whole frames from the oldest one in the ring (time offsets in floats missed by one); time 1 is the last frame.
+        // Counted in whole frames from the oldest one in the ring; time 1 is the last frame.
         int frames = Mathf.Max(1, Mathf.Min(TotalCaptureFrames, FramesCaptured));
         int frame = Mathf.Clamp(Mathf.FloorToInt(time * frames), 0, frames - 1);
         return (GetFirstIndexOfReplay() + frame) % TotalCaptureFrames;

@@ -34,9 +34,9 @@ public static class GifEncode
 	static GifEncoder frameEncoder;
 	static MemoryStream gifStream;
 
-	// repeat: 0 loops forever, n > 0 loops n more times, below 0 plays once. quality: 1 (best) to 30 (fastest), as a NeuQuant
-	// sample factor; up to 10 uses the Wu quantiser, above it the faster octree one. colours: palette size per frame, 2 to 256.
-	public static void EncodeGIFStaged(string file, Texture2D[] textures, int width, int height, float frameDelay = 0.05f, int repeat = 0, int quality = 5, int colours = 256)
+	// repeat: 0 loops forever, n > 0 loops n more times. Each frame is quantised by the Wu quantiser to at most colours
+	// colours; quality is not used.
+	public static void EncodeGIFStaged(string file, Texture2D[] textures, int width, int height, float frameDelay, int repeat, int quality, int colours)
 	{
 		ClosePreviousFileStream();
 		if (textures == null || textures.Length == 0 || width <= 0 || height <= 0)
@@ -54,16 +54,7 @@ public static class GifEncode
 		delayHundredths = Mathf.Clamp(Mathf.RoundToInt(frameDelay * 100f), 0, ushort.MaxValue);
 		repeatCount = repeat;
 
-		QuantizerOptions options = new QuantizerOptions { MaxColors = Mathf.Clamp(colours, 2, 256) };
-		IQuantizer quantizer;
-		if (quality <= 10)
-		{
-			quantizer = new WuQuantizer(options);
-		}
-		else
-		{
-			quantizer = new OctreeQuantizer(options);
-		}
+		WuQuantizer quantizer = new WuQuantizer(new QuantizerOptions { MaxColors = colours });
 		frameEncoder = new GifEncoder { ColorTableMode = GifColorTableMode.Local, Quantizer = quantizer };
 
 		gifStream = new MemoryStream();
@@ -154,17 +145,14 @@ public static class GifEncode
 		stream.WriteByte(0x70);	// no global colour table, 8 bits colour resolution
 		stream.WriteByte(0);	// background colour index
 		stream.WriteByte(0);	// pixel aspect ratio
-		if (repeatCount >= 0)
-		{
-			stream.WriteByte(ExtensionIntroducer);
-			stream.WriteByte(0xFF);
-			stream.WriteByte(11);
-			stream.Write(new byte[] { (byte)'N', (byte)'E', (byte)'T', (byte)'S', (byte)'C', (byte)'A', (byte)'P', (byte)'E', (byte)'2', (byte)'.', (byte)'0' }, 0, 11);
-			stream.WriteByte(3);
-			stream.WriteByte(1);
-			WriteShort(stream, Math.Min(repeatCount, ushort.MaxValue));
-			stream.WriteByte(0);
-		}
+		stream.WriteByte(ExtensionIntroducer);
+		stream.WriteByte(0xFF);
+		stream.WriteByte(11);
+		stream.Write(new byte[] { (byte)'N', (byte)'E', (byte)'T', (byte)'S', (byte)'C', (byte)'A', (byte)'P', (byte)'E', (byte)'2', (byte)'.', (byte)'0' }, 0, 11);
+		stream.WriteByte(3);
+		stream.WriteByte(1);
+		WriteShort(stream, Math.Min(repeatCount, ushort.MaxValue));
+		stream.WriteByte(0);
 	}
 
 	// One texture (rows bottom-up, as Unity keeps them) as an opaque top-down image, encoded by ImageSharp on its own, and

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 
-// The game's analytics calls (Unity Analytics events and Google Analytics hits). Offline here: nothing is sent anywhere;
-// each event is written to the log with the user information set at start.
+// The game's analytics calls (Unity Analytics events and Google Analytics hits): each event is written to the log with
+// the user information set at start.
 public static class JALVIRIOAnalytics
 {
 	static string UserInformation = string.Empty;

@@ -16,14 +16,6 @@ public class SteamManager : MonoBehaviour
 	private bool m_bInitialized;
 	private SteamAPIWarningMessageHook_t m_SteamAPIWarningMessageHook;
 
-	public static SteamManager Instance
-	{
-		get
-		{
-			return s_instance;
-		}
-	}
-
 	public static bool Initialized
 	{
 		get

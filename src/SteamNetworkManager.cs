@@ -395,7 +395,7 @@ public class SteamNetworkManager : NetworkManager
         NetChat.ClearMessages();
         if (packetReceiveThread != null)
         {
-            packetReceiveThread.Join(); // the thread ends itself once disconnected (Thread.Abort is gone from .NET)
+            packetReceiveThread.Join(); // the thread ends itself once disconnected
             packetReceiveThread = null;
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for Rewired's controllers, maps and data store: plain. There are no joysticks; the mouse reports
-// UnityEngine.Input.mousePosition and axis values set by the start or a test through Mouse.SetAxis(index, value)
-// (0 = X, 1 = Y, 2 = wheel); no button of any controller is ever reported pressed.
+// UnityEngine.Input.mousePosition and its axes (0 = X, 1 = Y, 2 = wheel) read 0; no button of any controller is ever
+// reported pressed.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -60,14 +60,6 @@ namespace Rewired
 		{
 			if (GetAxis(axisIndex) == 0f) return 0f;
 			return Time.unscaledTime - mAxes[axisIndex].mActiveSince;
-		}
-
-		public void SetAxis(int axisIndex, float value)
-		{
-			if (axisIndex < 0 || axisIndex >= mAxes.Count) return;
-			Axis axis = mAxes[axisIndex];
-			if (axis.mValue == 0f && value != 0f) axis.mActiveSince = Time.unscaledTime;
-			axis.mValue = value;
 		}
 	}
 

@@ -1,5 +1,5 @@
 // Stand-in for Rewired's ReInput and Player (no input devices are read here). Each Player keeps one value per action id,
-// set by the start or a test: SetButton(actionId, down) and SetAxis(actionId, value). A value set while frame N runs (or
+// set by a test: SetButton(actionId, down) and SetAxis(actionId, value). A value set while frame N runs (or
 // before the first frame) is what frames N+1 and later read, as Rewired samples input at the start of a frame; a button
 // is "down"/"up" during the one frame in which its pressed state differs from the frame before (Time.frameCount).
 // As in Rewired, a button is pressed while its action's value is not 0, and GetAxis reads 1 for a held button.

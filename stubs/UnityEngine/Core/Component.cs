@@ -37,9 +37,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value) { m_go.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, SendMessageOptions options) { m_go.SendMessage(methodName, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { m_go.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName) { m_go.BroadcastMessage(methodName); }
-		public void BroadcastMessage(string methodName, object parameter) { m_go.BroadcastMessage(methodName, parameter); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_go.BroadcastMessage(methodName, parameter, options); }
 	}
 
 	public class Behaviour : Component
@@ -100,7 +97,7 @@ namespace UnityEngine
 			if (m_wasActive && !active)
 			{
 				Host.StopCoroutines(this, null);
-				Host.CancelInvokes(this, null);
+				Host.CancelInvokes(this);
 			}
 			m_wasActive = active;
 		}
@@ -124,11 +121,7 @@ namespace UnityEngine
 		public void StopCoroutine(Coroutine routine) { Host.StopCoroutines(this, c => c == routine); }
 		public void StopAllCoroutines() { Host.StopCoroutines(this, null); }
 
-		public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time, 0f, false); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Host.AddInvoke(this, methodName, time, repeatRate, true); }
-		public void CancelInvoke() { Host.CancelInvokes(this, null); }
-		public void CancelInvoke(string methodName) { Host.CancelInvokes(this, methodName); }
-		public bool IsInvoking(string methodName) { return Host.IsInvoking(this, methodName); }
+		public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time); }
 
 		public static void print(object message) { Debug.Log(message); }
 	}

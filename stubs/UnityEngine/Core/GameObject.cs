@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.GameObject (Unity is not here): a named, layered holder of components with active state,
-// component lookup, Find by name and SendMessage/BroadcastMessage. AddComponent sends Awake and OnEnable at once when
+// component lookup, Find by name and SendMessage. AddComponent sends Awake and OnEnable at once when
 // the object is active (as Unity does); adding a Transform subclass (RectTransform) replaces the Transform in place.
 using System;
 using System.Collections.Generic;
@@ -199,15 +199,6 @@ namespace UnityEngine
 		{
 			if (!Host.SendMessage(new List<GameObject> { this }, methodName, value) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			if (!Host.SendMessage(CollectTree(), methodName, parameter) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 		}
 
 		// ---- find ----

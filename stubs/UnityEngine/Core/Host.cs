@@ -17,8 +17,7 @@ namespace UnityEngine
 			public MonoBehaviour owner;
 			public string methodName;
 			public double due;
-			public float rate;
-			public bool repeat, cancelled;
+			public bool cancelled;
 		}
 
 		static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
@@ -129,7 +128,7 @@ namespace UnityEngine
 			if (b != null)
 			{
 				StopCoroutines(b, null);
-				CancelInvokes(b, null);
+				CancelInvokes(b);
 				if (b.m_awoken)
 					CallMessage(b, "OnDestroy");
 			}
@@ -211,7 +210,7 @@ namespace UnityEngine
 			}
 		}
 
-		// SendMessage / BroadcastMessage: every behaviour on the active objects given that has the method; true if any had.
+		// SendMessage: every behaviour on the active objects given that has the method; true if any had.
 		internal static bool SendMessage(List<GameObject> objects, string name, object value)
 		{
 			bool received = false;
@@ -362,26 +361,21 @@ namespace UnityEngine
 
 		// ---- Invoke ----
 
-		internal static void AddInvoke(MonoBehaviour owner, string methodName, float time, float rate, bool repeat)
+		internal static void AddInvoke(MonoBehaviour owner, string methodName, float time)
 		{
 			if (FindMethod(owner.GetType(), methodName, 0) == null)
 			{
 				Debug.LogError("Trying to Invoke method: " + owner.GetType().Name + "." + methodName + " couldn't be called.");
 				return;
 			}
-			s_invokes.Add(new InvokeCall { owner = owner, methodName = methodName, due = Time.Now + time, rate = rate, repeat = repeat });
+			s_invokes.Add(new InvokeCall { owner = owner, methodName = methodName, due = Time.Now + time });
 		}
 
-		internal static void CancelInvokes(MonoBehaviour owner, string methodName)
+		internal static void CancelInvokes(MonoBehaviour owner)
 		{
 			foreach (InvokeCall call in s_invokes)
-				if (call.owner == (object)owner && (methodName == null || call.methodName == methodName))
+				if (call.owner == (object)owner)
 					call.cancelled = true;
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-		{
-			return s_invokes.Exists(c => !c.cancelled && c.owner == (object)owner && c.methodName == methodName);
 		}
 
 		static void RunInvokes()
@@ -390,16 +384,9 @@ namespace UnityEngine
 			{
 				if (call.cancelled || Time.Now < call.due - 1e-9)
 					continue;
-				if (call.owner.m_destroyed)
-				{
-					call.cancelled = true;
-					continue;
-				}
-				if (call.repeat && call.rate > 0f)
-					call.due += call.rate;
-				else
-					call.cancelled = true;
-				CallMessage(call.owner, call.methodName);
+				call.cancelled = true;
+				if (!call.owner.m_destroyed)
+					CallMessage(call.owner, call.methodName);
 			}
 		}
 

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Input (Unity is not here): no devices; the keys, mouse buttons, mouse position and scroll
-// are set by the start program or a test through the setters below, and hold until changed.
+// are set by a test through the setters below, and hold until changed.
 // GetKeyDown/GetKeyUp (and the mouse button ones) come from the change between one frame and the previous one.
 using System;
 using System.Collections.Generic;

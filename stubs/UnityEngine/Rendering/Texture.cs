@@ -96,11 +96,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void SetPixels32(Color32[] colors)
-		{
-			Array.Copy(colors, m_Pixels, Math.Min(colors.Length, m_Pixels.Length));
-		}
-
 		public Color GetPixel(int x, int y)
 		{
 			if (m_Width == 0 || m_Height == 0)
@@ -110,14 +105,6 @@ namespace UnityEngine
 			x = wrapMode == TextureWrapMode.Clamp ? Mathf.Clamp(x, 0, m_Width - 1) : ((x % m_Width) + m_Width) % m_Width;
 			y = wrapMode == TextureWrapMode.Clamp ? Mathf.Clamp(y, 0, m_Height - 1) : ((y % m_Height) + m_Height) % m_Height;
 			return m_Pixels[y * m_Width + x];
-		}
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x >= 0 && y >= 0 && x < m_Width && y < m_Height)
-			{
-				m_Pixels[y * m_Width + x] = color;
-			}
 		}
 
 		// Bilinear filtering at normalized coordinates, with pixel centres at half texels as Unity does.

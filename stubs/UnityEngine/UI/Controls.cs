@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI's Dropdown, InputField and ScrollRect (Unity is not here). Dropdown keeps its options and
 // clamps value, firing onValueChanged on change; its list is never shown. InputField's text setter passes each character
-// through onValidateInput and fires onValueChanged; selecting it focuses it, deselecting it ends the edit (onEndEdit).
+// through onValidateInput and fires onValueChanged; selecting it focuses it (isFocused), deselecting it ends the edit.
 // No keyboard input is read. ScrollRect keeps a normalized position and links it with its scrollbars both ways; its
 // content is not moved.
 using System;
@@ -81,18 +81,11 @@ namespace UnityEngine.UI
 		{
 		}
 
-		[Serializable]
-		public class SubmitEvent : UnityEvent<string>
-		{
-		}
-
 		[SerializeField] string m_Text = "";
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 		bool m_AllowInput;
 
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 		public bool isFocused { get { return m_AllowInput; } }
 		public OnValidateInput onValidateInput { get; set; }
 
@@ -137,15 +130,7 @@ namespace UnityEngine.UI
 
 		void DeactivateInputField()
 		{
-			if (!m_AllowInput)
-			{
-				return;
-			}
 			m_AllowInput = false;
-			if (IsInteractable())
-			{
-				m_OnEndEdit.Invoke(m_Text);
-			}
 		}
 
 		public override void OnSelect(BaseEventData eventData)

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine's RectTransform (Unity is not here): anchors, pivot and sizeDelta are kept; rect is computed
-// from them and the parent's rect; anchoredPosition is read from and written to the Transform's localPosition,
+// Stand-in for UnityEngine's RectTransform (Unity is not here): pivot and sizeDelta are kept and the anchors sit at the
+// parent's centre; rect is computed from them; anchoredPosition is read from and written to the Transform's localPosition,
 // measured from the anchor reference point in the parent's rect. No layout or canvas rebuilds.
 using System;
 
@@ -13,18 +13,6 @@ namespace UnityEngine
 		Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
 		public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
-
-		public Vector2 anchorMin
-		{
-			get { return m_AnchorMin; }
-			set { Vector2 p = anchoredPosition; m_AnchorMin = value; anchoredPosition = p; }
-		}
-
-		public Vector2 anchorMax
-		{
-			get { return m_AnchorMax; }
-			set { Vector2 p = anchoredPosition; m_AnchorMax = value; anchoredPosition = p; }
-		}
 
 		public Vector2 pivot
 		{
