@@ -83,31 +83,11 @@ static class BrawlScenes
 		component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
 	}
 
-	public static EntityManager CreateEntityManager()
-	{
-		GameObject holder = new GameObject("EntityManager");
-		holder.SetActive(false);
-		EntityManager entityManager = holder.AddComponent<EntityManager>();
-		holder.AddComponent<EnemyManager>();
-		entityManager.skeletonFlashMat = new Material(Shader.Find("Standard"));
-		// The effects it spawns: prefabs with nothing of their own to run here.
-		entityManager.bluntHitParticles = new GameObject("BluntHit");
-		entityManager.bluntHitMinorParticles = new GameObject("BluntHitMinor");
-		entityManager.mouthBloodParticles = new GameObject("MouthBlood");
-		entityManager.bloodExplosion = new GameObject("BloodExplosion");
-		entityManager.bloodExplosionHead = new GameObject("BloodExplosionHead");
-		entityManager.bloodExplosionDirectional = new GameObject("BloodExplosionDirectional");
-		entityManager.bloodExplosionHeadDirectional = new GameObject("BloodExplosionHeadDirectional");
-		entityManager.pushEffect = new GameObject("PushEffect");
-		holder.SetActive(true);
-		return entityManager;
-	}
-
 	// The managers, the level's EntityManager and the player standing at the origin looking along +z.
 	public static PTTRPlayer CreateLevelWithPlayer()
 	{
 		CreateManagers();
-		CreateEntityManager();
+		GameScenes.CreateEntityManager();
 		return CreatePlayer();
 	}
 

@@ -63,7 +63,7 @@ public class BrawlTests : BrawlTest
 	public void APunchInAGameBootedByTheStartLogsNoError()
 	{
 		GameScenes.StartGame();
-		BrawlScenes.CreateEntityManager();
+		GameScenes.CreateEntityManager();
 		PTTRPlayer player = BrawlScenes.CreatePlayer();
 		Enemy enemy = BrawlScenes.CreateEnemy(new Vector3(0f, -1f, 1.2f));
 		Host.Run(2);

@@ -121,7 +121,7 @@ public class CaptureTests : BrawlTest
 	static DisplayReplayTextures CreateCaptureScene(out RenderTexture screen)
 	{
 		BrawlScenes.CreateManagers();
-		BrawlScenes.CreateEntityManager();
+		GameScenes.CreateEntityManager();
 		GameObject camera = new GameObject("Main Camera");
 		camera.AddComponent<Camera>();
 		camera.AddComponent<GifCapture>();

@@ -125,13 +125,14 @@ static class CoopScenes
 		if (typeof(Selectable).IsAssignableFrom(type))
 		{
 			holder.AddComponent<Image>();
+			GameScenes.UIChild(holder, "Label").AddComponent<Text>();
 		}
 		if (type == typeof(FinalMenuScrollerButton) || type == typeof(FinalMenuStandardButton))
 		{
 			holder.AddComponent<JALVIRIOButton>();
 		}
 		Component component = holder.AddComponent(type);
-		Fill(component, depth);
+		Fill(component, true, depth);
 		if (component is FinalMenuScrollerButton)
 		{
 			((FinalMenuScrollerButton)component).labels = new[] { "0", "1", "2", "3", "4" };
@@ -148,8 +149,12 @@ static class CoopScenes
 		return component;
 	}
 
-	static void Fill(Component target, int depth)
+	// Gives every empty public field of the target a fresh object of its own, three levels down at most: an empty array,
+	// a child GameObject or RectTransform, a built component of an engine type or, with gameTypes, of one of the game's;
+	// the game's [Serializable] structs the target holds (property panels) are filled the same way.
+	public static void Fill(object target, bool gameTypes, int depth = 0, Transform parent = null)
 	{
+		parent = parent ?? ((Component)target).transform;
 		foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 		{
 			Type type = field.FieldType;
@@ -162,22 +167,27 @@ static class CoopScenes
 			{
 				GameObject child = new GameObject(field.Name);
 				child.AddComponent<RectTransform>();
-				child.transform.SetParent(target.transform, false);
+				child.transform.SetParent(parent, false);
 				field.SetValue(target, child);
 			}
 			else if (typeof(Component).IsAssignableFrom(type) && (Component)value == null && depth < 3
-				&& !type.IsAbstract && (type.Namespace == null || type.Namespace.StartsWith("UnityEngine")))
+				&& !type.IsAbstract && (type.Namespace == null ? gameTypes : type.Namespace.StartsWith("UnityEngine")))
 			{
 				if (typeof(Transform).IsAssignableFrom(type))
 				{
 					GameObject child = new GameObject(field.Name);
-					child.transform.SetParent(target.transform, false);
+					child.transform.SetParent(parent, false);
 					field.SetValue(target, child.AddComponent<RectTransform>());
 					continue;
 				}
-				Component built = Build(type == typeof(Renderer) ? typeof(MeshRenderer) : type, field.Name, target.transform, depth + 1);
+				Component built = Build(type == typeof(Renderer) ? typeof(MeshRenderer) : type, field.Name, parent, depth + 1);
 				built.gameObject.SetActive(true);
 				field.SetValue(target, built);
+			}
+			else if (type.IsValueType && !type.IsPrimitive && !type.IsEnum && type.IsDefined(typeof(SerializableAttribute)) && type.Namespace == null && depth < 3)
+			{
+				Fill(value, gameTypes, depth + 1, parent);
+				field.SetValue(target, value);
 			}
 		}
 	}

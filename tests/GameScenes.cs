@@ -128,7 +128,17 @@ static class GameScenes
 		GameObject holder = new GameObject("EntityManager");
 		holder.SetActive(false);
 		EntityManager entityManager = holder.AddComponent<EntityManager>();
+		holder.AddComponent<EnemyManager>();
 		entityManager.skeletonFlashMat = new Material(Shader.Find("Standard"));
+		// The effects it spawns: prefabs with nothing of their own to run here.
+		entityManager.bluntHitParticles = new GameObject("BluntHit");
+		entityManager.bluntHitMinorParticles = new GameObject("BluntHitMinor");
+		entityManager.mouthBloodParticles = new GameObject("MouthBlood");
+		entityManager.bloodExplosion = new GameObject("BloodExplosion");
+		entityManager.bloodExplosionHead = new GameObject("BloodExplosionHead");
+		entityManager.bloodExplosionDirectional = new GameObject("BloodExplosionDirectional");
+		entityManager.bloodExplosionHeadDirectional = new GameObject("BloodExplosionHeadDirectional");
+		entityManager.pushEffect = new GameObject("PushEffect");
 		holder.SetActive(true);
 		return entityManager;
 	}

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -81,51 +80,6 @@ public abstract class UserLevelTest : GameTest
 
 static class LevelScenes
 {
-	// Gives every empty public field of an engine type (UI controls, CanvasGroups, GameObjects) a fresh object of its own,
-	// also inside the [Serializable] structs the component holds (property panels).
-	public static void FillEngineFields(object target, Transform parent = null, int depth = 0)
-	{
-		if (parent == null && target is Component)
-		{
-			parent = ((Component)target).transform;
-		}
-		foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-		{
-			Type type = field.FieldType;
-			object value = field.GetValue(target);
-			if (type.IsArray && value == null)
-			{
-				field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
-			}
-			else if (type == typeof(GameObject) && (GameObject)value == null)
-			{
-				GameObject child = new GameObject(field.Name);
-				child.transform.SetParent(parent, false);
-				field.SetValue(target, child);
-			}
-			else if (typeof(Component).IsAssignableFrom(type) && type.Namespace != null && type.Namespace.StartsWith("UnityEngine") && (Component)value == null)
-			{
-				GameObject holder = new GameObject(field.Name);
-				holder.AddComponent<RectTransform>();
-				holder.transform.SetParent(parent, false);
-				if (typeof(Selectable).IsAssignableFrom(type))
-				{
-					holder.AddComponent<Image>();
-					GameObject label = new GameObject("Label");
-					label.transform.SetParent(holder.transform);
-					label.AddComponent<Text>();
-				}
-				field.SetValue(target, holder.AddComponent(type == typeof(Renderer) ? typeof(MeshRenderer) : type));
-			}
-			else if (type.IsValueType && !type.IsPrimitive && !type.IsEnum && type.IsDefined(typeof(SerializableAttribute)) && type.Namespace == null && depth < 2)
-			{
-				object boxed = value;
-				FillEngineFields(boxed, parent, depth + 1);
-				field.SetValue(target, boxed);
-			}
-		}
-	}
-
 	// A component on an inactive object of its own, its engine fields filled; the caller sets the rest and activates it.
 	static T Add<T>(string name) where T : Component
 	{
@@ -137,7 +91,7 @@ static class LevelScenes
 			holder.AddComponent<Image>();
 		}
 		T component = holder.AddComponent<T>();
-		FillEngineFields(component);
+		CoopScenes.Fill(component, false);
 		return component;
 	}
 
@@ -146,15 +100,6 @@ static class LevelScenes
 		T component = Add<T>(name);
 		component.gameObject.SetActive(true);
 		return component;
-	}
-
-	// The managers object of a menu or level scene.
-	public static EntityManager CreateEntityManager()
-	{
-		EntityManager entityManager = Add<EntityManager>("EntityManager");
-		entityManager.skeletonFlashMat = new Material(Shader.Find("Standard"));
-		entityManager.gameObject.SetActive(true);
-		return entityManager;
 	}
 
 	// An object standing for a prefab: instantiated by the game, never used itself.
@@ -200,7 +145,7 @@ static class LevelScenes
 		doors.icons = new[] { new Texture2D(2, 2), new Texture2D(2, 2) };
 		doors.indicesSingleDoors = new[] { 0 };
 		doors.indicesDoubleDoors = new[] { 1 };
-		EntityManager entityManager = CreateEntityManager();
+		EntityManager entityManager = GameScenes.CreateEntityManager();
 		LevelEditorPaintMaterials paint = Add<LevelEditorPaintMaterials>("PaintMaterials");
 		paint.all = new[] { new Material(Shader.Find("Standard")) };
 
@@ -208,8 +153,8 @@ static class LevelScenes
 		editorObject.SetActive(false);
 		LevelEditor editor = editorObject.AddComponent<LevelEditor>();
 		LevelEditorUI ui = editorObject.AddComponent<LevelEditorUI>();
-		FillEngineFields(editor);
-		FillEngineFields(ui);
+		CoopScenes.Fill(editor, false);
+		CoopScenes.Fill(ui, false);
 		editor.isoCamera = iso;
 		editor.editorObjectSelection = selection;
 		editor.gizmosEditorCamera = new GameObject("GizmosCamera").AddComponent<RTEditor.EditorCamera>();
@@ -267,7 +212,7 @@ static class LevelScenes
 	// From the main menu into the level editor, as its LevelEditor button does; builds the editor scene.
 	public static LevelEditor OpenLevelEditorFromMenu()
 	{
-		CreateEntityManager();
+		GameScenes.CreateEntityManager();
 		GameScenes.CreateLoadingScreen();
 		GameManager.LoadLevel("LevelEditor", false, -1, 0ul);
 		Host.Step();
@@ -276,41 +221,12 @@ static class LevelScenes
 		return editor;
 	}
 
-	// The pause menu every played level holds.
-	public static PauseMenu CreatePauseMenu()
-	{
-		PauseMenu pauseMenu = Add<PauseMenu>("PauseMenu");
-		pauseMenu.gameObject.AddComponent<CanvasGroup>();
-		pauseMenu.gameObject.SetActive(true);
-		return pauseMenu;
-	}
-
-	// The player: camera rig, character controller, controller and arms.
-	public static PTTRPlayer CreatePlayer()
-	{
-		GameObject playerObject = new GameObject("PTTRPlayer");
-		playerObject.SetActive(false);
-		playerObject.AddComponent<CharacterController>();
-		playerObject.AddComponent<PTTRFirstPersonController>();
-		playerObject.AddComponent<WeaponAttack>();
-		PTTRPlayer player = playerObject.AddComponent<PTTRPlayer>();
-		GameObject rig = new GameObject("CameraParent");
-		rig.transform.SetParent(playerObject.transform, false);
-		GameObject camera = new GameObject("MainCamera");
-		camera.tag = "MainCamera";
-		camera.transform.SetParent(rig.transform, false);
-		player.mainCamera = camera.AddComponent<Camera>();
-		player.bodyMaterials = new[] { new Material(Shader.Find("Standard")) { name = "BikerBar" } };
-		playerObject.SetActive(true);
-		return player;
-	}
-
 	// The scene a user level is played in: LevelEditorPlay with the catalogues it rebuilds from, and what every played
 	// level holds (managers reset, level progression, music, pathfinding, the player).
 	public static LevelEditorPlay CreateLevelEditorPlay()
 	{
 		new GameObject("AddMissingManagers").AddComponent<AddMissingManagers>();
-		CreateEntityManager();
+		GameScenes.CreateEntityManager();
 		Active<LevelProgression>("LevelProgression");
 		LevelMusic levelMusic = Add<LevelMusic>("LevelMusic");
 		GameObject musicSource = new GameObject("MusicSource");
@@ -324,7 +240,7 @@ static class LevelScenes
 		Pathfinding.TileHandlerHelper tiles = astar.gameObject.AddComponent<Pathfinding.TileHandlerHelper>();
 		tiles.enabled = false;
 		astar.gameObject.SetActive(true);
-		CreatePlayer();
+		BrawlScenes.CreatePlayer();
 
 		LevelEditorPlay play = Add<LevelEditorPlay>("LevelEditorPlay");
 		play.playerPositions = new Transform[4];

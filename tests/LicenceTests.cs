@@ -14,6 +14,7 @@ public class LicenceTests : GameTest
 	[Fact]
 	public void WithSteamRefusingTheNagShowsFiveSecondsEveryFiftyFive()
 	{
+		CollectErrors(true);
 		new GameObject("Steam").AddComponent<SteamManager>();
 		GameObject hud = new GameObject("PiracyUI");
 		CanvasGroup group = hud.AddComponent<CanvasGroup>();
@@ -21,7 +22,7 @@ public class LicenceTests : GameTest
 		hud.AddComponent<PiracyUI>().canvasGroup = group;
 		GameObject microfiche = new GameObject("Readout");
 		MicroficheReadout readout = microfiche.AddComponent<MicroficheReadout>();
-		readout.readoutText = microfiche.AddComponent<Text>();
+		readout.readoutText = GameScenes.UIChild(microfiche, "Text").AddComponent<Text>();
 
 		RunSeconds(1f);
 		Assert.False(GameManager.IsUserAuthorized());
@@ -43,5 +44,6 @@ public class LicenceTests : GameTest
 		Assert.Equal(0f, group.alpha);
 		RunSeconds(2f);
 		Assert.Equal(0.4f, group.alpha);
+		Assert.True(errors.Count == 0, string.Join("\n", errors));
 	}
 }

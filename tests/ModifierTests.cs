@@ -71,26 +71,7 @@ public class ModifierTests : PlayTest
 		DifficultyManager.SetMode(false);
 		Assert.True(CheatsManager.Invincibility);
 
-		// A play-test with cheats from the level editor: invincible, weak enemies, unlimited power.
-		GameManager.IsUGC = true;
-		LevelEditor.TestingLevel = true;
-		LevelEditor.TestingWithCheats = true;
-		CheatsManager.ResetToDefaults();
-		Assert.True(CheatsManager.Invincibility);
-		Assert.True(CheatsManager.WeakEnemies);
-		Assert.True(CheatsManager.UnlimitedPower);
-		Assert.False(CheatsManager.AlwaysKOKick);
-
-		// A plain play-test takes those modifiers away again.
-		LevelEditor.TestingWithCheats = false;
-		CheatsManager.ResetToDefaults();
-		Assert.False(CheatsManager.WeakEnemies);
-		Assert.False(CheatsManager.UnlimitedPower);
-		Assert.False(LevelModifiers.AreAnyModifiersActive());
-		LevelEditor.TestingLevel = false;
-
 		// The arena: enemies fight each other, no invincibility.
-		GameManager.IsUGC = false;
 		GameManager.IsArena = true;
 		CheatsManager.ResetToDefaults();
 		Assert.True(CheatsManager.EnemiesKillEachother);

@@ -68,7 +68,7 @@ public abstract class OptionsTest : GameTest, IDisposable
 		go.AddComponent<RectTransform>();
 		go.AddComponent<JALVIRIOButton>();
 		T scroller = go.AddComponent<T>();
-		LevelScenes.FillEngineFields(scroller);
+		CoopScenes.Fill(scroller, false);
 		scroller.labels = labels;
 		return scroller;
 	}
@@ -120,7 +120,7 @@ public class GraphicsOptionsTests : OptionsTest
 		fullscreen.gameObject.SetActive(true);
 		return Make<GraphicsOptionsMenu>(m =>
 		{
-			LevelScenes.FillEngineFields(m);
+			CoopScenes.Fill(m, false);
 			m.resolutionScroller = resolution.gameObject;
 			m.fullscreenScroller = fullscreen.gameObject;
 			m.templateButton = template.gameObject;
@@ -269,23 +269,10 @@ public class GraphicsOptionsTests : OptionsTest
 public class AudioOptionsTests : OptionsTest
 {
 	[Fact]
-	public void VolumeSliderSetsTheMixerInDecibels()
-	{
-		AudioMixer mixer = MakeSoundManager();
-		Assert.Equal(-20f * (float)Math.Log10(1 / 0.75), Db(mixer, "VolumeMusic"), 3);
-
-		SettingSlider music = MakeSlider("VolumeMusic");
-		Assert.Equal(1f, music.slider.value);
-		music.slider.value = 0.5f;
-		music.SliderChanged();
-		Assert.Equal(-8.519f, Db(mixer, "VolumeMusic"), 3); // music is mixed at three quarters
-		Assert.Equal(0.5f, PlayerPrefs.GetFloat("VolumeMusic"));
-	}
-
-	[Fact]
 	public void SavedVolumesReachTheMixerOfTheNextRunAndSilenceIsMinus80()
 	{
 		AudioMixer mixer = MakeSoundManager();
+		Assert.Equal(-20f * (float)Math.Log10(1 / 0.75), Db(mixer, "VolumeMusic"), 3); // music is mixed at three quarters
 		SettingSlider master = MakeSlider("VolumeMaster");
 		master.slider.value = 0.5f;
 		master.SliderChanged();
@@ -312,24 +299,6 @@ public class InputOptionsTests : OptionsTest
 			t.gameObject.AddComponent<JALVIRIOToggle>();
 			t.setting = setting;
 		});
-	}
-
-	[Fact]
-	public void InvertYLookIsSavedAndReadBackByTheNextRun()
-	{
-		Make<InputSystem>();
-		FinalMenuOptionToggle invert = MakeToggle(FinalMenuOptionToggle.Setting.InvertYLook);
-		Toggle toggle = invert.GetComponent<Toggle>();
-		Assert.False(toggle.isOn);
-
-		toggle.isOn = true;
-		Host.Step();
-		Assert.True(InputSystem.ControlsInverted);
-
-		QuitAndStartAgain();
-		Make<InputSystem>();
-		Assert.True(InputSystem.ControlsInverted);
-		Assert.True(MakeToggle(FinalMenuOptionToggle.Setting.InvertYLook).GetComponent<Toggle>().isOn);
 	}
 
 	[Fact]

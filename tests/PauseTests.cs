@@ -100,7 +100,9 @@ public class PauseTests : PlayTest
 		Assert.False(GameManager.Paused);
 		Assert.Equal(PTTRPlayer.BerserkTimeScale, Time.timeScale, 3);
 
+		Host.Step();
 		GameScenes.Press(InputSystem.ActionPause);
+		Assert.True(GameManager.Paused);
 		LevelModifiers.AddModifier(LevelModifiers.Modifier.NoSlowMo);
 		pauseMenu.ResumeGame();
 		Assert.Equal(1f, Time.timeScale);

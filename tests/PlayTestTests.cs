@@ -27,7 +27,7 @@ public class PlayTestTests : UserLevelTest
 
 		// In the played level F8 takes the preview shot.
 		new GameObject("AddMissingManagers").AddComponent<AddMissingManagers>();
-		PauseMenu pauseMenu = LevelScenes.CreatePauseMenu();
+		PauseMenu pauseMenu = GameScenes.CreatePauseMenu();
 		Host.Step();
 		GameScenes.Press(KeyCode.F8);
 		string screenshot = Path.Combine(dataPath, "CreatedLevelPreviews", simpleName + ".png.tmp");

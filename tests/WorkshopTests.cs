@@ -18,7 +18,7 @@ public class WorkshopTests : UserLevelTest
 	static JALVIRIOSteamUGC.UGCUploadLevelData StartUpload(LevelEditor editor)
 	{
 		JALVIRIOSteamUGC.UGCUploadLevelData data = new JALVIRIOSteamUGC.UGCUploadLevelData(editor.ugcLevel, editor.UploadLevelResult);
-		data.localDir = Path.GetDirectoryName(LevelEditor.CurrentLevelFile);
+		data.localDir = LevelEditor.CurrentLevelFile;
 		data.previewImage = editor.GetCurrentPreviewImagePath();
 		typeof(JALVIRIOSteamUGC).GetField("UploadLevelData", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, data);
 		LevelEditor.CurrentUploadStatus = LevelEditor.UploadStatus.Uploading;
