@@ -204,7 +204,7 @@ public class ServerListManager : MonoBehaviour
         // If we're inactive or there's an error, escape.
         if (!enabled || !string.IsNullOrEmpty(listDownload.error))
         {
-            DownloadingList = false; // the list may be asked for again
+            DownloadingList = false;
             yield break;
         }
 

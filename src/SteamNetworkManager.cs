@@ -395,7 +395,7 @@ public class SteamNetworkManager : NetworkManager
         NetChat.ClearMessages();
         if (packetReceiveThread != null)
         {
-            packetReceiveThread.Join(); // the thread ends itself once disconnected
+            packetReceiveThread.Join();
             packetReceiveThread = null;
         }
     }

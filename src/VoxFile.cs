@@ -401,6 +401,6 @@ public class VoxFile : MonoBehaviour
 
         }
 
-        return outData.voxelData != null ? outData : null; // not a .vox file, or no model in it
+        return outData.voxelData != null ? outData : null;
     }
 }
