@@ -196,7 +196,7 @@ public class AdvancedLight : MonoBehaviour
         projectionMatrix = Matrix4x4.Perspective(90, 1, ShadowNearClip, m_Range);
         dynamicShadowsCBuffer = new CommandBuffer ();
         dynamicShadowsCBuffer.name = "ALightdynamicShadowsCBuffer";
-        if (useDynamicShadowMap) {
+        if (dynDepthMat == null || copyStaticDepthMat == null) {
             dynDepthMat = new Material (Shader.Find ("Hidden/AdvancedPointLightDepthCombine"));
             copyStaticDepthMat =  new Material (Shader.Find ("Hidden/AdvancedPointLightCopyStaticDepth"));
             dynDepthMat.hideFlags = copyStaticDepthMat.hideFlags = HideFlags.HideAndDontSave;
@@ -483,6 +483,7 @@ public class AdvancedLight : MonoBehaviour
 	{
         Vector3 currentPosition = transform.position;
         Quaternion currentRotation = transform.rotation;
+        bool rangeChanged = m_RangePrev != m_Range;
         m_IntensityPrev = m_Intensity;
         if (m_RangePrev != m_Range) {
             m_RangePrev = m_Range;
@@ -508,7 +509,10 @@ public class AdvancedLight : MonoBehaviour
         rangeSqrInv = 1 / rangeSqr;
         rangeDouble = m_Range * 2.0f;
         projectionMatrix = Matrix4x4.Perspective(90, 1, ShadowNearClip, m_Range);
-        if (posRotChanged) {
+        if (posRotChanged || rangeChanged) {
+            vec3Cache.x = rangeDouble;
+            vec3Cache.y = rangeDouble;
+            vec3Cache.z = rangeDouble;
             trs.SetTRS(this.transform.position, this.transform.rotation, vec3Cache);
         }
         RenderBothShadowMaps();
