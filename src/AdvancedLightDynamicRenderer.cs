@@ -151,6 +151,10 @@ public class AdvancedLightDynamicRenderer : MonoBehaviour
 
 		if (volumeCollider == null)
 		{
+			volumeCollider = GetComponent<MeshCollider>();
+		}
+		if (volumeCollider == null)
+		{
 			volumeCollider = gameObject.AddComponent<MeshCollider>();
 		}
 		volumeCollider.sharedMesh = volumeMesh;
