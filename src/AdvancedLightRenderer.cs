@@ -220,6 +220,15 @@ public class AdvancedLightRenderer : MonoBehaviour
 			Modified = false;
 			BuildCommandBuffer();
 		}
+	}
+
+	// Drawn after the camera has rendered the scene, into the camera's target
+	void OnRenderObject()
+	{
+		if (AdvancedLight.IsRenderingShadowMap || AdvancedSpotlight.IsRenderingShadowMap)
+		{
+			return;
+		}
 		Graphics.ExecuteCommandBuffer(lightsCBuffer);
 	}
 
