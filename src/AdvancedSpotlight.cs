@@ -147,7 +147,7 @@ public class AdvancedSpotlight : MonoBehaviour
         rangeSqrInv = 1f / rangeSqr;
         rangeDouble = m_Range * 2f;
 
-        projectionMatrix = Matrix4x4.Perspective(90.0f, 1.0f, ShadowNearClip, m_Range);
+        projectionMatrix = Matrix4x4.Perspective(m_Angle, 1.0f, ShadowNearClip, m_Range);
 
         dynamicShadowsCBuffer = new UnityEngine.Rendering.CommandBuffer();
 
@@ -424,7 +424,7 @@ public class AdvancedSpotlight : MonoBehaviour
         rangeSqrInv = 1f / rangeSqr;
         rangeDouble = m_Range * 2f;
 
-        projectionMatrix = Matrix4x4.Perspective(90.0f, 1.0f, ShadowNearClip, m_Range);
+        projectionMatrix = Matrix4x4.Perspective(m_Angle, 1.0f, ShadowNearClip, m_Range);
 
         AdvancedLightRenderer.Modified = true;
     }
@@ -535,7 +535,7 @@ public class AdvancedSpotlight : MonoBehaviour
     [ContextMenu("Render Dynamic Shadowmap")]
     public void RenderDynamicShadowMap()
     {
-        if (!AdvancedSpotlight.QualityAllowDynamicShadows
+        if (!useDynamicShadowMap || !AdvancedSpotlight.QualityAllowDynamicShadows
             || (!AdvancedSpotlight.QualityAllowDynamicSpecificShadows && !AdvancedSpotlight.QualityAllowDynamicRenderersShadows))
         {
             return;
@@ -590,6 +590,11 @@ public class AdvancedSpotlight : MonoBehaviour
             {
                 if (!doRender)
                 {
+                    if (drawSpecificRenderersPosRot == null || drawSpecificRenderersPosRot.Length != specificLength * 7)
+                    {
+                        ConfigureSpecificRenderers();
+                    }
+
                     for (int i = 0; i < specificLength; i++)
                     {
                         if (drawSpecificRenderers[i])
@@ -648,7 +653,7 @@ public class AdvancedSpotlight : MonoBehaviour
                 Matrix4x4 proj = GL.GetGPUProjectionMatrix(projectionMatrix, true);
                 GL.LoadProjectionMatrix(proj);
 
-                if (hasRenderer)
+                if (hasRenderer || hasSpecifics)
                 {
                     dynamicShadowsCBuffer.Clear();
 
