@@ -43,6 +43,7 @@ public class AmmoCount : MonoBehaviour
             else
             {
                 this.text.enabled = false;
+                previousAmmo = 0;
             }
         }
     }
