@@ -284,7 +284,7 @@ public class AnimatedGIFAtlases : MonoBehaviour
 
 	void UnloadTextureAtlasResources ()
 	{
-		var iterator = loadedAtlasTextures.GetEnumerator ();
+		var iterator = new List<KeyValuePair<string, Texture2D[]>> (loadedAtlasTextures).GetEnumerator ();
 		while (iterator.MoveNext ()) {
 			var textures = iterator.Current.Value;
 			if (textures != null) {
