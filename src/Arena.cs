@@ -255,6 +255,7 @@ public class Arena : MonoBehaviour
 	private bool clientSkipEndWave;
 	private bool wasMultiplayerAndNotHost;
 	private TNObject tnObject;
+	private Coroutine entrancesRoutine;
 	private static Arena Instance;
 	
 	public static bool CombatStarted = false;
@@ -430,7 +431,8 @@ public class Arena : MonoBehaviour
 
 		if (clientEndingWave && PTTRPlayer.CanControl == false && FadeScreen.CrossFadeTarget != 0f) {
 			Debug.Log("Force start wave");
-			StopCoroutine(Entrances());
+			if (entrancesRoutine != null)
+				StopCoroutine(entrancesRoutine);
 
 			FadeScreen.CrossFadeTarget = 0f;
 
@@ -850,7 +852,7 @@ public class Arena : MonoBehaviour
 			EntityManager.MainPlayer.SetHealth(Mathf.Clamp01(EntityManager.MainPlayer.health + 0.5f));
 		}
 
-		StartCoroutine(Entrances());
+		entrancesRoutine = StartCoroutine(Entrances());
 	}
 	
 	public void SetupFight(Challenge.Fight fight)
