@@ -83,7 +83,7 @@ public class ArenaFloorMesh : MonoBehaviour
                 if (z == 0) posMin = new Vector3(posMin.x, 0.0f, min.z + halfTileSize);
 
                 Vector3 posMax;
-                if (z == lastTileZ) posMax = new Vector3(posMin.x, 0.0f, max.z - halfTileSize);
+                if (z == lastTileZ) posMax = new Vector3(posMin.x, 0.0f, max.z + halfTileSize);
                 else posMax = FloorGrid.GetTilePosition(x, z + 1);
 
 
