@@ -8,6 +8,11 @@ public class CellDoor : MonoBehaviour
 
 	private Vector3 originalPosition = new Vector3 ();
 
+	void Awake ()
+	{
+		this.originalPosition = this.transform.position;
+	}
+
 	public void Open ()
 	{
 		StartCoroutine (OpenDoorRoutine ());
@@ -17,7 +22,7 @@ public class CellDoor : MonoBehaviour
 	{
 		Vector3 openPos = this.originalPosition + this.transform.right * this.moveAmount;
 		float t = 0;
-		while (t < 0) {
+		while (t < 1) {
 			this.transform.position = Vector3.Lerp (this.originalPosition, openPos, t);
 			t += Time.deltaTime;
 			yield return null;
