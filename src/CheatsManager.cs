@@ -112,6 +112,7 @@ public class CheatsManager {
 				LevelModifiers.AddModifier(LevelModifiers.Modifier.UnlimitedPower);
 			}
 			else {
+				Invincibility = false;
 				LevelModifiers.RemoveModifier(LevelModifiers.Modifier.WeakEnemies);
 				LevelModifiers.RemoveModifier(LevelModifiers.Modifier.UnlimitedPower);
 			}
