@@ -39,7 +39,7 @@ public class CigaretteSmoke : MonoBehaviour
 
 	void Update ()
 	{
-		var curBasePose = thisAnimator.GetCurrentAnimatorStateInfo (3).shortNameHash == BasePoseHash;
+		var curBasePose = thisAnimator && thisAnimator.GetCurrentAnimatorStateInfo (3).shortNameHash == BasePoseHash;
 		if (!wasBasePose && curBasePose) {
 			StartCoroutine (BlowSmoke ());
 		}
