@@ -6,12 +6,15 @@ public class CycleEmissiveTextures : MonoBehaviour {
 	public Renderer emissiveRenderer;
 	public Texture2D[] textures;
 	private Material emissiveMaterial;
+	private Material originalMaterial;
 	private const string Param_EMISSION = "_EMISSION";
 	private static int EmissiveTextureID;
 	
 	void OnEnable(){
 		EmissiveTextureID = Shader.PropertyToID("_EmissionMap");
-		emissiveMaterial = new Material(emissiveRenderer.sharedMaterial);
+		if(originalMaterial == null)
+			originalMaterial = emissiveRenderer.sharedMaterial;
+		emissiveMaterial = new Material(originalMaterial);
 		emissiveMaterial.EnableKeyword (Param_EMISSION);
 		emissiveRenderer.sharedMaterial = emissiveMaterial;
 	}
@@ -34,7 +37,7 @@ public class CycleEmissiveTextures : MonoBehaviour {
 		
 		while(enabled){
 			float t = frequency;
-			while(t > 0){
+			while(t > 0 || !enabled){
 				yield return null;
 				t -= Time.deltaTime;
 			}
