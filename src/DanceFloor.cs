@@ -28,6 +28,7 @@ public class DanceFloor : MonoBehaviour {
 	private Transform danceFloorRendererTransform;
 	public DanceFloorLights danceFloorLights;
 	private Material danceFloorMaterial;
+	private Material originalFloorMaterial;
 	
 	public float danceFloorSequenceMinTime = 5,danceFloorSequenceMaxTime = 15;
 	public Vector3 danceFloorSize = new Vector3(10,10,10);
@@ -50,13 +51,15 @@ public class DanceFloor : MonoBehaviour {
 		if(danceFloorRenderer){
 			danceFloorRendererTransform = danceFloorRenderer.transform;
 			if(danceFloorRenderer.sharedMaterials.Length == 1){
-				danceFloorMaterial = new Material(danceFloorRenderer.sharedMaterial);
+				originalFloorMaterial = danceFloorRenderer.sharedMaterial;
+				danceFloorMaterial = new Material(originalFloorMaterial);
 				danceFloorMaterial.EnableKeyword (Param_EMISSION);
 				danceFloorRenderer.sharedMaterial = danceFloorMaterial;
 			}else{
 				Material[] mats = new Material[danceFloorRenderer.sharedMaterials.Length];
 				mats[0] = danceFloorRenderer.sharedMaterials[0];
-				danceFloorMaterial = new Material(danceFloorRenderer.sharedMaterials[1]);
+				originalFloorMaterial = danceFloorRenderer.sharedMaterials[1];
+				danceFloorMaterial = new Material(originalFloorMaterial);
 				danceFloorMaterial.EnableKeyword (Param_EMISSION);
 				mats[1] = danceFloorMaterial;
 				danceFloorRenderer.sharedMaterials = mats;
@@ -68,8 +71,14 @@ public class DanceFloor : MonoBehaviour {
 	}
 	
 	void OnDisable(){
-		if(danceFloorMaterial)
+		if(danceFloorMaterial){
+			if(danceFloorRenderer && originalFloorMaterial){
+				Material[] mats = danceFloorRenderer.sharedMaterials;
+				mats[mats.Length == 1 ? 0 : 1] = originalFloorMaterial;
+				danceFloorRenderer.sharedMaterials = mats;
+			}
 			DestroyImmediate(danceFloorMaterial);
+		}
 	}
 	
 	IEnumerator Start(){
