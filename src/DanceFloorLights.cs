@@ -33,7 +33,7 @@ public class DanceFloorLights : MonoBehaviour {
 		
 		for(int i = 0; i < numLights; ++i){
 			lTmpLightPos = lights[i].transform.position;
-			lightUVs[i] = new Vector2((lTmpLightPos.x - lXMin)*xSize,(lTmpLightPos.z - lZMin) *zSize);
+			lightUVs[i] = new Vector2((lTmpLightPos.x - lXMin)/xSize,(lTmpLightPos.z - lZMin) /zSize);
 		}
 		
 	}
