@@ -108,8 +108,8 @@ public class Decal2 {
 			decalMesh.RecalculateBounds();
 			
 			decalXForm.parent = attachedTo;
-			decalXForm.localPosition = Vector3.zero;
-			decalXForm.localRotation = Quaternion.identity;
+			decalXForm.position = Vector3.zero;
+			decalXForm.rotation = Quaternion.identity;
 		}
 	}
 
