@@ -32,9 +32,11 @@ public class DecalManager : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-        CreateDecal("Blood", testMeshF.transform, testMeshF.sharedMesh,
-            new Vector3(Random.Range(-5f, 5f), 0, Random.Range(-5f, 5f)), 
-            Vector3.up, Quaternion.AngleAxis(Random.Range(0f, 360f), Vector3.up) * Vector3.right);
+        if (testMeshF != null) {
+            CreateDecal("Blood", testMeshF.transform, testMeshF.sharedMesh,
+                new Vector3(Random.Range(-5f, 5f), 0, Random.Range(-5f, 5f)), 
+                Vector3.up, Quaternion.AngleAxis(Random.Range(0f, 360f), Vector3.up) * Vector3.right);
+        }
 
 		for (int i = decals.Count-1; i >= 0; i--) {
             Decal2 decal = decals[i];
