@@ -138,6 +138,11 @@ public class DecalMesh : MonoBehaviour
     [ContextMenu("Create Decal")]
     private void CreateDecal()
     {
+        if (testMeshFilters == null || testMeshFilters.Length == 0)
+        {
+            return;
+        }
+
         for (int i = 0; i < testMeshFilters.Length; i++)
         {
             CreateDecal(
@@ -159,15 +164,10 @@ public class DecalMesh : MonoBehaviour
             return;
 		}
 
-        if (testMeshFilters == null || testMeshFilters.Length == 0)
-        {
-            return;
-        }
-
 		Matrix4x4 worldToNewSpace = Matrix4x4.TRS(position, rotation, size);
         Matrix4x4 newToWorldSpace = worldToNewSpace.inverse;
         Matrix4x4 thisObjectWorldToTransformedLocalSpace = transform.worldToLocalMatrix;
-        Matrix4x4 newToThisObjectTransformedLocalSpace = worldToNewSpace * thisObjectWorldToTransformedLocalSpace;
+        Matrix4x4 newToThisObjectTransformedLocalSpace = thisObjectWorldToTransformedLocalSpace * worldToNewSpace;
 
         // It only makes sense to render the decal triangles that face us, so
         // there's no point in considering something pointing towards +Z in the
@@ -229,7 +229,8 @@ public class DecalMesh : MonoBehaviour
             
             // Again, normals, tangents, and binormals are used to apply lighting
             // to triangles, so only the direction and not the distance matter
-            Vector3 testMeshVertexLocalNormal = newToWorldSpace.MultiplyVector(otherMeshLocalToTransformedWorldSpace.MultiplyVector(testMeshNormals[testMeshTriangles[i]])).normalized;
+            Vector3 sourceNormal = testMeshNormals.Length > 0 ? testMeshNormals[testMeshTriangles[i]] : Vector3.Cross(vert1 - vert0, vert2 - vert0);
+            Vector3 testMeshVertexLocalNormal = newToWorldSpace.MultiplyVector(otherMeshLocalToTransformedWorldSpace.MultiplyVector(sourceNormal)).normalized;
 
             // The angle from arccos(dot(normal, -z)) needs to be less than
             // the allowed angle for this face of the cube to be rendered.
@@ -246,11 +247,12 @@ public class DecalMesh : MonoBehaviour
             // what it would be were it attached to the creation mesh.
             testMeshVertexLocalNormal = newToThisObjectTransformedLocalSpace.MultiplyVector(testMeshVertexLocalNormal);
 
-            Vector4 testMeshLocalTangent = testMeshTangents[testMeshTriangles[i]];
+            Vector3 edgeDirection = (vert1 - vert0).normalized;
+            Vector4 testMeshLocalTangent = testMeshTangents.Length > 0 ? testMeshTangents[testMeshTriangles[i]] : new Vector4(edgeDirection.x, edgeDirection.y, edgeDirection.z, 1f);
             tangentXYZ.x = testMeshLocalTangent.x;
             tangentXYZ.y = testMeshLocalTangent.y;
             tangentXYZ.z = testMeshLocalTangent.z;
-            tangentXYZ = thisObjectWorldToTransformedLocalSpace.MultiplyVector(tangentXYZ);
+            tangentXYZ = thisObjectWorldToTransformedLocalSpace.MultiplyVector(otherMeshLocalToTransformedWorldSpace.MultiplyVector(tangentXYZ));
             testMeshLocalTangent.x = tangentXYZ.x;
             testMeshLocalTangent.y = tangentXYZ.y;
             testMeshLocalTangent.z = tangentXYZ.z;
