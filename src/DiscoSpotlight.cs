@@ -47,6 +47,7 @@ public class DiscoSpotlight : MonoBehaviour
 	float lightChangeSpeed = 1.0f;
 
 	Material bulbMaterial;
+	Material originalBulbMaterial;
 	void OnEnable ()
 	{
 		baseDefaultLocalRotatation = baseTransform.localRotation;
@@ -62,7 +63,8 @@ public class DiscoSpotlight : MonoBehaviour
 		newLightColour = previousLightColour;
 		spotlight.color = previousLightColour;
 
-		bulbMaterial = new Material (bulbRenderer.sharedMaterial);
+		originalBulbMaterial = bulbRenderer.sharedMaterial;
+		bulbMaterial = new Material (originalBulbMaterial);
 		bulbRenderer.sharedMaterial = bulbMaterial;
 		bulbMaterial.EnableKeyword ("_EMISSION");
 	}
@@ -70,6 +72,9 @@ public class DiscoSpotlight : MonoBehaviour
 	void OnDisable ()
 	{
 		if (bulbMaterial) {
+			if (bulbRenderer) {
+				bulbRenderer.sharedMaterial = originalBulbMaterial;
+			}
 			DestroyImmediate (bulbMaterial);
 		}
 	}
