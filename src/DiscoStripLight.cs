@@ -19,15 +19,18 @@ public class DiscoStripLight : MonoBehaviour
 	
 	private int numLights;
 	private Material[] lightMaterials;
+	private Material[] originalMaterials;
 
 	void OnEnable()
 	{
 		numLights = lights.Length;
 
 		lightMaterials = new Material[numLights];
+		originalMaterials = new Material[numLights];
 		for (int i=0;i<numLights;i++)
 		{
-			lightMaterials[i] = new Material(lightRenderers[i].sharedMaterial);
+			originalMaterials[i] = lightRenderers[i].sharedMaterial;
+			lightMaterials[i] = new Material(originalMaterials[i]);
 			lightMaterials[i].EnableKeyword("_EMISSION");
 			lightRenderers[i].sharedMaterial = lightMaterials[i];
 		}
@@ -42,6 +45,7 @@ public class DiscoStripLight : MonoBehaviour
 			if (lightMaterials[i] != null)
 			{
 
+				if (lightRenderers[i]) lightRenderers[i].sharedMaterial = originalMaterials[i];
 				DestroyImmediate(lightMaterials[i]);
 			}
 		}
