@@ -210,6 +210,8 @@ public class DisplayReplayTextures : MonoBehaviour
 			dict.Add("GifFailStage", 1);
 			JALVIRIOAnalytics.LogUnityEvent(gifUploadEval, dict);
 			JALVIRIOAnalytics.LogGoogleEvent("GifUploadFail", "1", 1);
+            gifProgressText.text = "gfycat Upload Failed";
+            buttonUploadGif.SetActive(true);
         }
         transcodingGIF = false;
         uploadingToGFYCAT = false;
