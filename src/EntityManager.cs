@@ -194,13 +194,17 @@ public class EntityManager : MonoBehaviour {
                     }
                     else
                     {
-                        NetworkManager.Instance.GetNetPlayer(playerID).netPlayerModel.PickUpWeapon(weapon);
+                        NetworkManager.NetPlayer netPlayer = NetworkManager.Instance.GetNetPlayer(playerID);
+                        if (netPlayer != null && netPlayer.netPlayerModel != null)
+                        {
+                            netPlayer.netPlayerModel.PickUpWeapon(weapon);
+                        }
                     }
                 }
                 else if (enemyID > 0)
                 {
                     GameObject enemyObj = GetGameObjectFromTNetID(enemyID);
-                    Enemy enemy = enemyObj.GetComponent<Enemy>();
+                    Enemy enemy = enemyObj != null ? enemyObj.GetComponent<Enemy>() : null;
                     if (enemy != null)
                     {
                         enemy.PickUpWeapon(weapon, false);
@@ -426,7 +430,7 @@ public class EntityManager : MonoBehaviour {
     IEnumerator StartCombatCR()
     {
         EveryoneIsAngry = true;
-        introText.enabled = false;
+        if (introText) introText.enabled = false;
        
         StartCoroutine(Music());
         yield break;
