@@ -21,7 +21,8 @@ public class FinalMenuLayoutElements : MonoBehaviour
 
         for (int c = 0; c < this.columns; c++)
         {
-            offsetX = xOffsetLeft * c;
+            offsetX = xOffsetLeft + c * (this.desiredColumnWidth + this.offsetBetweenX);
+            yPos = this.yOffsetTop;
             float bottom = 0;
             for (int i = c; i < this.elements.Count; i += this.columns)
             {
