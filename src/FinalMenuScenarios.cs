@@ -92,9 +92,9 @@ public class FinalMenuScenarios : MonoBehaviour
 
 	private void SetButtonTransitions()
 	{
-		Selectable up = transitionOrder.Length > 2 && transitionOrder[2].interactable && !transitionOrder[2].gameObject.activeInHierarchy ? transitionOrder[2] :
-			(transitionOrder.Length > 3 && transitionOrder[3].interactable && !transitionOrder[3].gameObject.activeInHierarchy ? transitionOrder[3] :
-			(transitionOrder.Length > 4 && transitionOrder[4].interactable && !transitionOrder[4].gameObject.activeInHierarchy ? transitionOrder[4] :
+		Selectable up = transitionOrder.Length > 2 && transitionOrder[2].interactable && transitionOrder[2].gameObject.activeInHierarchy ? transitionOrder[2] :
+			(transitionOrder.Length > 3 && transitionOrder[3].interactable && transitionOrder[3].gameObject.activeInHierarchy ? transitionOrder[3] :
+			(transitionOrder.Length > 4 && transitionOrder[4].interactable && transitionOrder[4].gameObject.activeInHierarchy ? transitionOrder[4] :
 			(transitionOrder.Length > 5 && transitionOrder[5].interactable ? transitionOrder[5] : transitionOrder[2])));
 
 		transitionOrder[0].navigation = new Navigation{mode = Navigation.Mode.Explicit, selectOnUp = up, selectOnDown = transitionOrder[1], selectOnLeft = null, selectOnRight = null};
