@@ -348,6 +348,7 @@ public class FinalMenuScrollerGraphicsOption : FinalMenuElement, IPointerExitHan
 					{
 						appliedGraphicsOptionsIndex = qualityIndex;
 						graphicsOptionsIndex = appliedGraphicsOptionsIndex;
+						index = qualityIndex;
 						foundQuality = true;
 					}
 					texts[qualityIndex] = graphicsMenuOption.qualityLevelName[qualityIndex];
