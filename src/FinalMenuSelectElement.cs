@@ -47,6 +47,7 @@ public class FinalMenuSelectElement : MonoBehaviour
 	private void OnEnable()
 	{
 		Transform parent = transform.parent;
+		depth = 0;
 
 		while(parent != null)
 		{
