@@ -92,6 +92,7 @@ public class FinalMenuStandardButton : FinalMenuElement, IPointerExitHandler, IP
 			}
 		}
 		if (Application.isPlaying) {
+			jalvirioButton.onClick.RemoveListener (ButtonClicked);
 			jalvirioButton.onClick.AddListener (ButtonClicked);
 		}
 	}
