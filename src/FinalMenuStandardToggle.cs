@@ -65,6 +65,7 @@ public class FinalMenuStandardToggle : FinalMenuElement, IPointerExitHandler, IP
 			}
 		}
 		if (Application.isPlaying) {
+			jalvirioToggle.onValueChanged.RemoveListener (ToggleChanged);
 			jalvirioToggle.onValueChanged.AddListener (ToggleChanged);
 		}
 	}
