@@ -52,6 +52,10 @@ public class GifCapture : MonoBehaviour {
         bool isSmallDevice = SystemInfo.graphicsMemorySize < 900;
         SettingsManager.SetDefaultSetting(SettingGIFCapture, !isSmallDevice);
         CaptureEnabled = SettingsManager.GetBool(SettingGIFCapture);
+        cleanedUp = false;
+        if (textureArray == null) {
+            textureArray = new RenderTexture[TotalCaptureFrames];
+        }
         for (int i = 0; i < TotalCaptureFrames; i++) {
             textureArray[i] = new RenderTexture(CaptureWidth, CaptureHeight, 0, RenderTextureFormat.ARGB32);
         }
