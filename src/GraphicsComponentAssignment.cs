@@ -45,10 +45,14 @@ public class GraphicsComponentAssignment : MonoBehaviour {
 			//Nothing to do here
 		}
 		else {
-			scionPostProcess.vignette = false;
-			scionPostProcess.chromaticAberration = false;
-			postController.enableVignette = false;
-			postController.enableChromaticAberration = false;
+			if (scionPostProcess) {
+				scionPostProcess.vignette = false;
+				scionPostProcess.chromaticAberration = false;
+			}
+			if (postController) {
+				postController.enableVignette = false;
+				postController.enableChromaticAberration = false;
+			}
 		}
 		if (allowBloom) {
 			GraphicsManager.AddQualityChangeHandler(GraphicsManager.Bloom, BloomSettingChanged);
