@@ -194,6 +194,9 @@ public class JALVIRIOSoundManager : MonoBehaviour
 
         List<ImpactSound> impactSounds = ImpactSoundsMap[new SurfaceTypePair(surfaceType1, surfaceType2)];
 
+        if (impactSounds.Count == 0)
+            return null;
+
         return impactSounds[UnityEngine.Random.Range(0, impactSounds.Count)];
     }
 
