@@ -98,7 +98,7 @@ public class JALVIRIOSoundSource : MonoBehaviour
 
         if (playState == PlayState.FadeIn)
         {
-            float newVolume = thisAudioSource.volume + fadeSpeed * Time.deltaTime;
+            float newVolume = (volume > 0 ? thisAudioSource.volume / volume : targetVolume) + fadeSpeed * Time.deltaTime;
 
             if (newVolume >= targetVolume)
             {
@@ -110,7 +110,7 @@ public class JALVIRIOSoundSource : MonoBehaviour
         }
         else if (playState == PlayState.FadeOut)
         {
-            float newVolume = thisAudioSource.volume - fadeSpeed * Time.deltaTime;
+            float newVolume = (volume > 0 ? thisAudioSource.volume / volume : 0f) - fadeSpeed * Time.deltaTime;
 
             if (newVolume <= 0)
             {
@@ -203,7 +203,7 @@ public class JALVIRIOSoundSource : MonoBehaviour
             SoundLibrary.PrepareSourceForSound(soundIndex, this);
         }
 
-        SetSourceVolume(sound.volume * volume);
+        SetSourceVolume((sound != null ? sound.volume : (soundIndex >= 0 ? SoundLibrary.GetSound(soundIndex).volume : 1f)) * volume);
         thisAudioSource.dopplerLevel = 0.2f;
         thisAudioSource.loop = loop;
         thisAudioSource.time = 0;
@@ -236,7 +236,7 @@ public class JALVIRIOSoundSource : MonoBehaviour
             }
 
             playState = PlayState.FadeIn;
-            targetVolume = endVolume * sound.volume;
+            targetVolume = endVolume * (sound != null ? sound.volume : (soundIndex >= 0 ? SoundLibrary.GetSound(soundIndex).volume : 1f));
             this.fadeSpeed = fadeSpeed;
         }
         else
@@ -331,7 +331,7 @@ public class JALVIRIOSoundSource : MonoBehaviour
             SoundLibrary.PrepareSourceForSound(soundIndex, this);
         }
 
-        SetSourceVolume(sound.volume * volume);
+        SetSourceVolume((sound != null ? sound.volume : (soundIndex >= 0 ? SoundLibrary.GetSound(soundIndex).volume : 1f)) * volume);
         thisAudioSource.dopplerLevel = 0.2f;
         thisAudioSource.loop = false;
         followTransform = parentTo;
