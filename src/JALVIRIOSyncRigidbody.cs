@@ -62,7 +62,7 @@ public class JALVIRIOSyncRigidbody : MonoBehaviour
 
         if (updatesPerSecond > 5) { updatesPerSecond = 5; }
 		for (int i = 0; i < NumUpdateLODs; i++) {
-			updatesPerSecondRecip[i] = 1 / Mathf.Max(0.75f, updatesPerSecond/i);
+			updatesPerSecondRecip[i] = 1 / Mathf.Max(0.75f, updatesPerSecond/(i + 1));
 		}
 		if (updatesPerSecond <= 1) {
 			doLOD = false;
