@@ -24,7 +24,7 @@ public class KillZone : MonoBehaviour {
 		Enemy enemy=null;
 
 		if (NetworkManager.IsSinglePlayerOrHost){
-			enemy = other.GetComponentInParent<Enemy>();		
+			enemy = killEnemies ? other.GetComponentInParent<Enemy>() : null;
 		}
 
 		if (enemy && !enemies.Contains(enemy)) {
@@ -47,7 +47,7 @@ public class KillZone : MonoBehaviour {
 
 			Bodypart bodypart=null;
 			if (NetworkManager.IsSinglePlayerOrHost){
-				bodypart = other.GetComponentInParent<Bodypart>();		
+				bodypart = killEnemies ? other.GetComponentInParent<Bodypart>() : null;
 			}
 
 			if (bodypart) {
@@ -74,7 +74,7 @@ public class KillZone : MonoBehaviour {
 				}
 			}else{
 				PTTRPlayer player=other.GetComponent<PTTRPlayer>();
-				if (player && player.health>0){
+				if (killPlayer && player && player.health>0){
 					Vector3 position=player.transform.position;
 					JALVIRIOSoundManager.PlayOneShot2D("EnemySplash", position, JALVIRIOSoundManager.SoundType.Effect);
 					player.SetHealth(0);
