@@ -7,6 +7,7 @@ public class LerpMaterialEmissive : MonoBehaviour {
 	private int numColours = 1;
 	public Color[] lerpThroughColours;
 	private Material material;
+	private Material originalMaterial;
 	private float lerpT = 0;
 	private const string Param_EMISSION = "_EMISSION";
 	private static int EmissiveColourID;
@@ -14,7 +15,8 @@ public class LerpMaterialEmissive : MonoBehaviour {
 	
 	void OnEnable () {
 		EmissiveColourID = Shader.PropertyToID("_EmissionColor");
-		material = new Material(targetRenderer.sharedMaterials[materialIndex]);
+		originalMaterial = targetRenderer.sharedMaterials[materialIndex];
+		material = new Material(originalMaterial);
 		material.EnableKeyword(Param_EMISSION);
 		Material[] mats = targetRenderer.sharedMaterials;
 		mats[materialIndex] = material;
@@ -25,6 +27,11 @@ public class LerpMaterialEmissive : MonoBehaviour {
 	
 	void OnDisable () {
 		if(material){
+			if(targetRenderer){
+				Material[] mats = targetRenderer.sharedMaterials;
+				mats[materialIndex] = originalMaterial;
+				targetRenderer.sharedMaterials = mats;
+			}
 			DestroyImmediate(material);
 			material = null;
 		}
