@@ -221,8 +221,9 @@ public class LevelEditor : MonoBehaviour {
 
 	public void SaveCurrentLevel() {
 		if( !string.IsNullOrEmpty( CurrentLevelFile ) ) {
-			SaveUGCLevelToFile(ugcLevel, CurrentLevelFile );
-			UnsavedChanges = false;
+			if( SaveUGCLevelToFile(ugcLevel, CurrentLevelFile ) ) {
+				UnsavedChanges = false;
+			}
 		} else {
 			Debug.Log("Attempted quick save without a saved level");
 			LevelEditorUI.WarningText("You must save the level manually before quick saving");
@@ -240,9 +241,9 @@ public class LevelEditor : MonoBehaviour {
 		levelSaveName = Path.Combine( SaveManager.LocalCreatedLevelSubDirectory( CurrentLevelSimpleName ), levelSaveName );
 
 		CurrentLevelFile = levelSaveName;
-		SaveUGCLevelToFile( ugcLevel, levelSaveName );
+		bool saved = SaveUGCLevelToFile( ugcLevel, levelSaveName );
 
-		if( File.Exists(oldPreviewImagePath) ) {
+		if( File.Exists(oldPreviewImagePath) && oldPreviewImagePath != GetCurrentPreviewImagePath() ) {
 			if( ugcLevel.previewImage ) {
 				DestroyImmediate( ugcLevel.previewImage );
 			}
@@ -253,7 +254,9 @@ public class LevelEditor : MonoBehaviour {
 
 		FindAllLevelFiles();
 
-		UnsavedChanges = false;
+		if( saved ) {
+			UnsavedChanges = false;
+		}
 	}
 
 	public void LoadLevel( int index ) {
