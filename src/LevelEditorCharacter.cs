@@ -106,6 +106,11 @@ public class LevelEditorCharacter : MonoBehaviour
             {
                 if (renderers[i].name == "Head")
                 {
+                    if (!headReplacement)
+                    {
+                        continue;
+                    }
+                    
                     if (customHeadMat)
                     {
                         DestroyImmediate(customHeadMat);
