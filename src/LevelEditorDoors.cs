@@ -25,7 +25,7 @@ public class LevelEditorDoors : MonoBehaviour
         {
             if (all[i] == door)
             {
-                return all[i];
+                return proxies[i];
             }
         }
         return null;
