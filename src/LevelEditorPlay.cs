@@ -50,9 +50,9 @@ public class LevelEditorPlay : MonoBehaviour
 		this.levelProgression = UnityEngine.Object.FindObjectOfType<LevelProgression>();
 		this.levelProgression.levelCompleteCameraPositions = new Transform[this.ugcLevel.roomStates.Count];
 		Level level = UnityEngine.Object.FindObjectOfType<Level>();
-		level.enemyResetPoint.position = this.playerPositions[0].position + new Vector3(0f, 1f, 0f);
-		level.enemyResetPoint.rotation = this.playerPositions[0].rotation;
-		this.levelBounds = new Bounds(this.playerPositions[0].position, Vector3.one);
+		level.enemyResetPoint.position = this.ugcLevel.playerSpawns[0].position + new Vector3(0f, 1f, 0f);
+		level.enemyResetPoint.rotation = this.ugcLevel.playerSpawns[0].rotation;
+		this.levelBounds = new Bounds(this.ugcLevel.playerSpawns[0].position, Vector3.one);
 		this.hasExitZone = false;
 		this.RecreateRooms();
 		this.RecreatePlatforms();
