@@ -27,6 +27,10 @@ public class LevelEditorStairs : MonoBehaviour
 
 	private void OnEnable()
 	{
+		if (mesh)
+		{
+			return;
+		}
 		mesh = new Mesh();
 		collisionMesh = new Mesh();
 		stairsMesh = gameObject.AddComponent<MeshFilter>();
