@@ -40,6 +40,7 @@ public class MaterialReplacement : MonoBehaviour
             Material replacement = material;
 			if(!replacements.TryGetValue(material, out replacement))
 			{
+				replacement = material;
 				bool replaceMat = false;
 				for(int s = 0; s < replaceShaders.Length; ++s)
 				{
