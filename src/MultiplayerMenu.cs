@@ -451,7 +451,6 @@ public class MultiplayerMenu : MonoBehaviour
 	public static int LevelDropdownIndexFromLevelName(string levelName, int arenaID = -1)
 	{
 		int num;
-		arenaID = -1;
 		levelName = PaintTheTownRed.StripPlayModeSuffix(levelName, out num);
 		if (levelName == "Disco")
 		{
