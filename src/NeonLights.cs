@@ -4,9 +4,12 @@ using System.Collections;
 public class NeonLights : MonoBehaviour {
 	public Renderer neonRenderer;
 	private Material neonMaterial;
+	private Material originalMaterial;
 
 	void OnEnable(){
-		neonMaterial = new Material(neonRenderer.sharedMaterial);
+		if(!originalMaterial)
+			originalMaterial = neonRenderer.sharedMaterial;
+		neonMaterial = new Material(originalMaterial);
 		neonRenderer.sharedMaterial = neonMaterial;
 		neonMaterial.EnableKeyword ("_EMISSION");
 	}
