@@ -149,8 +149,18 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
         }
 
         GlowIntensityProperty = Shader.PropertyToID("_Intensity");
-        InitGlowRenderers();
+        if (glowRenderersInstances == null)
+            InitGlowRenderers();
         
+    }
+
+    void OnDisable()
+    {
+        if (simulator != null && rvoAgent != null)
+        {
+            simulator.RemoveAgent(rvoAgent);
+            rvoAgent = null;
+        }
     }
 
     void OnDestroy()
@@ -680,6 +690,7 @@ public class NetPlayerModel : MonoBehaviour, IEnemyTarget
     void EndBerserk()
     {
         inBerserk = false;
+        HideGlowRenderers();
     }
 
     void StartSmite()
