@@ -650,6 +650,8 @@ public class NetworkManager : MonoBehaviour
 
 			binaryWriter.Write(message, 0, messageLength);
 
+			memoryStream.Seek(0, SeekOrigin.Begin);
+
 			netFunctions[type]( binaryReader.ReadArray() );
 		}
 	}
@@ -851,7 +853,7 @@ public class NetworkManager : MonoBehaviour
 		{
 			if( RecentServerConnections[i].serverId == serverId )
 			{
-				if( RecentServerConnections[i].connectedTime >= withinTicks )
+				if( RecentServerConnections[i].connectedTime >= DateTime.Now.Ticks - withinTicks )
 				{
 					toReturn = true;
 
