@@ -583,6 +583,12 @@ public class NewVoxelObject : MonoBehaviour
 
                                     firstChunk.BlocksAddRange(foundChunk.blocks, foundChunk.numBlocks);
 
+                                    for (int c = 0; c < numConnections; ++c)
+                                    {
+                                        if (ConnectionGroups[c] == foundChunk)
+                                            ConnectionGroups[c] = firstChunk;
+                                    }
+
                                     BlockGroupsCache.Enqueue(BlockGroups[tempGroupNumM1]);
 
                                     BlockGroups.RemoveAt(tempGroupNumM1);
@@ -629,12 +635,18 @@ public class NewVoxelObject : MonoBehaviour
                         if (baseBlocks[i] == blockIndex)
                         {
                             int connectionIndex = baseBlocksConnections[i];
-                            if (ConnectionGroups[connectionIndex] != null)
+                            if (ConnectionGroups[connectionIndex] != null && ConnectionGroups[connectionIndex] != chunk)
                             {
                                 BlockChunk firstChunk = ConnectionGroups[connectionIndex];
                                 BlockChunk chunkToAdd = BlockGroups[firstFoundGroup];
 
                                 firstChunk.BlocksAddRange(chunkToAdd.blocks, chunkToAdd.numBlocks);
+
+                                for (int c = 0; c < numConnections; ++c)
+                                {
+                                    if (ConnectionGroups[c] == chunkToAdd)
+                                        ConnectionGroups[c] = firstChunk;
+                                }
 
                                 BlockGroupsCache.Enqueue(BlockGroups[firstFoundGroup]);
 
@@ -662,7 +674,7 @@ public class NewVoxelObject : MonoBehaviour
 
         int childCount = transform.childCount;
 
-        var oldTransforms = numConnectionsInClone > 0 ? new Transform[childCount] : null;
+        var oldTransforms = numConnectionsInClone > 0 ? new Transform[numConnectionsInClone] : null;
 
         for (int i = 0; i < numConnectionsInClone; ++i)
         {
