@@ -22,7 +22,7 @@ public class ObjectVisibility : MonoBehaviour
         if(allowSubObjectCulling) {
             referencerIDs = new int[MaxReferencers];
         }
-        ShowRenderers(false);
+        ShowRenderers(visible);
     }
 
     public void Show(bool showObject)
