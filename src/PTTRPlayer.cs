@@ -742,6 +742,7 @@ public class PTTRPlayer : MonoBehaviour, IEnemyTarget
 
 				berserkStartCountingDown = false;
 				berserkCanStartCountingDown = false;
+				raging = false;
 
 				yield break;
 			}
