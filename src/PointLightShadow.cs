@@ -66,6 +66,8 @@ public class PointLightShadow : MonoBehaviour {
 
 	private int currentDynamicFace;
 
+	private bool staticMapStopped;
+
 	void Awake() {
 		staticCubemapTexture = null;
 		dynamicCubemapTexture = null;
@@ -74,6 +76,11 @@ public class PointLightShadow : MonoBehaviour {
 	void OnEnable() {
 		staticCubemapTexture = null;
 		dynamicCubemapTexture = null;
+
+		if(staticMapStopped) {
+			renderStaticShadowMap = true;
+			staticMapStopped = false;
+		}
 
 		if(drawAllFacesEveryFrame) {
 			currentDynamicFace = 63;
@@ -122,6 +129,7 @@ public class PointLightShadow : MonoBehaviour {
 
 			if(stopRenderingAfterFirstFrame) {
 				renderStaticShadowMap = false;
+				staticMapStopped = true;
 			}
 		}
 
