@@ -131,6 +131,10 @@ public class PowerHUD : MonoBehaviour
 		this.level1Transform = this.level1Background.transform;
 		this.level2Transform = this.level2Background.transform;
 		this.level3Transform = this.level3Background.transform;
+		if (this.whiteBits != null)
+		{
+			return;
+		}
 		this.whiteBits = new Image[60];
 		this.highlightBits = new Image[60];
 		Vector3 localScale = this.whiteBitLevel1.transform.localScale;
