@@ -191,6 +191,7 @@ public class ServerBrowser : MonoBehaviour
 
             if (serverList[index].hasPassword)
             {
+                PasswordProtectedServer = serverList[index];
                 return;
             }
 
