@@ -121,6 +121,21 @@ public class ServerListManager : MonoBehaviour
                 }
             }
 
+            long nowMs = System.DateTime.Now.Ticks / System.TimeSpan.TicksPerMillisecond;
+            var timedOut = new List<System.Net.IPEndPoint>();
+            var pending = CurrentPings.GetEnumerator();
+            while (pending.MoveNext())
+            {
+                if (nowMs - pending.Current.Value.pingStart > PingTimeut)
+                {
+                    timedOut.Add(pending.Current.Key);
+                }
+            }
+            for (int t = 0; t < timedOut.Count; t++)
+            {
+                CurrentPings.Remove(timedOut[t]);
+            }
+
             if (CurrentPings.Count < ServerOutOfDateSeconds)
             {
                 if (CurrentPings.Count == 0 && PingingServerID == ServerBrowser.serverList.Count)
@@ -152,14 +167,14 @@ public class ServerListManager : MonoBehaviour
 
     private void PingNextBatch(int numBatch)
     {
-        for (int i = PingingServerID; i < PingingServerID + numBatch; i++)
+        for (int i = PingingServerID, end = PingingServerID + numBatch; i < end; i++)
         {
             if (ServerBrowser.serverList == null || ServerBrowser.serverList.Count <= i)
             {
                 break;
             }
 
-            if (TNManager.isConnected && TNManager.canUseUDP)
+            if (TNManager.canUseUDP)
             {
                 PingAction action;
                 action = new PingAction();
@@ -167,7 +182,7 @@ public class ServerListManager : MonoBehaviour
                 action.pingStart = System.DateTime.Now.Ticks / System.TimeSpan.TicksPerMillisecond;
                 var address = TNet.Tools.ResolveEndPoint(ServerBrowser.serverList[i].serverIP, NetworkManager.UDPPort);
                 action.ip = address;
-                CurrentPings.Add(address, action);
+                CurrentPings[address] = action;
 
                 TNManager.client.BeginSend(Packet.RequestPing);
                 TNManager.client.EndSend(address);
@@ -272,6 +287,8 @@ public class ServerListManager : MonoBehaviour
                     PingingServers = false;
                     yield break;
                 }
+                PingingServerID = 0;
+                CurrentPings.Clear();
                 PingingServers = true;
 
                 TNManager.StartUDP(NetworkManager.UDPPort);
