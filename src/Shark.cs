@@ -55,9 +55,9 @@ public class Shark : MonoBehaviour
 		{
 			speed -= Time.deltaTime;
 		}
-		speed = Mathf.Lerp(speedMin,speedMax,speed);
+		float moveSpeed = Mathf.Lerp(speedMin,speedMax,speed);
 
-		position += transform.forward * speed * Time.deltaTime;
+		position += transform.forward * moveSpeed * Time.deltaTime;
 
 		position.y += yOffset;
 
