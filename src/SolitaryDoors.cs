@@ -77,12 +77,13 @@ public static bool DoorsOpen=false;
             doorSounds[i].Play();
         }
 		t=0;
+		Vector3 startPos = transform.position;
 		while(t<1){
-		transform.position =  openPos * t;
+		transform.position =  startPos + openPos * t;
 		t += Time.deltaTime * 0.5f;
 		yield return null;
 		}
-		transform.position = openPos;
+		transform.position = startPos + openPos;
 if( NetworkManager.IsSinglePlayerOrHost )
 {		EntityManager.StartCombat();
       for (int i = 0; i < enemies.Length; i++)
