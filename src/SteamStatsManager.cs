@@ -583,6 +583,12 @@ public class SteamStatsManager : StatsManager
 			hasLeaderboard = false;
 			currentLeaderboardName = null;
 		}
+
+		if (!hasLeaderboard && StatsManager.CurrentLeaderboardJob != null)
+		{
+			StatsManager.CurrentLeaderboardJob.callback(StatsManager.CurrentLeaderboardJob, false);
+			StatsManager.IsProcessingLeaderboadJob = false;
+		}
 	}
 	
 	private void OnLeaderboardScoreUploaded( LeaderboardScoreUploaded_t pCallback, bool bIOFailure )
