@@ -235,7 +235,7 @@ public class TabMenu : MonoBehaviour {
 				return currentTabIndex + 1;
 			}
 		} else {
-			return numTabs - 1;
+			return Mathf.Min(2, numTabs - 1);
 		}
 	}
 }
