@@ -29,7 +29,7 @@ public class TrajectoryIndicator : MonoBehaviour
         thisTransform.position = projectileTrajectory.GetPositionAtTime(tPosition);
         thisTransform.LookAt(projectileTrajectory.GetPositionAtTime(tPosition + lookAheadTime));
 
-        if(!showing)
+        if(!showing && tPosition >= 0f)
         {
             showing = true;
             for(int i = 0; i < renderers.Length; i++)
@@ -37,7 +37,7 @@ public class TrajectoryIndicator : MonoBehaviour
                 renderers[i].enabled = true;
             }
         }
-        else if(showing)
+        else if(showing && tPosition < 0f)
         {
             showing = false;
             for(int i = 0; i < renderers.Length; i++)
