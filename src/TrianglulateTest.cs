@@ -278,7 +278,8 @@ public class TrianglulateTest : MonoBehaviour {
 			if(mesh == null){
 				mesh = new Mesh();
 				mesh.hideFlags = HideFlags.DontSave;
-				GetComponent<MeshFilter>().sharedMesh = mesh;	
+				MeshFilter meshFilter = GetComponent<MeshFilter>();
+				if(meshFilter) meshFilter.sharedMesh = mesh;
 			}
 			mesh.vertices = vertices;
 			mesh.normals = normals;
