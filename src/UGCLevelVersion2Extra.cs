@@ -43,6 +43,9 @@ using System;
 				ugcLevelBytesLength = deserializedSet.ugcLevelBytesLength;
 				buildID = deserializedSet.buildID;
 				playerTexture = deserializedSet.playerTexture;
+				musicMode = deserializedSet.musicMode;
+				enemyTriggerMode = deserializedSet.enemyTriggerMode;
+				levelEndMode = deserializedSet.levelEndMode;
 		
 			}
 			catch (Exception e)
