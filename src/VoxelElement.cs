@@ -367,7 +367,7 @@ public class VoxelElement : MonoBehaviour
 			}
 
 			// now clone the things
-			for( int groupIndex = 0; groupIndex < NumSeparateGroups; groupIndex++)
+			for( int groupIndex = 1; groupIndex < NumSeparateGroups; groupIndex++)
 			{
 				// figure out connections
 				int numConnectionsInClone = 0;
@@ -383,7 +383,13 @@ public class VoxelElement : MonoBehaviour
 
 				VoxelElement clone = Clone(ConnectionCache, numConnectionsInClone, BlockGroups[groupIndex]);
 				clone.CreateMeshes();
+				BlockChunk clonedChunk = BlockGroups[groupIndex];
+				for( int i = 0; i < clonedChunk.numBlocks; i++)
+				{
+					blocks[clonedChunk.blocks[i]] = VoxelType_Empty;
+				}
 			}
+			CreateMeshes();
 		}
 	}
 
@@ -455,6 +461,10 @@ public class VoxelElement : MonoBehaviour
 									BlockChunk target = BlockGroups[targetGroup];
 									BlockChunk merged = BlockGroups[currentGroup];
 									target.BlocksAddRange(merged.blocks, merged.numBlocks);
+									for( int c = 0; c < numConnections; c++)
+									{
+										if( ConnectionGroups[c] == merged ) ConnectionGroups[c] = target;
+									}
 									BlockGroupsCache.Enqueue(BlockGroups[currentGroup]);
 									BlockGroups.RemoveAt(currentGroup);
 									numGroups--;
@@ -494,11 +504,15 @@ public class VoxelElement : MonoBehaviour
 						if( baseBlocks[i] == blockIndex )
 						{
 							int connectionIndex = baseBlocksConnections[i];
-							if( ConnectionGroups[connectionIndex] != null )
+							if( ConnectionGroups[connectionIndex] != null && ConnectionGroups[connectionIndex] != group )
 							{
 								BlockChunk connectionGroup = ConnectionGroups[connectionIndex];
 								BlockChunk currentChunk = BlockGroups[targetGroup];
 								connectionGroup.BlocksAddRange(currentChunk.blocks, currentChunk.numBlocks);
+								for( int c = 0; c < numConnections; c++)
+								{
+									if( ConnectionGroups[c] == currentChunk ) ConnectionGroups[c] = connectionGroup;
+								}
 								BlockGroupsCache.Enqueue(BlockGroups[targetGroup]);
 								BlockGroups.RemoveAt(targetGroup);
 								numGroups--;
@@ -525,7 +539,7 @@ public class VoxelElement : MonoBehaviour
 
 		if( numConnectionsInClone > 0 )
 		{
-			childrenToClone = new Transform[numObjectsUnderParent];
+			childrenToClone = new Transform[numConnectionsInClone];
 			for( int i = 0; i < numConnectionsInClone; i++)
 			{
 				Connection connection = connections[connectionsInClone[i]];
@@ -553,6 +567,21 @@ public class VoxelElement : MonoBehaviour
 		vObj.height = height;
 		vObj.depth = depth;
 		vObj.palette = palette;
+		vObj.blockSize = blockSize;
+		vObj.xOffset = xOffset;
+		vObj.yOffset = yOffset;
+		vObj.zOffset = zOffset;
+		vObj.blockTypeInfo = blockTypeInfo;
+		vObj.colourMap = colourMap;
+		vObj.uvType = uvType;
+		vObj.hasSkin = hasSkin;
+		vObj.textured = textured;
+		vObj.secondTexture = secondTexture;
+		vObj.zUp = zUp;
+		vObj.zUpTex = zUpTex;
+		vObj.uvFixes = uvFixes;
+		vObj.skinColourMin = skinColourMin;
+		vObj.skinColourMax = skinColourMax;
 		vObj.thisMeshRenderer.sharedMaterial = thisMeshRenderer.sharedMaterial;
 
 		Transform t2 = go.transform;
@@ -560,12 +589,15 @@ public class VoxelElement : MonoBehaviour
 		t2.localPosition = transform.localPosition;
 		t2.localRotation = transform.localRotation;
 
+		vObj.connections = new Connection[numConnectionsInClone];
+		vObj.numConnections = numConnectionsInClone;
 		if( numConnectionsInClone > 0 )
 		{
 			for( int i = 0; i < numConnectionsInClone; i++)
 			{
 				// This is a bit tested but should work for parents with one connection
 				Connection connection = connections[connectionsInClone[i]];
+				vObj.connections[i] = connection;
 					
 				if( connection.otherIsParent ) continue;
 
