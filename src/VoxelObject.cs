@@ -1457,7 +1457,7 @@ public class VoxelObject : MonoBehaviour {
                         if (bodyPart.dieOnSever && bodyPart.enemy) {
                             bodyPart.enemy.Kill();
                         }
-                        connectedT.disconnected = true;
+                        connectedT.disconnected = connectedTransforms[blockGroup.connections[i]].disconnected = true;
                         if (connectedT.jointBone) {
                             connectedT.jointBone.GetComponent<MeshRenderer>().enabled = false;
                         }
@@ -1473,7 +1473,7 @@ public class VoxelObject : MonoBehaviour {
             ConnectedTransform connectedT = connectedTransforms[i];
             if (connectedT.disconnected) { continue; }//rem disconnected is set for above chunks in above loop
             if (!keepConnection[i] && keepChance <= 0f) {
-                connectedT.disconnected = true;
+                connectedT.disconnected = connectedTransforms[i].disconnected = true;
                 if (connectedT.jointBone) {
                     connectedT.jointBone.GetComponent<MeshRenderer>().enabled = false;
                 }
@@ -2734,9 +2734,9 @@ public class VoxelObject : MonoBehaviour {
                 for (int z = 0; z < depth; z++) {
                     int index = (x * heightTimesDepth) + (y * depth) + z;
                     if (blocks[index] > 0) {                        
-                        blockPosition.x = x * blockSize - xOffset;
-                        blockPosition.y = y * blockSize - yOffset;
-                        blockPosition.z = z * blockSize - zOffset;
+                        blockPosition.x = x * blockSize + xOffset;
+                        blockPosition.y = y * blockSize + yOffset;
+                        blockPosition.z = z * blockSize + zOffset;
                         bool onPlanes = true;
                         for (int i = 0; i < boundPointsLength; i++) {
                             if (!boundPoints[i].GetSide(blockPosition)) {
@@ -2762,9 +2762,9 @@ public class VoxelObject : MonoBehaviour {
                 for (int z = 0; z < depth; z++) {
                     int index = (x * heightTimesDepth) + (y * depth) + z;
                     if (blocks[index] > 0) {
-                        blockPosition.x = x * blockSize - xOffset;
-                        blockPosition.y = y * blockSize - yOffset;
-                        blockPosition.z = z * blockSize - zOffset;                        
+                        blockPosition.x = x * blockSize + xOffset;
+                        blockPosition.y = y * blockSize + yOffset;
+                        blockPosition.z = z * blockSize + zOffset;                        
                         Vector3 boundPos = boundsMatrix.MultiplyPoint(blockPosition);
                         if (bounds.Contains(boundPos)) {
                             returnIndices.Add(index);
@@ -2784,9 +2784,9 @@ public class VoxelObject : MonoBehaviour {
                 for (int z = 0; z < depth; z++) {
                     int index = (x * heightTimesDepth) + (y * depth) + z;
                     if (blocks[index] > 0) {
-                        blockPosition.x = x * blockSize - xOffset;
-                        blockPosition.y = y * blockSize - yOffset;
-                        blockPosition.z = z * blockSize - zOffset;                        
+                        blockPosition.x = x * blockSize + xOffset;
+                        blockPosition.y = y * blockSize + yOffset;
+                        blockPosition.z = z * blockSize + zOffset;
                         if (limitPlane.GetSide(blockPosition)) {
                             float dist = checkPlane.GetDistanceToPoint(blockPosition);
                             if (Mathf.Abs(dist) <= damageDistance) {
@@ -2911,7 +2911,7 @@ public class VoxelObject : MonoBehaviour {
             if (hadHit) {
                 weapon.bullet.HitEnemy();
             }
-            if (weapon.alwaysDamages) {
+            if (weapon.alwaysDamages && bodyPart && bodyPart.enemy) {
                 Vector3 newKillHitPosition = new Vector3();
                 int x = hitBlock;
                 int y = (int)(x / (float)(height * depth));
@@ -2966,7 +2966,7 @@ public class VoxelObject : MonoBehaviour {
             }
         }
 
-        if (hadHit && weapon.standaloneDamageAmount > 0f) {
+        if (hadHit && weapon.standaloneDamageAmount > 0f && bodyPart && bodyPart.enemy) {
             Vector3 newKillHitPosition = new Vector3();
             int x = hitBlock;
             int y = (int)(x / (float)(height * depth));
