@@ -38,6 +38,7 @@ public class AdvancedSpotlight : MonoBehaviour
 
     [System.NonSerialized]
     public AdvancedLightDynamicRenderer dynamicShadowRenderer = null;
+    Coroutine dynamicShadowRoutine;
 
     public static bool QualityAllowDynamicShadows = true;
     public static bool QualityAllowDynamicSpecificShadows = true;
@@ -171,7 +172,7 @@ public class AdvancedSpotlight : MonoBehaviour
 
         if (autoRenderDynamicShadows)
         {
-            StartCoroutine(UpdateDynamicShadowMap());
+            dynamicShadowRoutine = StartCoroutine(UpdateDynamicShadowMap());
         }
     }
 
@@ -204,7 +205,7 @@ public class AdvancedSpotlight : MonoBehaviour
         }
         dynamicShadowRT = null;
 
-        StopCoroutine(UpdateDynamicShadowMap());
+        if (dynamicShadowRoutine != null) StopCoroutine(dynamicShadowRoutine);
     }
 
     public void OnDestroy()

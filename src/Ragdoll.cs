@@ -39,6 +39,7 @@ public class Ragdoll : MonoBehaviour
     private float ragdollToMecanimBlendTime = 0.75f;
     private float mecanimToGetUpTransitionTime = 0.5f;
     private float ragdollingEndTime = -100.0f;
+    private Coroutine blendToAnimRoutine;
     private List<Transform> partsSevered = new List<Transform>(12);
 
     public class BodyPart
@@ -86,7 +87,7 @@ public class Ragdoll : MonoBehaviour
 	                    transform.position = position;
 	                    DisableRagdoll();
 	                    ragdollingEndTime = Time.time;
-	                    StartCoroutine(BlendToAnim());
+	                    blendToAnimRoutine = StartCoroutine(BlendToAnim());
 	                }
 	                else if (thisEnemy)
 	                {
@@ -283,7 +284,7 @@ public class Ragdoll : MonoBehaviour
         if (isEnabled) return;
         isEnabled = true;
 
-        StopCoroutine(BlendToAnim());
+        if (blendToAnimRoutine != null) StopCoroutine(blendToAnimRoutine);
 
         if (thisAnimator) 
         {
