@@ -17,6 +17,7 @@ public class MicroficheBacklight : MonoBehaviour
 	public Material ledOn;
 	public Renderer[] leds;
 	Material backlightMaterial;
+	Material originalBacklightMaterial;
 
 	public int backlightLevel = 6;
 	public int autoLevel = 6;
@@ -151,7 +152,9 @@ public class MicroficheBacklight : MonoBehaviour
 
 	void OnEnable ()
 	{
-		backlightMaterial = new Material (backlight.sharedMaterial);
+		if (!originalBacklightMaterial)
+			originalBacklightMaterial = backlight.sharedMaterial;
+		backlightMaterial = new Material (originalBacklightMaterial);
 
 		backlightMaterial.EnableKeyword ("_EMISSION");
 
