@@ -49,6 +49,7 @@ public class FinalMenuButton : MonoBehaviour
 		this.jalvirioButton = GetComponent<JALVIRIOButton>();
 		if (Application.isPlaying)
 		{
+			this.jalvirioButton.onClick.RemoveListener(new UnityEngine.Events.UnityAction(this.ButtonClicked));
 			this.jalvirioButton.onClick.AddListener(new UnityEngine.Events.UnityAction(this.ButtonClicked));
 		}
 	}
