@@ -21,6 +21,9 @@ public class SoundLibrary : MonoBehaviour
 
         public AudioClip GetRandomClip()
         {
+            if (clipCount == 0)
+                return null;
+
             return clips[UnityEngine.Random.Range(0, clipCount)];
         }
 
