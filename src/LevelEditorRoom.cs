@@ -429,11 +429,11 @@ public class LevelEditorRoom : MonoBehaviour
         bool isTemporaryConnection = false;
 
         if ( draggingWall && !movingCornerHasAConnection && !HasAdjacentWallConnection(draggingCorner) ) {
-          float distanceSquared;
+          float otherRoomsWallLength;
           LevelEditorRoom room;
           int wallIndex;
 
-          bool wallInRange = LevelEditor.Instance.FindWallCenterInRange(this, PixelSelectConnectionDistanceSqr, out distanceSquared, out room, out wallIndex);
+          bool wallInRange = LevelEditor.Instance.FindWallCenterInRange(this, PixelSelectConnectionDistanceSqr, out otherRoomsWallLength, out room, out wallIndex);
 
           if ( wallInRange && !room.HasAdjacentWallConnection(wallIndex) ) { 
             float thisWallLength = WallLength(draggingCorner);
@@ -450,7 +450,7 @@ public class LevelEditorRoom : MonoBehaviour
             cornerConnectionPositions[1] = WorldToLocalSpaceCorner(cornerConnectionPositions[1]);
 
             temporaryWallConnectionCornerIndex = draggingCorner;
-            temporaryWallConnection.Set(room, wallIndex, distanceSquared);
+            temporaryWallConnection.Set(room, wallIndex, otherRoomsWallLength);
 
             if ( !usingWallConnectionPositions ||
                 oldConnectionPosition1 != cornerConnectionPositions[0] ||
