@@ -182,6 +182,16 @@ public class BrawlTests : BrawlTest
 		RunSeconds(1f);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal(1, StatsManager.CurrentLevelSmites);
+
+		// A berserk cut short by the level's end during its wind-up leaves no rage behind.
+		player.SetSpecial(50f);
+		GameScenes.Press(InputSystem.ActionPower2);
+		Host.Run(10);
+		GameManager.HasWon = true;
+		Host.Run(5);
+		GameManager.HasWon = false;
+		Host.Run(5);
+		Assert.False(player.raging);
 		Assert.Empty(errors);
 	}
 

@@ -135,6 +135,10 @@ public class CaptureTests : BrawlTest
 	{
 		RenderTexture screen;
 		DisplayReplayTextures maker = CreateCaptureScene(out screen);
+		GifCapture capture = GifCapture.Instance;
+		capture.enabled = false;
+		capture.enabled = true;
+		Assert.Empty(errors);
 		for (int i = 0; i < 6; i++)
 		{
 			GifCapture.CaptureFrame(screen);

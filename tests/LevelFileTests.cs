@@ -29,6 +29,7 @@ public class LevelFileTests : UserLevelTest
 		LevelEditorUI.Instance.levelName.text = "Bar Fight ";
 		LevelEditorUI.Instance.LevelNameChanged();
 		PlaceCharacter(editor);
+		editor.ugcLevel.version2Extra.musicMode = 2;
 
 		saveMenu.nameInputField.text = "BarFight";
 		saveMenu.Save();
@@ -54,6 +55,7 @@ public class LevelFileTests : UserLevelTest
 		Assert.Equal(150f, loaded.health);
 		Assert.Equal(3, loaded.faction);
 		Assert.True(loaded.CanBeKnockedDown);
+		Assert.Equal(2, editor.ugcLevel.version2Extra.musicMode);
 		Assert.Single(editor.proxyCharacters);
 		Assert.True(editor.IsLevelSavedAsCurrent());
 		Assert.Empty(errors);

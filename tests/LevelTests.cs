@@ -19,6 +19,15 @@ public class LevelTests : PlayTest
 		Assert.False(GameManager.InMenu);
 		Assert.True(DifficultyManager.ChallengeMode);
 
+		// A cell door opens by sliding aside from where it stands.
+		GameObject cell = new GameObject("CellDoor");
+		cell.transform.position = new Vector3(5f, 0f, 3f);
+		cell.AddComponent<CellDoor>().Open();
+		Host.Run(30);
+		Assert.InRange(cell.transform.position.x, 5.3f, 5.9f);
+		Host.Run(40);
+		Assert.Equal(new Vector3(6.2f, 0f, 3f), cell.transform.position);
+
 		GameScenes.CreateLoadingScreen();
 		GameManager.RestartLevel();
 		Host.Step();

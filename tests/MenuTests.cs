@@ -22,6 +22,15 @@ public class MenuTests : PlayTest
 		Assert.False(menu.arenaSoloGroup.interactable);
 		Assert.Equal(1f, menu.childGroups[0].alpha);
 
+		// A button clicks once after its panel was hidden and shown again.
+		FinalMenuStandardButton button = GameScenes.Button(menu.childGroups[0].gameObject, "Arena");
+		int clicks = 0;
+		button.clickCallback = () => ++clicks;
+		menu.childGroups[0].gameObject.SetActive(false);
+		menu.childGroups[0].gameObject.SetActive(true);
+		button.GetComponent<JALVIRIOButton>().OnSubmit(null);
+		Assert.Equal(1, clicks);
+
 		GameScenes.CreateLoadingScreen();
 		menu.LevelEditor();
 		Host.Step();

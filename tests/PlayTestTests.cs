@@ -98,6 +98,12 @@ public class PlayTestTests : UserLevelTest
 		Assert.Equal(Path.Combine(dataPath, "CreatedLevelPreviews", "Named.jpg"), editor.GetCurrentPreviewImagePath());
 		Assert.True(editor.DoesCurrentPreviewImageExist());
 		Assert.Equal(LevelEditor.PreviewImageHeight, editor.ugcLevel.previewImage.height);
+
+		// Saving again under the same name keeps the preview where it is.
+		editor.ChangeLevelName("Named Again");
+		editor.SaveLevel("Named");
+		Assert.True(File.Exists(LevelEditor.CurrentLevelFile));
+		Assert.False(LevelEditor.UnsavedChanges);
 		Assert.Empty(errors);
 	}
 

@@ -123,6 +123,14 @@ public class StatsTests : GameTest
 		SteamCallback("OnLeaderboardScoresDownloaded", new LeaderboardScoresDownloaded_t(), true);
 		Assert.Single(Object.FindObjectsOfType<LeaderboardEntryUI>()); // the failed refresh keeps what is shown
 
+		// Steam does not find the board: the loading ends and the next job is taken
+		panel.ShowLeaderboardForLevel(2);
+		SteamTakesNextJob();
+		SteamCallback("OnLeaderboardFindResult", new LeaderboardFindResult_t { m_bLeaderboardFound = 0 }, false);
+		Assert.False(panel.loadingData);
+		panel.ShowLeaderboardForLevel(0);
+		Assert.Equal("3_BikerBar", SteamTakesNextJob().leaderboardName);
+
 		panel.SetDisplayType(FinalMenuLeaderboardUI.DisplayType.Friends);
 		panel.ShowLeaderboardForLevel(3);
 		panel.SetDisplayType(FinalMenuLeaderboardUI.DisplayType.Player);

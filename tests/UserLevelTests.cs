@@ -61,6 +61,7 @@ public class UserLevelTests : UserLevelTest
 		Assert.Equal(2, Object.FindObjectsOfType<LevelEditorPlatform>().Length); // the platform and the end zone
 		Assert.Single(Object.FindObjectsOfType<LevelExitZone>());
 		Assert.Equal(new Vector3(0f, 0f, 4f), play.playerPositions[0].position);
+		Assert.Equal(new Vector3(0f, 1f, 4f), Object.FindObjectOfType<Level>().enemyResetPoint.position);
 		Assert.Equal(200f / 255f, RenderSettings.ambientLight.r, 3);
 		Assert.Empty(errors);
 	}

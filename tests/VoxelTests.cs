@@ -228,6 +228,7 @@ public class VoxelTests : BrawlTest
 		cutter.lockToParent = false;
 		cutter.updateWithoutParentWeapon = true;
 		cutter.damageRadius = 0.1f;
+		cutter.standaloneDamageAmount = 10f;
 		blade.SetActive(true);
 		Host.Step();
 
