@@ -203,7 +203,7 @@ public class JALVIRIOSoundSource : MonoBehaviour
             SoundLibrary.PrepareSourceForSound(soundIndex, this);
         }
 
-        SetSourceVolume((sound != null ? sound.volume : (soundIndex >= 0 ? SoundLibrary.GetSound(soundIndex).volume : 1f)) * volume);
+        SetSourceVolume(SoundVolume(sound) * volume);
         thisAudioSource.dopplerLevel = 0.2f;
         thisAudioSource.loop = loop;
         thisAudioSource.time = 0;
@@ -236,7 +236,7 @@ public class JALVIRIOSoundSource : MonoBehaviour
             }
 
             playState = PlayState.FadeIn;
-            targetVolume = endVolume * (sound != null ? sound.volume : (soundIndex >= 0 ? SoundLibrary.GetSound(soundIndex).volume : 1f));
+            targetVolume = endVolume * SoundVolume(sound);
             this.fadeSpeed = fadeSpeed;
         }
         else
@@ -331,7 +331,7 @@ public class JALVIRIOSoundSource : MonoBehaviour
             SoundLibrary.PrepareSourceForSound(soundIndex, this);
         }
 
-        SetSourceVolume((sound != null ? sound.volume : (soundIndex >= 0 ? SoundLibrary.GetSound(soundIndex).volume : 1f)) * volume);
+        SetSourceVolume(SoundVolume(sound) * volume);
         thisAudioSource.dopplerLevel = 0.2f;
         thisAudioSource.loop = false;
         followTransform = parentTo;
@@ -383,6 +383,12 @@ public class JALVIRIOSoundSource : MonoBehaviour
 
             StartCoroutine(CheckForDestroy());
         }
+    }
+
+    // The given sound's volume, or with none given the volume of the sound index it falls back to
+    float SoundVolume(SoundLibrary.Sound sound)
+    {
+        return sound != null ? sound.volume : (soundIndex >= 0 ? SoundLibrary.GetSound(soundIndex).volume : 1f);
     }
 
     public void SetSourceVolume(float modifiedVolume)
