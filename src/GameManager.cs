@@ -318,15 +318,15 @@ public class GameManager : MonoBehaviour
                 {
                     Pause();
                 }
+            }
+            else if (!UsingMenuControls)
+            {
+                EnableGameMenu();
 
                 if (SteamManager.Initialized)
                 {
                     JALVIRIOSteamUGC.StopAllPlaytimeTracking();
                 }
-            }
-            else if (!UsingMenuControls)
-            {
-                EnableGameMenu();
             }
 
             LevelTime += Time.deltaTime;
