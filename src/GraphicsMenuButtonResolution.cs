@@ -42,10 +42,10 @@ public class GraphicsMenuButtonResolution : FinalMenuScrollerGraphicsOption {
             if ( res.width == prevRes.width && res.height == prevRes.height ) {
                 if ( res.refreshRate > prevRes.refreshRate ) {
                     prevRes = res;
-                    // If it's the last resolution make sure it gets added to the list.
-                    if ( i == count - 1 ) {
-                        validResolutionList.Add( prevRes );
-                    }
+                }
+                // If it's the last resolution make sure it gets added to the list.
+                if ( i == count - 1 ) {
+                    validResolutionList.Add( prevRes );
                 }
             } else {
                 // Do add and replace so the higher refresh rate of the two of them gets used.

@@ -37,10 +37,10 @@ public class ResolutionDropdown : MonoBehaviour
                 if (candidate.refreshRate > best.refreshRate)
                 {
                     best = candidate;
-                    if (i == count - 1)
-                    {
-                        uniqueResolutions.Add(best);
-                    }
+                }
+                if (i == count - 1)
+                {
+                    uniqueResolutions.Add(best);
                 }
             }
             else

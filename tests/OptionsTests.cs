@@ -140,10 +140,20 @@ public class GraphicsOptionsTests : OptionsTest
 		});
 	}
 
+	// A display that lists its largest mode twice at the same rate: the menus offer each size once.
+	static readonly Resolution[] TwiceListedLargestMode =
+	{
+		new Resolution { width = 1280, height = 720, refreshRate = 60 },
+		new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+		new Resolution { width = 1920, height = 1080, refreshRate = 60 }
+	};
+
 	[Fact]
 	public void APresetIsAppliedAndSavedFromTheGraphicsPanel()
 	{
+		Screen.resolutions = TwiceListedLargestMode;
 		GraphicsOptionsMenu menu = MakeGraphicsPanel();
+		Assert.Equal(new[] { "1280x720 16:9", "1920x1080 16:9" }, menu.resolutionScroller.GetComponent<GraphicsMenuButtonResolution>().Labels);
 		Assert.Equal(0, menu.presetScroller.Index); // the saved qualities are the high preset
 		Assert.False(menu.applyButton.activeSelf);
 
@@ -222,6 +232,14 @@ public class GraphicsOptionsTests : OptionsTest
 		shadows.shadowDropdown.value = 2; // "NO SHADOWS"
 		shadows.SetShadowQuality();
 		Assert.True(AdvancedLightRenderer.NoShadows);
+
+		Screen.resolutions = TwiceListedLargestMode;
+		ResolutionDropdown resolutions = Make<ResolutionDropdown>(d =>
+		{
+			d.resolutionDropdown = Control<Dropdown>();
+			d.fullscreenToggle = Control<Toggle>();
+		});
+		Assert.Equal(new[] { "1280x720 16:9", "1920x1080 16:9" }, resolutions.resolutionDropdown.options.Select(o => o.text));
 
 		GraphicsMenu menu = Make<GraphicsMenu>(m =>
 		{

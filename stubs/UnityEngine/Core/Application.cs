@@ -89,18 +89,15 @@ namespace UnityEngine
 		public static int height { get { return h; } }
 		public static Resolution currentResolution { get { return new Resolution { width = w, height = h, refreshRate = rate }; } }
 
-		public static Resolution[] resolutions
+		static readonly Resolution[] displayModes =
 		{
-			get
-			{
-				return new Resolution[]
-				{
-					new Resolution { width = 1280, height = 720, refreshRate = 60 },
-					new Resolution { width = 1600, height = 900, refreshRate = 60 },
-					new Resolution { width = 1920, height = 1080, refreshRate = 60 }
-				};
-			}
-		}
+			new Resolution { width = 1280, height = 720, refreshRate = 60 },
+			new Resolution { width = 1600, height = 900, refreshRate = 60 },
+			new Resolution { width = 1920, height = 1080, refreshRate = 60 }
+		};
+
+		// The display's modes, smallest first; a test may report another display's.
+		public static Resolution[] resolutions { get; set; } = displayModes;
 
 		public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
 
@@ -113,7 +110,7 @@ namespace UnityEngine
 				rate = preferredRefreshRate;
 		}
 
-		internal static void Reset() { w = 1920; h = 1080; rate = 60; fullScreen = true; }
+		internal static void Reset() { w = 1920; h = 1080; rate = 60; fullScreen = true; resolutions = displayModes; }
 	}
 
 	public static class Cursor
