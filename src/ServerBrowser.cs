@@ -62,7 +62,10 @@ public class ServerBrowser : MonoBehaviour
         }
 
         serverList.Clear();
-        serverList.AddRange(servers);
+        if (servers != null)
+        {
+            serverList.AddRange(servers);
+        }
         serverList.Sort();
 
         PopulateList();

@@ -216,10 +216,14 @@ public class ServerListManager : MonoBehaviour
 
         yield return listDownload;
 
-        // If we're inactive or there's an error, escape.
+        // If we're inactive or there's an error, escape; the caller learns of an error.
         if (!enabled || !string.IsNullOrEmpty(listDownload.error))
         {
             DownloadingList = false;
+            if (enabled)
+            {
+                callback(false, null);
+            }
             yield break;
         }
 

@@ -10,9 +10,9 @@ using Xunit;
 public class OldMenuTests : CoopTest
 {
 	// Job 33: the older server browser reads the list from the list server (here a small HTTP server on this machine, at
-	// the address setting). A failed download lets it ask again. The list's lines are read into servers (nine fields; a
-	// short line is refused), servers not updated within 10 s of the list's time are dropped, and the browser lists the
-	// rest nearest first, those not yet pinged last.
+	// the address setting). A failed download is reported to it, which clears the list it showed, and it can ask again.
+	// The list's lines are read into servers (nine fields; a short line is refused), servers not updated within 10 s of
+	// the list's time are dropped, and the browser lists the rest nearest first, those not yet pinged last.
 	[Fact]
 	public void TheServerBrowserReadsTheListServerAfterAFailedDownloadAndListsNearestFirst()
 	{
@@ -45,6 +45,7 @@ public class OldMenuTests : CoopTest
 		GameObject menu = new GameObject("Menu");
 		menu.AddComponent<ServerListManager>();
 		ServerBrowser browser = menu.AddComponent<ServerBrowser>();
+		ServerBrowser.serverList.Add(new ServerInfo { serverName = "Gone" });
 		try
 		{
 			browser.RefreshServers();
