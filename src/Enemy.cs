@@ -1845,7 +1845,7 @@ public class Enemy : MonoBehaviour, IEnemyTarget
 	void NetDamage(float damage, Vector3 force, bool fromPlayer)
 	{
 		if (NetworkManager.IsSinglePlayerOrHost)
-			Damage(damage, DeathPosition(), force, null);
+			Damage(damage, DeathPosition(), force, fromPlayer ? NetworkManager.Instance.CurrentPacketSender.GetEnemyTarget() : null);
 	}
 
 	[RFC(PTTRNet.RFC_EnemyAttackPlayer)]

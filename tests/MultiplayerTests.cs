@@ -104,6 +104,23 @@ public class MultiplayerTests : CoopTest
 		Assert.Equal("Disco-Standard", SceneManager.GetActiveScene().name);
 		Assert.NotEqual(packetID, NetworkManager.CurrentLevelPacketID);
 		Assert.False(NetSceneManager.Instance.IsLoading());
+
+		// In the level, a client's blows reach the host as damage from that player: the enemy turns on the client's
+		// model (left inactive: the parts of its prefab are not here), and the kill is not the host player's.
+		PTTRPlayer player = BrawlScenes.CreatePlayer();
+		GameObject model = new GameObject("Bob");
+		model.SetActive(false);
+		bob.netPlayerModel = model.AddComponent<NetPlayerModel>();
+		Enemy enemy = BrawlScenes.CreateEnemy(new Vector3(0f, 0f, 3f));
+		enemy.gameObject.AddComponent<TNet.TNObject>().uid = 30;
+		Host.Step();
+		PacketArrives(bob, 30, PTTRNet.RFC_EnemyDamage, 0.25f, Vector3.forward, true);
+		Host.Step();
+		Assert.Same(bob.netPlayerModel, enemy.GetTarget());
+		PacketArrives(bob, 30, PTTRNet.RFC_EnemyDamage, 1000f, Vector3.forward, true);
+		Host.Step();
+		Assert.True(enemy.isDead);
+		Assert.Equal(0f, player.power);
 	}
 
 	// A joining player counts as connected once its handshake comes in; packets from someone not in the game are not
